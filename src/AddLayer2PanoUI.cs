@@ -891,9 +891,9 @@ namespace Orbit
 
             Point3d originSeletion = new Point3d(origin.X, origin.Y, 0);
             Editor ed = Application.DocumentManager.MdiActiveDocument.Editor;
-			// DXF group code 8 matches the layer name.
+			// DXF group code 8 matches the layer name, and 0 the DXF type names.
 			TypedValue[] filterlist = new TypedValue[2] { new TypedValue(8, layerName),
-								new TypedValue(100, "INSERT,POINT,LINE,LWPOLYLINE,POLYLINE,HATCH,CIRCLE,MPOLYGON") };
+								new TypedValue(0, "INSERT,POINT,LINE,LWPOLYLINE,POLYLINE,HATCH,CIRCLE,MPOLYGON") };
 			PromptSelectionResult result = Application.DocumentManager.MdiActiveDocument.Editor.SelectAll(new SelectionFilter(filterlist));
             // All three outputs start empty. An empty string means no feature of that kind, and
             // callers skip that sublayer.
@@ -1127,10 +1127,10 @@ namespace Orbit
 										// holes.
 										areaWKT += BuildWellKnownText(poly);
 										idList.Add(objId.ToString());
+										nArea++;
 										break;
 									}
 								}
-								nArea++;
 							}
 							else if (ent.GetRXClass().DxfName == "CIRCLE")
 							{
@@ -1542,8 +1542,8 @@ namespace Orbit
                 }
             }
 
-			// Close surface
-			if (!polylineWKT.StartsWith(firstVertex))
+			// Close the ring unless it already ends with its first vertex
+			if (!polylineWKT.EndsWith(firstVertex))
 			{
 				polylineWKT += "," + firstVertex;
 			}
@@ -1618,7 +1618,7 @@ namespace Orbit
 
 			MPolygonLoop mploop = mpol.GetMPolygonLoopAt(0);
 
-			// An empty first loop yields "()", because StartsWith on an empty firstVertex is true.
+			// An empty first loop yields "()", because EndsWith on an empty firstVertex is true.
 			if (mpol.GetMPolygonLoopAt(0).Count > 0)
 			{
 				for (int i = 0; i < mpol.GetMPolygonLoopAt(0).Count; i++)
@@ -1652,8 +1652,8 @@ namespace Orbit
 				}
 			}
 
-			// Close surface
-			if (!polylineWKT.StartsWith(firstVertex))
+			// Close the ring unless it already ends with its first vertex
+			if (!polylineWKT.EndsWith(firstVertex))
 			{
 				polylineWKT += "," + firstVertex;
 			}

@@ -177,11 +177,9 @@ namespace Orbit
                             string strSmall = cmdattr.GlobalName;
 
                             string strSmallIconDir = Path.GetDirectoryName(
-                                                    System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase) + @"\icons\";
+                                                    System.Reflection.Assembly.GetExecutingAssembly().Location) + @"\icons\";
 
-                            // The path begins with the six-character "file:\" prefix from the
-                            // CodeBase URI. It is stripped for the existence check here and
-                            // removed again before it is stored as the image.
+                            // The assembly's Location is a plain path, stored as the image as it is.
                             string strSmallIconPath = strSmallIconDir + strSmall + ".bmp";
 
                             if (System.IO.File.Exists(strSmallIconPath.Replace("file:\\", "")))
@@ -201,8 +199,6 @@ namespace Orbit
                                 Autodesk.AutoCAD.Customization.MenuMacro mmacro = new MenuMacro(macroGroup,
                                     mi.Name, cmdattr.GlobalName, mi.Name);
 
-
-                                strSmallIconPath = strSmallIconPath.Remove(0, 6); //remove file prefix.
 
                                 mmacro.macro.SmallImage = strSmallIconPath;
 

@@ -4,7 +4,6 @@ using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.Runtime;
 using Autodesk.AutoCAD.DatabaseServices;
-using Autodesk.AutoCAD.DatabaseServices.Filters;
 using Autodesk.AutoCAD.Geometry;
 using System.Diagnostics;
 using Orbit.Utils;
@@ -35,7 +34,7 @@ namespace Orbit
             // configured, so passing it does not by itself mean a publication is loaded.
             if (Common.CheckPanoramaViability())
             {
-                CustomLayers.ShowPhotoPositions();
+                Utils.CustomLayers.ShowPhotoPositions();
 
                 // The layer-to-panorama dialog is built only once, here, and kept in MyPlugin.l2p.
                 // OLayer2Pano reuses that same instance.
@@ -113,7 +112,7 @@ namespace Orbit
 
             if (Common.CheckPanoramaViability())
             {
-                if (CustomLayers.Measurements != null)
+                if (Utils.CustomLayers.Measurements != null)
                 {
                     Measure2LayerUI m2l = new Measure2LayerUI();
 
@@ -232,11 +231,11 @@ namespace Orbit
             if (e.NewState == StateEventIndex.Hide)
             {
                 isHidden = true;
-                if (!CustomLayers.applicationQuitting)
+                if (!Utils.CustomLayers.applicationQuitting)
                 {
-                    CustomLayers.RemoveFOVs();
-                    CustomLayers.RemovePositionsLayer();
-                    CustomLayers.RemoveMeasurementsLayer();
+                    Utils.CustomLayers.RemoveFOVs();
+                    Utils.CustomLayers.RemovePositionsLayer();
+                    Utils.CustomLayers.RemoveMeasurementsLayer();
                     Common.OrbitPanoControl.OrbitWebClient.ShowLoginPanel();
 		            Autodesk.AutoCAD.ApplicationServices.Application.ReloadAllMenus();
                 }
@@ -267,9 +266,9 @@ namespace Orbit
                 else
                 {
 
-                    CustomLayers.RemoveFOVs();
-                    CustomLayers.RemovePositionsLayer();
-                    CustomLayers.RemoveMeasurementsLayer();
+                    Utils.CustomLayers.RemoveFOVs();
+                    Utils.CustomLayers.RemovePositionsLayer();
+                    Utils.CustomLayers.RemoveMeasurementsLayer();
                     Autodesk.AutoCAD.ApplicationServices.Application.ReloadAllMenus();
                     Common.OrbitPanoControl.OrbitWebClient.ShowLoginPanel();
                 }

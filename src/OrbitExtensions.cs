@@ -250,8 +250,8 @@ namespace Orbit
 
             // The viewer id must parse as an integer. The closed viewer's cone is removed before
             // ShowFOVs redraws, so it does not reappear.
-            CustomLayers.RemoveFOV(Convert.ToInt32(e.GetViewerId()));
-            CustomLayers.ShowFOVs();
+            Utils.CustomLayers.RemoveFOV(Convert.ToInt32(e.GetViewerId()));
+            Utils.CustomLayers.ShowFOVs();
             // Overlays are refreshed after the cone layer changes so the map matches the remaining
             // viewers.
             MyPlugin.l2p.UpdateOverlays();
@@ -268,7 +268,7 @@ namespace Orbit
                 Logger.log.Debug("PanoramaPhoto '" + e.GetPanoramaPhoto().PhotoId + "'");
             }
 
-            CustomLayers.ShowFOVs();
+            Utils.CustomLayers.ShowFOVs();
             
             //get current viewer id even if is a older viewer id (ChangePanoramaViewerPhoto is called consoled after)
             String[] viewersId = Common.OrbitPanoControl.OrbitWebClient.GetPanorama().GetViewerIds();
@@ -305,7 +305,7 @@ namespace Orbit
                     Logger.log.Debug("Angles = " + e.GetPan() + "; " + e.GetTilt() + "; " + e.GetFOV());
             }
 
-            CustomLayers.ShowFOVs();
+            Utils.CustomLayers.ShowFOVs();
             
             if (Logger.isInfoEnabled)
                 Logger.log.Info("PanoWindow ChangePanoramaViewerState End");
@@ -353,7 +353,7 @@ namespace Orbit
             
             // Any previous measurement layer is dropped when a new measurement starts, so old
             // geometry does not stay on the map.
-            CustomLayers.RemoveMeasurementsLayer();
+            Utils.CustomLayers.RemoveMeasurementsLayer();
         }
 
         private static void MeasureStopEvent(OrbitWebClient owc, MeasureStopEvent e)
@@ -370,9 +370,9 @@ namespace Orbit
             PrintMeasureProperties(e.GetProperties());
 
             // ShowMeasurements may still leave Measurements null, so the update is guarded.
-            CustomLayers.ShowMeasurements();
-            if (CustomLayers.Measurements != null)
-                CustomLayers.Measurements.SetMeasurement(e.GetProperties());
+            Utils.CustomLayers.ShowMeasurements();
+            if (Utils.CustomLayers.Measurements != null)
+                Utils.CustomLayers.Measurements.SetMeasurement(e.GetProperties());
         }
 
         private static void MeasureCompleteEvent(OrbitWebClient owc, MeasureCompleteEvent e)
@@ -384,9 +384,9 @@ namespace Orbit
 
             // Same path as MeasureUpdateEvent: the final properties replace the last update on the
             // layer.
-            CustomLayers.ShowMeasurements();
-            if (CustomLayers.Measurements != null)
-                CustomLayers.Measurements.SetMeasurement(e.GetProperties());
+            Utils.CustomLayers.ShowMeasurements();
+            if (Utils.CustomLayers.Measurements != null)
+                Utils.CustomLayers.Measurements.SetMeasurement(e.GetProperties());
         }
 
         private static void MeasureClearEvent(OrbitWebClient owc, MeasureClearEvent e)
@@ -395,7 +395,7 @@ namespace Orbit
                 Logger.log.Info("Got a MeasureClearEvent event, mode = '" + e.GetMode() + "'");
             
             // Clearing in the viewer also removes the map layer, keeping the two in step.
-            CustomLayers.RemoveMeasurementsLayer();
+            Utils.CustomLayers.RemoveMeasurementsLayer();
         }
 
         /// <summary>

@@ -9,6 +9,8 @@ using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.Geometry;
 using Autodesk.AutoCAD.GraphicsInterface;
 
+using Application = Autodesk.AutoCAD.ApplicationServices.Application;
+
 using log4net;
 
 namespace Orbit.CustomLayers

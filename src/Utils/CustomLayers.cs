@@ -8,7 +8,6 @@ using Autodesk.AutoCAD.Customization;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.Geometry;
-using Common.OrbitPanoControl;
 using Orbit.Utils;
 
 namespace Orbit.Utils
@@ -110,8 +109,8 @@ namespace Orbit.Utils
             // A value of -1 is its own case: the new CRS is then compared with the publication CRS
             // instead of the current one.
             int currentDocumentCrs = crs.GetCRS();
-            int newDocumentCrs = Convert.ToInt32(OrbitWebClient.GetCRS());
-            int publicationCrs = Convert.ToInt32(OrbitWebClient.GetPublicationCRS()); 
+            int newDocumentCrs = Convert.ToInt32(Common.OrbitPanoControl.OrbitWebClient.GetCRS());
+            int publicationCrs = Convert.ToInt32(Common.OrbitPanoControl.OrbitWebClient.GetPublicationCRS()); 
 
             if ((currentDocumentCrs != -1 && currentDocumentCrs != newDocumentCrs) || (currentDocumentCrs == -1 && newDocumentCrs != publicationCrs))
             {
@@ -182,7 +181,7 @@ namespace Orbit.Utils
                 PhotoPositions = null;
                 FOVs = null;
                 Measurements = null;
-                OrbitWebClient.ShowLoginPanel();
+                Common.OrbitPanoControl.OrbitWebClient.ShowLoginPanel();
             }
             else if (e.GlobalCommandName.Equals("CLOSE", StringComparison.InvariantCultureIgnoreCase))
             {
@@ -195,7 +194,7 @@ namespace Orbit.Utils
                 PhotoPositions = null;
                 FOVs = null;
                 Measurements = null;
-                OrbitWebClient.ShowLoginPanel();
+                Common.OrbitPanoControl.OrbitWebClient.ShowLoginPanel();
             }
         }
 
@@ -440,7 +439,7 @@ namespace Orbit.Utils
             }
             else
             {
-                string applicationPathImages = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase) + @"\icons\";
+                string applicationPathImages = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + @"\icons\";
                 string iconPath1 = (applicationPathImages + "OPanoPos.bmp").Replace(@"file:\", "");
                 string iconPath2 = (applicationPathImages + "OPanoPos_black.bmp").Replace(@"file:\", "");
 

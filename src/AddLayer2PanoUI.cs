@@ -1592,6 +1592,12 @@ namespace Orbit
                     }
                 }
                 polylineWKT = polylineWKT.Substring(0, polylineWKT.Length - 1);
+                // Close the hole ring with its first vertex, as the outer ring is closed
+                String holeFirstVertex = polylineWKT.Substring(polylineWKT.LastIndexOf(",(") + 2).Split(',')[0];
+                if (!polylineWKT.EndsWith(holeFirstVertex))
+                {
+                    polylineWKT += "," + holeFirstVertex;
+                }
                 polylineWKT += ")";
             }
 

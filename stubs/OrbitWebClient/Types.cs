@@ -217,15 +217,18 @@ namespace Orbit
         private readonly int requestId;
         private readonly bool success;
         private readonly List<T> list;
-        internal SearchEvent(int requestId, bool success, List<T> list)
-        { this.requestId = requestId; this.success = success; this.list = list; }
+        private readonly string fault;
+        internal SearchEvent(int requestId, bool success, List<T> list, string fault)
+        { this.requestId = requestId; this.success = success; this.list = list; this.fault = fault; }
         public int GetRequestIdentifier() => requestId;
         public bool IsSuccess() => success;
         public List<T> GetList() => list;
+        /// <summary>Why a search failed; null on success.</summary>
+        public string GetFault() => fault;
     }
 
     public class SearchPhotoPositionsEvent : SearchEvent<PanoramaPhoto>
-    { internal SearchPhotoPositionsEvent(int id, bool ok, List<PanoramaPhoto> l) : base(id, ok, l) { } }
+    { internal SearchPhotoPositionsEvent(int id, List<PanoramaPhoto> l, string fault) : base(id, fault == null, l, fault) { } }
     public class SearchCoveragesEvent : SearchEvent<PanoramaCoverage>
-    { internal SearchCoveragesEvent(int id, bool ok, List<PanoramaCoverage> l) : base(id, ok, l) { } }
+    { internal SearchCoveragesEvent(int id, List<PanoramaCoverage> l, string fault) : base(id, fault == null, l, fault) { } }
 }

@@ -1,0 +1,268 @@
+// Stand-in for the host (AutoCAD Map 3D) .NET API: transient graphics (Autodesk.AutoCAD.GraphicsInterface):
+// Drawable, Transient, TransientManager (one per document), traits and the world-draw geometry, which paints
+// on the stand-in's drawing view and records every primitive drawn (Standin.Primitive) for tests.
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Drawing.Drawing2D;
+using System.Linq;
+using Autodesk.AutoCAD.Colors;
+using Autodesk.AutoCAD.DatabaseServices;
+using Autodesk.AutoCAD.Geometry;
+using Autodesk.AutoCAD.Runtime;
+using Color = System.Drawing.Color;
+
+namespace Autodesk.AutoCAD.GraphicsInterface
+{
+    public enum TransientDrawingMode { DirectShortTerm = 0, Highlight = 1, DirectTopmost = 2, Main = 3, Contrast = 4, AllDrawingModes = 5 }
+    public enum FillType { FillAlways = 1, FillNever = 2 }
+
+    public abstract class Drawable : RXObject
+    {
+        protected abstract int SubSetAttributes(DrawableTraits traits);
+        protected abstract bool SubWorldDraw(WorldDraw wd);
+        protected abstract void SubViewportDraw(ViewportDraw vd);
+        public virtual bool IsPersistent => false;
+        public virtual ObjectId Id => ObjectId.Null;
+        internal int CallSetAttributes(DrawableTraits t) => SubSetAttributes(t);
+        internal bool CallWorldDraw(WorldDraw wd) => SubWorldDraw(wd);
+        internal void CallViewportDraw(ViewportDraw vd) => SubViewportDraw(vd);
+    }
+
+    public abstract class Transient : Drawable
+    {
+        /// <summary>The drawable being captured; the stand-in only stores it.</summary>
+        public static Drawable CapturedDrawable { get; set; }
+    }
+
+    public class SubEntityTraits
+    {
+        public EntityColor TrueColor { get; set; }
+        public short Color { get; set; } = 256;
+        public FillType FillType { get; set; } = FillType.FillNever;
+        public Transparency Transparency { get; set; } = new Transparency(TransparencyMethod.ByLayer);
+        public LineWeight LineWeight { get; set; } = LineWeight.ByLayer;
+        public bool Sectionable { get; set; }
+        public double Thickness { get; set; }
+        public ObjectId LayerId { get; set; }
+    }
+
+    public class DrawableTraits : SubEntityTraits { }
+
+    public class FontDescriptor
+    {
+        public FontDescriptor(string typeface, bool bold, bool italic, int charset, int pitchAndFamily)
+        { TypeFace = typeface; Bold = bold; Italic = italic; }
+        public string TypeFace { get; }
+        public bool Bold { get; }
+        public bool Italic { get; }
+    }
+
+    public class TextStyle
+    {
+        public FontDescriptor Font { get; set; }
+        /// <summary>Text height in drawing units.</summary>
+        public double TextSize { get; set; } = 1;
+    }
+
+    /// <summary>The geometry of a world or viewport draw: paints on the view with the current traits
+    /// and records each call as a Standin.Primitive.</summary>
+    public class WorldGeometry
+    {
+        private readonly Standin.Canvas canvas;
+        private readonly SubEntityTraits traits;
+        private readonly Drawable owner;
+        internal WorldGeometry(Standin.Canvas canvas, SubEntityTraits traits, Drawable owner) { this.canvas = canvas; this.traits = traits; this.owner = owner; }
+
+        private Standin.Primitive Record(string kind, IEnumerable<Point3d> pts, bool fillable)
+        {
+            var p = new Standin.Primitive
+            {
+                Kind = kind, Points = pts.ToArray(), Drawable = owner, Color = Standin.Canvas.ColorOf(traits),
+                Filled = fillable && traits.FillType == FillType.FillAlways, LineWeight = traits.LineWeight
+            };
+            canvas.Primitives.Add(p);
+            return p;
+        }
+
+        public bool Circle(Point3d center, double radius, Vector3d normal)
+        {
+            var p = Record("Circle", new[] { center }, true);
+            p.Radius = radius;
+            canvas.Paint(p);
+            return false;
+        }
+        public bool Circle(Point3d p1, Point3d p2, Point3d p3) => false;
+        public bool Polyline(Point3dCollection points, Vector3d normal, IntPtr subEntityMarkers)
+        {
+            canvas.Paint(Record("Polyline", points.List, false));
+            return false;
+        }
+        public bool Polyline(Point3dCollection points) => Polyline(points, Vector3d.ZAxis, IntPtr.Zero);
+        public bool Polygon(Point3dCollection points)
+        {
+            canvas.Paint(Record("Polygon", points.List, true));
+            return false;
+        }
+        public bool Text(Point3d position, Vector3d normal, Vector3d direction, string message, bool raw, TextStyle textStyle)
+        {
+            var p = Record("Text", new[] { position }, false);
+            p.Text = message;
+            p.Height = textStyle?.TextSize ?? 1;
+            canvas.Paint(p);
+            return false;
+        }
+        public bool Text(Point3d position, Vector3d normal, Vector3d direction, double height, double width, double oblique, string message)
+            => Text(position, normal, direction, message, true, new TextStyle { TextSize = height });
+    }
+
+    public class WorldDraw
+    {
+        internal WorldDraw(Standin.Canvas canvas, SubEntityTraits traits, Drawable owner) { SubEntityTraits = traits; Geometry = new WorldGeometry(canvas, traits, owner); }
+        public WorldGeometry Geometry { get; }
+        public SubEntityTraits SubEntityTraits { get; }
+        public bool IsDragging => false;
+        public bool RegenAbort => false;
+        public int RegenType => 2;
+    }
+
+    public class ViewportDraw
+    {
+        internal ViewportDraw(Standin.Canvas canvas, SubEntityTraits traits, Drawable owner) { SubEntityTraits = traits; Geometry = new WorldGeometry(canvas, traits, owner); }
+        public WorldGeometry Geometry { get; }
+        public SubEntityTraits SubEntityTraits { get; }
+    }
+
+    /// <summary>One per document; CurrentTransientManager is the active document's.</summary>
+    public class TransientManager
+    {
+        private static readonly TransientManager detached = new TransientManager();
+        /// <summary>Stand-in: the drawables registered here, in drawing order (inspectable by tests).</summary>
+        public List<Drawable> Transients { get; } = new List<Drawable>();
+        /// <summary>Stand-in: how many times UpdateTransient was called.</summary>
+        public int UpdateCount { get; private set; }
+
+        public static TransientManager CurrentTransientManager =>
+            Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument?.TransientManager ?? detached;
+
+        public bool AddTransient(Drawable d, TransientDrawingMode mode, int subDrawingMode, IntegerCollection viewportNumbers)
+        {
+            if (d == null || Transients.Contains(d)) return false;
+            Transients.Add(d);
+            Standin.CadHost.Invalidate();
+            return true;
+        }
+        public bool EraseTransient(Drawable d, IntegerCollection viewportNumbers)
+        {
+            bool removed = Transients.Remove(d);
+            if (removed) Standin.CadHost.Invalidate();
+            return removed;
+        }
+        public bool EraseTransients(TransientDrawingMode mode, int subDrawingMode, IntegerCollection viewportNumbers)
+        {
+            bool any = Transients.Count > 0;
+            Transients.Clear();
+            Standin.CadHost.Invalidate();
+            return any;
+        }
+        public void UpdateTransient(Drawable d, IntegerCollection viewportNumbers)
+        {
+            UpdateCount++;
+            Standin.CadHost.Invalidate();
+        }
+    }
+}
+
+namespace Standin
+{
+    using Autodesk.AutoCAD.GraphicsInterface;
+
+    /// <summary>One drawn primitive of the last paint (stand-in only, for tests).</summary>
+    public class Primitive
+    {
+        /// <summary>"Circle", "Polyline", "Polygon" or "Text".</summary>
+        public string Kind { get; set; }
+        public Point3d[] Points { get; set; }
+        public double Radius { get; set; }
+        public string Text { get; set; }
+        public double Height { get; set; }
+        /// <summary>Colour with alpha (transparency applied).</summary>
+        public Color Color { get; set; }
+        public bool Filled { get; set; }
+        public LineWeight LineWeight { get; set; }
+        /// <summary>The transient that drew it.</summary>
+        public object Drawable { get; set; }
+        public override string ToString() => $"{Kind} {Points.Length} pts r={Radius} {Text} {Color} filled={Filled}";
+    }
+
+    /// <summary>The drawing view's mapping from world to pixels, and the painting of primitives.</summary>
+    public class Canvas
+    {
+        internal readonly List<Primitive> Primitives = new List<Primitive>();
+        private readonly Graphics g;
+        public Canvas(Graphics g, Point3d center, double viewSize, int width, int height)
+        {
+            this.g = g; Center = center; ViewSize = viewSize <= 0 ? 1 : viewSize; Width = width; Height = height;
+        }
+        public Point3d Center { get; }
+        public double ViewSize { get; }
+        public int Width { get; }
+        public int Height { get; }
+        public double Scale => Height / ViewSize;
+        public PointF ToPixel(Point3d p) => new PointF((float)(Width / 2.0 + (p.X - Center.X) * Scale), (float)(Height / 2.0 - (p.Y - Center.Y) * Scale));
+        public PointF ToPixel(Point2d p) => ToPixel(new Point3d(p.X, p.Y, 0));
+        public Point3d ToWorld(float x, float y) => new Point3d(Center.X + (x - Width / 2.0) / Scale, Center.Y - (y - Height / 2.0) / Scale, 0);
+
+        internal static Color ColorOf(SubEntityTraits t)
+        {
+            int a = t.Transparency.TransparencyMethod == TransparencyMethod.ByAlpha ? t.Transparency.Alpha : 255;
+            if (t.TrueColor.IsSet) return Color.FromArgb(a, t.TrueColor.Red, t.TrueColor.Green, t.TrueColor.Blue);
+            int rgb = EntityColor.LookUpRgb((byte)(t.Color > 0 && t.Color < 256 ? t.Color : 7));
+            return Color.FromArgb(a, Color.FromArgb(rgb));
+        }
+
+        internal void Paint(Primitive p)
+        {
+            if (g == null) return;
+            float w = p.LineWeight > 0 ? Math.Max(1f, (int)p.LineWeight / 25f) : 1f;
+            using (var pen = new Pen(p.Color, w))
+            using (var brush = new SolidBrush(p.Color))
+            {
+                switch (p.Kind)
+                {
+                    case "Circle":
+                        PointF c = ToPixel(p.Points[0]);
+                        float r = (float)(p.Radius * Scale);
+                        if (p.Filled) g.FillEllipse(brush, c.X - r, c.Y - r, 2 * r, 2 * r);
+                        else g.DrawEllipse(pen, c.X - r, c.Y - r, 2 * r, 2 * r);
+                        break;
+                    case "Polyline":
+                    case "Polygon":
+                        PointF[] pts = p.Points.Select(ToPixel).ToArray();
+                        if (pts.Length < 2) break;
+                        if (p.Kind == "Polygon" && p.Filled && pts.Length > 2) g.FillPolygon(brush, pts);
+                        else if (p.Kind == "Polygon") g.DrawPolygon(pen, pts);
+                        else g.DrawLines(pen, pts);
+                        break;
+                    case "Text":
+                        float size = (float)Math.Max(4, Math.Min(200, p.Height * Scale));
+                        using (var f = new Font("Arial", size, GraphicsUnit.Pixel))
+                        {
+                            PointF at = ToPixel(p.Points[0]);
+                            g.DrawString(p.Text ?? "", f, brush, at.X, at.Y - size);
+                        }
+                        break;
+                }
+            }
+        }
+
+        /// <summary>Calls SubSetAttributes then SubWorldDraw (and SubViewportDraw when that returns false).</summary>
+        internal void DrawTransient(Drawable d)
+        {
+            var traits = new DrawableTraits();
+            d.CallSetAttributes(traits);
+            if (!d.CallWorldDraw(new WorldDraw(this, traits, d)))
+                d.CallViewportDraw(new ViewportDraw(this, traits, d));
+        }
+    }
+}

@@ -1,0 +1,175 @@
+// Stand-in for the host (AutoCAD Map 3D): its map API (Autodesk.Gis.Map.Platform.AcMapMap, the active
+// drawing's map: coordinate system set by MAPCSASSIGN, view scale) and its coordinate-system API
+// (OSGeo.MapGuide: factory, catalog, dictionary, coordinate system, transform, coordinate). The catalog is
+// Standin.EpsgCatalog (EPSG 4326, 3857, WGS 84 UTM zones); ProjNET does the maths.
+using System;
+using ProjNet.CoordinateSystems;
+using ProjNet.CoordinateSystems.Transformations;
+using Standin;
+
+namespace Autodesk.Gis.Map.Platform
+{
+    public class AcMapMap
+    {
+        internal AcMapMap() { }
+        internal string Wkt = "";
+
+        public static AcMapMap GetCurrentMap() =>
+            Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument?.Map
+            ?? throw new InvalidOperationException("No active drawing");
+
+        /// <summary>The WKT of the drawing's coordinate system, or "" when none is assigned.</summary>
+        public string GetMapSRS() => Wkt ?? "";
+
+        /// <summary>The catalog id (e.g. "UTM84-31N", "LL84"), or "" when none is assigned.</summary>
+        public string GetCoordinateSystemId() => string.IsNullOrEmpty(Wkt) ? "" : CsCodes.IdOf(EpsgCatalog.CodeOf(Wkt));
+
+        /// <summary>VIEWSIZE over the view's height on screen (96 pixels to the inch), drawing units in metres.</summary>
+        public double GetViewScale()
+        {
+            double size = Convert.ToDouble(Autodesk.AutoCAD.ApplicationServices.Core.Application.GetSystemVariable("VIEWSIZE"));
+            var screen = (Autodesk.AutoCAD.Geometry.Point2d)Autodesk.AutoCAD.ApplicationServices.Core.Application.GetSystemVariable("SCREENSIZE");
+            return size / (screen.Y / 96.0 * 0.0254);
+        }
+
+        public string GetName() => Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument?.Name ?? "";
+    }
+}
+
+namespace Standin
+{
+    /// <summary>MapGuide-style catalog ids for the EPSG codes of the catalog.</summary>
+    internal static class CsCodes
+    {
+        internal static string IdOf(int epsg)
+        {
+            if (epsg == 4326) return "LL84";
+            if (epsg == 3857) return "WGS84.PseudoMercator";
+            if (epsg >= 32601 && epsg <= 32660) return "UTM84-" + (epsg - 32600) + "N";
+            if (epsg >= 32701 && epsg <= 32760) return "UTM84-" + (epsg - 32700) + "S";
+            throw new OSGeo.MapGuide.MgCoordinateSystemConversionFailedException("No catalog id for EPSG " + epsg);
+        }
+
+        internal static int EpsgOf(string id)
+        {
+            string s = (id ?? "").Trim().ToUpperInvariant();
+            if (s == "LL84") return 4326;
+            if (s == "WGS84.PSEUDOMERCATOR") return 3857;
+            if (s.StartsWith("UTM84-") && s.Length > 7 && int.TryParse(s.Substring(6, s.Length - 7), out int zone) && zone >= 1 && zone <= 60)
+            {
+                if (s.EndsWith("N")) return 32600 + zone;
+                if (s.EndsWith("S")) return 32700 + zone;
+            }
+            int code = EpsgCatalog.ParseCode(s);
+            if (code > 0 && EpsgCatalog.Get(code) != null) return code;
+            throw new OSGeo.MapGuide.MgCoordinateSystemLoadFailedException("Unknown coordinate system: " + id);
+        }
+    }
+}
+
+namespace OSGeo.MapGuide
+{
+    public class MgException : Exception { public MgException(string message) : base(message) { } public string GetExceptionMessage() => Message; }
+    public class MgCoordinateSystemConversionFailedException : MgException { public MgCoordinateSystemConversionFailedException(string m) : base(m) { } }
+    public class MgCoordinateSystemLoadFailedException : MgException { public MgCoordinateSystemLoadFailedException(string m) : base(m) { } }
+    public class MgInvalidArgumentException : MgException { public MgInvalidArgumentException(string m) : base(m) { } }
+
+    public class MgCoordinate
+    {
+        internal MgCoordinate(double x, double y, double z) { X = x; Y = y; Z = z; }
+        public double X { get; }
+        public double Y { get; }
+        public double Z { get; }
+        public double GetX() => X;
+        public double GetY() => Y;
+        public double GetZ() => Z;
+    }
+
+    public class MgCoordinateSystem
+    {
+        internal MgCoordinateSystem(CoordinateSystem cs, int epsg) { Cs = cs; Epsg = epsg; }
+        internal CoordinateSystem Cs { get; }
+        internal int Epsg { get; }
+        public string GetCsCode() => Epsg > 0 ? CsCodes.IdOf(Epsg) : Cs.Name;
+        public int GetEpsgCode() => Epsg;
+        public string GetDescription() => Cs.Name;
+        public bool IsGeodetic() => Cs is GeographicCoordinateSystem;
+        public bool IsProjected() => Cs is ProjectedCoordinateSystem;
+        /// <summary>The WKT.</summary>
+        public override string ToString() => Cs.WKT;
+    }
+
+    public class MgCoordinateSystemTransform
+    {
+        private readonly MathTransform transform;
+        internal MgCoordinateSystemTransform(MgCoordinateSystem source, MgCoordinateSystem target)
+        {
+            Source = source; Target = target;
+            transform = new CoordinateTransformationFactory().CreateFromCoordinateSystems(source.Cs, target.Cs).MathTransform;
+        }
+        public MgCoordinateSystem Source { get; }
+        public MgCoordinateSystem Target { get; }
+        public MgCoordinateSystem GetSource() => Source;
+        public MgCoordinateSystem GetTarget() => Target;
+        public MgCoordinate Transform(double x, double y) => Transform(x, y, 0);
+        /// <summary>X and Y through ProjNET; Z is kept (both systems are on WGS 84).</summary>
+        public MgCoordinate Transform(double x, double y, double z)
+        {
+            double[] r = transform.Transform(new[] { x, y });
+            return new MgCoordinate(r[0], r[1], z);
+        }
+    }
+
+    public class MgCoordinateSystemDictionary
+    {
+        internal MgCoordinateSystemDictionary() { }
+        public MgCoordinateSystem GetCoordinateSystem(string csCode)
+        {
+            int epsg = CsCodes.EpsgOf(csCode);
+            return new MgCoordinateSystem(EpsgCatalog.Get(epsg), epsg);
+        }
+        public bool Has(string csCode) { try { CsCodes.EpsgOf(csCode); return true; } catch (MgException) { return false; } }
+    }
+
+    public class MgCoordinateSystemCatalog
+    {
+        internal MgCoordinateSystemCatalog() { }
+        public MgCoordinateSystemDictionary GetCoordinateSystemDictionary() => new MgCoordinateSystemDictionary();
+    }
+
+    public class MgCoordinateSystemFactory
+    {
+        public MgCoordinateSystemFactory() { }
+
+        /// <summary>Through the WKT's EPSG AUTHORITY code (ProjNET 2.0's UTM WKT does not re-parse); a WKT
+        /// without one is parsed by ProjNET.</summary>
+        public MgCoordinateSystem Create(string wkt)
+        {
+            int code = EpsgCatalog.CodeOf(wkt);
+            CoordinateSystem cs = code > 0 ? EpsgCatalog.Get(code) : null;
+            if (cs != null) return new MgCoordinateSystem(cs, code);
+            try { return new MgCoordinateSystem(new CoordinateSystemFactory().CreateFromWkt(wkt), -1); }
+            catch (Exception ex) { throw new MgCoordinateSystemConversionFailedException("Cannot create coordinate system: " + ex.Message); }
+        }
+
+        public MgCoordinateSystemCatalog GetCatalog() => new MgCoordinateSystemCatalog();
+        public MgCoordinateSystemTransform GetTransform(MgCoordinateSystem source, MgCoordinateSystem target) => new MgCoordinateSystemTransform(source, target);
+
+        public string ConvertWktToCoordinateSystemCode(string wkt) => CsCodes.IdOf(WktCode(wkt));
+        public int ConvertWktToEpsgCode(string wkt) => WktCode(wkt);
+        public string ConvertCoordinateSystemCodeToWkt(string csCode) => EpsgCatalog.WktOf(CsCodes.EpsgOf(csCode));
+        public string ConvertEpsgCodeToWkt(int code)
+        {
+            if (EpsgCatalog.Get(code) == null) throw new MgCoordinateSystemConversionFailedException("EPSG code not in catalog: " + code);
+            return EpsgCatalog.WktOf(code);
+        }
+
+        private static int WktCode(string wkt)
+        {
+            int code = EpsgCatalog.CodeOf(wkt);
+            if (code <= 0 || EpsgCatalog.Get(code) == null)
+                throw new MgCoordinateSystemConversionFailedException("WKT has no catalog EPSG code");
+            return code;
+        }
+    }
+}

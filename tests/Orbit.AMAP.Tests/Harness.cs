@@ -50,7 +50,7 @@ namespace Orbit.Tests
                 catch (Exception e) { error = e; }
                 finally { Modal = null; done.Set(); }
             });
-            if (!done.Wait(TimeSpan.FromMinutes(3)))
+            if (!done.Wait(TimeSpan.FromMinutes(2)))
                 throw new TimeoutException("UI thread did not finish");
             if (error != null)
                 ExceptionDispatchInfo.Capture(error).Throw();
@@ -63,6 +63,8 @@ namespace Orbit.Tests
             modalTimer.Tick += (s, e) => AnswerModal();
             modalTimer.Start();
             CadHost.NetLoad(Path.Combine(Bin, "Orbit.AMAP.dll"));
+            CadHost.Pump();
+            CadHost.RunScript(Path.Combine(Bin, "sample", "street.scr"));
             CadHost.Pump();
             while (true)
             {
@@ -90,12 +92,75 @@ namespace Orbit.Tests
             }
         }
 
-        /// <summary>Types a command line and waits until the host has run it.</summary>
+        /// <summary>Types a command line and waits until the host and the client's events have run.</summary>
         internal static void Command(string line)
         {
             CadHost.Input(line + "\n");
-            CadHost.Pump();
+            Settle();
         }
+
+        internal static void Settle()
+        {
+            for (int i = 0; i < 5; i++)
+            {
+                CadHost.Pump();
+                Application.DoEvents();
+            }
+        }
+
+        internal static OrbitWebClient Client => Common.OrbitPanoControl.OrbitWebClient;
+
+        internal static Control ViewerPanel(string id) => Find<Control>(Client, "viewer" + id);
+
+        internal static void Click(Control parent, string button)
+        {
+            Find<Button>(parent, button).PerformClick();
+            Settle();
+        }
+
+        internal static void CloseViewers()
+        {
+            foreach (string id in Client.GetPanorama().GetViewerIds())
+                Click(ViewerPanel(id), "closeButton");
+        }
+
+        /// <summary>Measures in viewer 1: mode point, line or area, points as "x y z" lines.</summary>
+        internal static void Measure(string mode, params string[] points)
+        {
+            Control viewer = ViewerPanel("1");
+            ComboBox modeBox = Find<ComboBox>(viewer, "measureModeBox");
+            modeBox.SelectedItem = modeBox.Items.Cast<object>().First(i => i.ToString() == mode);
+            Find<TextBox>(viewer, "measurePointsBox").Text = string.Join("\r\n", points);
+            Click(viewer, "measureButton");
+        }
+
+        /// <summary>The transient primitives of one kind of drawable, painted now.</summary>
+        internal static List<Primitive> Drawn<T>() => CadHost.PaintNow().Where(p => p.Drawable is T).ToList();
+
+        /// <summary>Answers a dialog: picks the item in the named drop-down and clicks the button.</summary>
+        internal static Func<Form, bool> Choose(string combo, string item, string button) => form =>
+        {
+            ComboBox box = form.Controls.Find(combo, true).OfType<ComboBox>().FirstOrDefault();
+            if (box == null) return false;
+            box.SelectedItem = item;
+            form.Controls.Find(button, true).OfType<Button>().First().PerformClick();
+            return true;
+        };
+
+        /// <summary>Answers a save-file dialog with a path.</summary>
+        internal static Func<Form, bool> SaveAs(string path) => form =>
+        {
+            List<Control> all = new List<Control>();
+            Action<Control> walk = null;
+            walk = c => { foreach (Control x in c.Controls) { all.Add(x); walk(x); } };
+            walk(form);
+            Control name = all.FirstOrDefault(c => c.GetType() == typeof(ComboBox) && !c.Text.Contains("(*."));
+            Button save = all.OfType<Button>().FirstOrDefault(b => b.Text.Replace("&", "") == "Save");
+            if (name == null || save == null) return false;
+            name.Text = path;
+            save.PerformClick();
+            return true;
+        };
 
         internal static T Find<T>(Control parent, string name) where T : Control
         {
@@ -115,10 +180,10 @@ namespace Orbit.Tests
                 Command("OSHOWPANOWIN");
             Common.OrbitPanoControl.orbitReady = true;
             OrbitWebClient client = Common.OrbitPanoControl.OrbitWebClient;
-            if (!Common.OrbitPanoControl.publicationLoaded)
+            if (!Common.OrbitPanoControl.publicationLoaded || Find<Control>(client, "loginPanel").Visible)
             {
                 client.SignIn(Path.Combine(Bin, "sample"), "user", "secret", "street");
-                CadHost.Pump();
+                Settle();
             }
             return client;
         }

@@ -13,11 +13,19 @@ using System.Windows.Forms;
 using Orbit.Utils;
 using Standin;
 using Xunit;
+using Xunit.Abstractions;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
+[assembly: TestCollectionOrderer("Orbit.Tests.SwitchingLast", "Orbit.AMAP.Tests")]
 
 namespace Orbit.Tests
 {
+    public class SwitchingLast : ITestCollectionOrderer
+    {
+        public IEnumerable<ITestCollection> OrderTestCollections(IEnumerable<ITestCollection> collections) =>
+            collections.OrderBy(c => c.DisplayName.Contains("DrawingSwitch")).ThenBy(c => c.DisplayName);
+    }
+
     internal static class Ui
     {
         internal static readonly string Bin = Path.GetDirectoryName(typeof(Ui).Assembly.Location);

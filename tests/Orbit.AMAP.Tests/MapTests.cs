@@ -15,10 +15,10 @@ namespace Orbit.Tests
     public class MapTests
     {
         /// <summary>Centres the view on the street at the given map scale.</summary>
-        internal static void ZoomToScale(double scale)
+        internal static void ZoomToScale(double scale, string centre = "549050,5655600")
         {
             double perUnit = new CRS().GetScale() / (double)Core.GetSystemVariable("VIEWSIZE");
-            Ui.Command("ZOOM C 549050,5655600 " + (scale / perUnit).ToString(System.Globalization.CultureInfo.InvariantCulture));
+            Ui.Command("ZOOM C " + centre + " " + (scale / perUnit).ToString(System.Globalization.CultureInfo.InvariantCulture));
         }
 
         internal static void OpenViewer()

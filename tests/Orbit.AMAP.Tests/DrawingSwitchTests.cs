@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using Orbit.CustomLayers;
 using Orbit.Utils;
@@ -62,6 +63,73 @@ namespace Orbit.Tests
                     Ui.Command("CLOSE");
                 }
                 Assert.Equal(32631, new CRS().GetCRS());
+            });
+        }
+
+        /// <summary>Viewer, positions, cone, measurement and an overlay, all shown.</summary>
+        private static void ShowEverything(string layer = "Poles")
+        {
+            MapTests.OpenViewer();
+            MapTests.ZoomToScale(1000);
+            Ui.Command("OPANOPOS");
+            if (Ui.Drawn<PhotoPositions>().Count == 0)
+                Ui.Command("OPANOPOS");
+            Ui.Measure("point", "549020 5655610 10");
+            Ui.Modal = Ui.Choose("overlayComboBox", layer, "button1");
+            Ui.Command("OLAYER2PANO");
+            Assert.NotEmpty(Ui.Drawn<FOVs>());
+            Assert.NotNull(Utils.CustomLayers.Measurements);
+            Assert.Contains(layer + "_Point", Ui.Client.GetStandinLayers().Keys);
+        }
+
+        private static void AssertTakenDown()
+        {
+            var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static;
+            Assert.Null(typeof(Utils.CustomLayers).GetField("FOVs", flags).GetValue(null));
+            Assert.Null(typeof(Utils.CustomLayers).GetField("PhotoPositions", flags).GetValue(null));
+            Assert.Null(Utils.CustomLayers.Measurements);
+            Assert.Empty(Common.orbitLayers);
+            Assert.DoesNotContain(Ui.Client.GetStandinLayers().Keys, k => k.EndsWith("_Point"));
+            Assert.True(Ui.Find<System.Windows.Forms.Control>(Ui.Client, "loginPanel").Visible);
+        }
+
+        [Fact]
+        public void NewOpenCloseAndSwitchingDrawingsTakeTheMapLayersDown()
+        {
+            Ui.Run(() =>
+            {
+                string script = Path.Combine(Ui.DataHome, "other.scr");
+                File.WriteAllText(script, "-LAYER Other 2\nPOINT 549010,5655610\nMAPCSASSIGN 32631\n");
+                var drawing1 = Core.DocumentManager.MdiActiveDocument;
+                ShowEverything();
+                Ui.Command("QNEW");
+                AssertTakenDown();
+                Ui.Command("CLOSE");
+
+                ShowEverything();
+                Ui.Command("OPEN \"" + script + "\"");
+                AssertTakenDown();
+                var other = Core.DocumentManager.MdiActiveDocument;
+                Assert.Equal(32631, new CRS().GetCRS());
+
+                // CLOSE of a drawing with everything shown.
+                ShowEverything("Other");
+                Ui.Command("CLOSE");
+                AssertTakenDown();
+                Assert.Same(drawing1, Core.DocumentManager.MdiActiveDocument);
+
+                // Switching drawings: the overlay dialog is made anew for the activated drawing.
+                ShowEverything();
+                AddLayer2PanoUI before = MyPlugin.l2p;
+                Ui.Command("QNEW");
+                var spare = Core.DocumentManager.MdiActiveDocument;
+                Core.DocumentManager.MdiActiveDocument = drawing1;
+                Ui.Settle();
+                Assert.NotSame(before, MyPlugin.l2p);
+                AssertTakenDown();
+                Core.DocumentManager.MdiActiveDocument = spare;
+                Ui.Command("CLOSE");
+                Assert.Same(drawing1, Core.DocumentManager.MdiActiveDocument);
             });
         }
 

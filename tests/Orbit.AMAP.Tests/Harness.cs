@@ -35,6 +35,7 @@ namespace Orbit.Tests
 
         private static readonly BlockingCollection<Action> work = new BlockingCollection<Action>();
         private static Thread thread;
+        private static int unanswered;
 
         /// <summary>Runs the action on the UI thread and rethrows what it throws.</summary>
         internal static void Run(Action action)
@@ -97,6 +98,13 @@ namespace Orbit.Tests
                 {
                     Modal = null;
                 }
+                else if (form.Modal && unanswered++ > 20)
+                {
+                    // A dialog the test did not expect is cancelled, so the run goes on.
+                    Messages.Add("unanswered " + form.Name);
+                    form.DialogResult = DialogResult.Cancel;
+                    unanswered = 0;
+                }
             }
         }
 
@@ -151,7 +159,9 @@ namespace Orbit.Tests
             ComboBox box = form.Controls.Find(combo, true).OfType<ComboBox>().FirstOrDefault();
             if (box == null) return false;
             box.SelectedItem = item;
-            form.Controls.Find(button, true).OfType<Button>().First().PerformClick();
+            Button click = form.Controls.Find(button, true).OfType<Button>().First();
+            // Clicked after this timer tick, so a message box it shows is answered too.
+            form.BeginInvoke(new Action(click.PerformClick));
             return true;
         };
 
@@ -166,7 +176,7 @@ namespace Orbit.Tests
             Button save = all.OfType<Button>().FirstOrDefault(b => b.Text.Replace("&", "") == "Save");
             if (name == null || save == null) return false;
             name.Text = path;
-            save.PerformClick();
+            form.BeginInvoke(new Action(save.PerformClick));
             return true;
         };
 

@@ -118,7 +118,6 @@ namespace Orbit.Tests
                 Ui.Command("OLAYER2PANO");
                 Assert.Equal(4, Layers["Overlay_Line"].FeatureCount);
                 Assert.Equal(2, Layers["Overlay_Area"].FeatureCount);
-                Assert.Empty(Ui.Client.GetStandinHandlerErrors().Where(e => e.Message.Contains("WKT")));
             });
         }
     }

@@ -288,7 +288,7 @@ namespace Autodesk.AutoCAD.Windows
             ToolWindow = new WinForms.Form
             {
                 Text = name, FormBorderStyle = WinForms.FormBorderStyle.SizableToolWindow, ShowInTaskbar = false,
-                Size = new Size(420, 520), StartPosition = WinForms.FormStartPosition.Manual
+                Size = new Size(760, 560), StartPosition = WinForms.FormStartPosition.Manual
             };
             Name = name;
             ToolWindow.FormClosing += (s, e) =>

@@ -26,17 +26,14 @@ namespace Autodesk.AutoCAD.ApplicationServices.Core
         public static object GetSystemVariable(string name) => Standin.SysVars.Get(name);
         public static void SetSystemVariable(string name, object value) => Standin.SysVars.Set(name, value);
         public static event EventHandler Idle;
+#pragma warning disable CS0067 // the stand-in's QUIT is never aborted
         public static event EventHandler QuitAborted;
-        public static event EventHandler QuitWillStart;
+#pragma warning restore CS0067
         public static event PreTranslateMessageEventHandler PreTranslateMessage;
-        public static event EventHandler BeginQuit;
         internal static void RaiseIdle() => Standin.CadHost.Raise(Idle, null, EventArgs.Empty);
-        internal static void RaiseQuitAborted() => Standin.CadHost.Raise(QuitAborted, null, EventArgs.Empty);
-        internal static void RaiseQuitWillStart() { Standin.CadHost.Raise(QuitWillStart, null, EventArgs.Empty); Standin.CadHost.Raise(BeginQuit, null, EventArgs.Empty); }
         internal static void RaisePreTranslate(PreTranslateMessageEventArgs e) => Standin.CadHost.Raise(PreTranslateMessage, null, e);
         public static void ReloadAllMenus() => Standin.CadHost.ReloadMenus();
         public static void UpdateScreen() => Standin.CadHost.Invalidate();
-        public static void Quit() => Standin.CadHost.Input("_.QUIT ");
     }
 }
 
@@ -53,11 +50,9 @@ namespace Autodesk.AutoCAD.ApplicationServices
         public static void SetSystemVariable(string name, object value) => Core.Application.SetSystemVariable(name, value);
         public static event EventHandler Idle { add => Core.Application.Idle += value; remove => Core.Application.Idle -= value; }
         public static event EventHandler QuitAborted { add => Core.Application.QuitAborted += value; remove => Core.Application.QuitAborted -= value; }
-        public static event EventHandler QuitWillStart { add => Core.Application.QuitWillStart += value; remove => Core.Application.QuitWillStart -= value; }
         public static event PreTranslateMessageEventHandler PreTranslateMessage { add => Core.Application.PreTranslateMessage += value; remove => Core.Application.PreTranslateMessage -= value; }
         public static void ReloadAllMenus() => Core.Application.ReloadAllMenus();
         public static void UpdateScreen() => Core.Application.UpdateScreen();
-        public static void Quit() => Core.Application.Quit();
     }
 
     public class PreTranslateMessageEventArgs : EventArgs
@@ -65,7 +60,6 @@ namespace Autodesk.AutoCAD.ApplicationServices
         internal PreTranslateMessageEventArgs(Standin.Msg m) { Message = m; }
         /// <summary>The window message; .message is its id (e.g. WM_LBUTTONUP 0x0202).</summary>
         public Standin.Msg Message { get; }
-        public bool Handled { get; set; }
     }
     public delegate void PreTranslateMessageEventHandler(object sender, PreTranslateMessageEventArgs e);
 
@@ -83,13 +77,10 @@ namespace Autodesk.AutoCAD.ApplicationServices
     }
     public delegate void DocumentCollectionEventHandler(object sender, DocumentCollectionEventArgs e);
 
-    public enum DocumentLockMode { NotLocked = 0, AutoWrite = 1, ProtectedAutoWrite = 2, Read = 4, Write = 8, ExclusiveWrite = 16 }
-
+    /// <summary>The stand-in has one thread: locking a document does nothing.</summary>
     public class DocumentLock : IDisposable
     {
-        internal DocumentLock(Document d) { d.LockCount++; doc = d; }
-        private Document doc;
-        public void Dispose() { if (doc != null) doc.LockCount--; doc = null; }
+        public void Dispose() { }
     }
 
     public class Document
@@ -98,7 +89,6 @@ namespace Autodesk.AutoCAD.ApplicationServices
         {
             Name = name;
             Database = new Database();
-            Database.Filename = name;
             Editor = new Editor(this);
         }
         public string Name { get; internal set; }
@@ -107,31 +97,20 @@ namespace Autodesk.AutoCAD.ApplicationServices
         public Autodesk.AutoCAD.DatabaseServices.TransactionManager TransactionManager => Database.TransactionManager;
         /// <summary>The global name of the running command in upper case, "" when none.</summary>
         public string CommandInProgress { get; internal set; } = "";
-        public bool IsActive => Core.Application.DocumentManager.MdiActiveDocument == this;
-        public bool IsReadOnly => false;
-        public DocumentLockMode LockMode() => LockCount > 0 ? DocumentLockMode.Write : DocumentLockMode.NotLocked;
-        public DocumentLock LockDocument() => new DocumentLock(this);
-        public DocumentLock LockDocument(DocumentLockMode mode, string globalCommandName, string localCommandName, bool promptIfFails) => new DocumentLock(this);
+        public DocumentLock LockDocument() => new DocumentLock();
 
         /// <summary>Appends the text to this document's input, as typing it in the command line.</summary>
         public void SendStringToExecute(string command, bool activate, bool wrapUpInactiveDoc, bool echoCommand) => Input.Append(command);
 
         public event CommandEventHandler CommandWillStart;
         public event CommandEventHandler CommandEnded;
-#pragma warning disable CS0067
-        public event CommandEventHandler CommandCancelled;
-        public event CommandEventHandler CommandFailed;
-#pragma warning restore CS0067
         public event EventHandler ViewChanged;
-        public event EventHandler BeginDocumentClose;
         internal void RaiseWillStart(string n) => Standin.CadHost.Raise(CommandWillStart, this, new CommandEventArgs(n));
         internal void RaiseEnded(string n) => Standin.CadHost.Raise(CommandEnded, this, new CommandEventArgs(n));
         internal void RaiseViewChanged() => Standin.CadHost.Raise(ViewChanged, this, EventArgs.Empty);
-        internal void RaiseBeginClose() => Standin.CadHost.Raise(BeginDocumentClose, this, EventArgs.Empty);
 
         // Stand-in state of the document.
         internal readonly StringBuilder Input = new StringBuilder();
-        internal int LockCount;
         internal Point3d ViewCenter = new Point3d(0, 0, 0);
         internal double ViewSize = 100;
         internal readonly List<ObjectId> Implied = new List<ObjectId>();
@@ -150,23 +129,13 @@ namespace Autodesk.AutoCAD.ApplicationServices
 
         public int Count => docs.Count;
         public Document MdiActiveDocument { get => active; set => Activate(value); }
-        public Document CurrentDocument => active;
-        public bool IsApplicationContext => Standin.Engine.ActiveCommand == null;
         public IEnumerator GetEnumerator() => docs.ToList().GetEnumerator();
-        internal IReadOnlyList<Document> All => docs;
 
         public event DocumentCollectionEventHandler DocumentActivated;
         public event DocumentCollectionEventHandler DocumentToBeDeactivated;
-        public event DocumentCollectionEventHandler DocumentCreated;
-        public event DocumentCollectionEventHandler DocumentToBeDestroyed;
-        public event DocumentCollectionEventHandler DocumentDestroyed;
-
-        /// <summary>A new empty drawing ("DrawingN.dwg"), made active.</summary>
-        public Document Add(string templateFileName) => Create(null);
 
         /// <summary>A new drawing named after the file, made active and filled by running the file as a script.</summary>
-        public Document Open(string fileName) => Open(fileName, false);
-        public Document Open(string fileName, bool forReadOnly)
+        public Document Open(string fileName)
         {
             string path = Standin.Paths.Resolve(fileName);
             if (!System.IO.File.Exists(path)) throw new Runtime.Exception(Runtime.ErrorStatus.InvalidInput, "File not found: " + fileName);
@@ -179,7 +148,6 @@ namespace Autodesk.AutoCAD.ApplicationServices
         {
             var d = new Document(name ?? "Drawing" + (++counter) + ".dwg");
             docs.Add(d);
-            Standin.CadHost.Raise(DocumentCreated, this, new DocumentCollectionEventArgs(d));
             Activate(d);
             Standin.CadHost.DocumentsChanged();
             return d;
@@ -200,8 +168,6 @@ namespace Autodesk.AutoCAD.ApplicationServices
         internal void Close(Document d)
         {
             if (!docs.Contains(d)) return;
-            d.RaiseBeginClose();
-            Standin.CadHost.Raise(DocumentToBeDestroyed, this, new DocumentCollectionEventArgs(d));
             if (d == active)
             {
                 Document next = docs.LastOrDefault(x => x != d);
@@ -210,7 +176,6 @@ namespace Autodesk.AutoCAD.ApplicationServices
             }
             docs.Remove(d);
             if (active == null) { string rest = d.Input.ToString(); d.Input.Clear(); Create(null).Input.Append(rest); }
-            Standin.CadHost.Raise(DocumentDestroyed, this, new DocumentCollectionEventArgs(d));
             Standin.CadHost.DocumentsChanged();
         }
 
@@ -226,25 +191,18 @@ namespace Autodesk.AutoCAD.Windows
         private readonly WinForms.Form form;
         internal Window(WinForms.Form f) { form = f; }
         public IntPtr Handle => form.Handle;
-        public string Text { get => form.Text; set => form.Text = value; }
-        public bool Visible { get => form.Visible; set => form.Visible = value; }
-        public Size Size { get => form.Size; set => form.Size = value; }
-        public Point Location { get => form.Location; set => form.Location = value; }
     }
 
     public class Pane
     {
-        internal readonly WinForms.ToolStripStatusLabel Label;
-        internal Pane(WinForms.ToolStripStatusLabel l) { Label = l; }
-        public string Text { get => Label.Text; set => Label.Text = value; }
-        public string ToolTipText { get => Label.ToolTipText; set => Label.ToolTipText = value; }
-        public bool Visible { get => Label.Visible; set => Label.Visible = value; }
+        private readonly WinForms.ToolStripStatusLabel label;
+        internal Pane(WinForms.ToolStripStatusLabel l) { label = l; }
+        public string Text { get => label.Text; set => label.Text = value; }
     }
 
     public class PaneCollection : IEnumerable
     {
         internal readonly List<Pane> Items = new List<Pane>();
-        public int Count => Items.Count;
         public Pane this[int i] => Items[i];
         public IEnumerator GetEnumerator() => Items.GetEnumerator();
     }
@@ -256,9 +214,7 @@ namespace Autodesk.AutoCAD.Windows
         public void Update() { }
     }
 
-    public enum StateEventIndex { Show = 0, Hide = 1, ThemeChange = 2, Activated = 3, Deactivated = 4 }
-    [Flags] public enum PaletteSetStyles { ShowPropertiesMenu = 2, ShowAutoHideButton = 4, ShowCloseButton = 8, NameEditable = 16, ShowTabForSingle = 64, UsePaletteNameAsTitleForSingle = 128, Snappable = 32768 }
-    [Flags] public enum DockSides { None = 0, Left = 4096, Right = 8192, Top = 16384, Bottom = 32768 }
+    public enum StateEventIndex { Show = 0, Hide = 1 }
 
     public class PaletteSetStateEventArgs : EventArgs
     {
@@ -272,6 +228,7 @@ namespace Autodesk.AutoCAD.Windows
         internal Palette(string name, WinForms.Control c) { Name = name; Control = c; }
         public string Name { get; set; }
         internal WinForms.Control Control { get; }
+
     }
 
     /// <summary>A tool window owned by the main window, holding the palettes' controls.</summary>
@@ -280,17 +237,14 @@ namespace Autodesk.AutoCAD.Windows
         private readonly List<Palette> palettes = new List<Palette>();
         private bool hiding;
 
-        public PaletteSet(string name) : this(name, Guid.Empty) { }
         public PaletteSet(string name, Guid id)
         {
             Standin.CadHost.Start();
-            Id = id;
             ToolWindow = new WinForms.Form
             {
                 Text = name, FormBorderStyle = WinForms.FormBorderStyle.SizableToolWindow, ShowInTaskbar = false,
                 Size = new Size(760, 560), StartPosition = WinForms.FormStartPosition.Manual
             };
-            Name = name;
             ToolWindow.FormClosing += (s, e) =>
             {
                 if (e.CloseReason != WinForms.CloseReason.UserClosing || Standin.CadHost.Closing) return;
@@ -301,17 +255,13 @@ namespace Autodesk.AutoCAD.Windows
         }
 
         /// <summary>Stand-in: the tool window.</summary>
-        public WinForms.Form ToolWindow { get; }
-        public Guid Id { get; }
+        internal WinForms.Form ToolWindow { get; }
         public string Name { get => ToolWindow.Text; set => ToolWindow.Text = value; }
-        public Size MinimumSize { get => ToolWindow.MinimumSize; set { ToolWindow.MinimumSize = value; if (ToolWindow.Width < value.Width || ToolWindow.Height < value.Height) ToolWindow.Size = new Size(Math.Max(value.Width, ToolWindow.Width), Math.Max(value.Height, ToolWindow.Height)); } }
-        public Size Size { get => ToolWindow.Size; set => ToolWindow.Size = value; }
+        /// <summary>The tool window's minimum size (the window grows to it, WinForms does that).</summary>
+        public Size MinimumSize { get => ToolWindow.MinimumSize; set => ToolWindow.MinimumSize = value; }
         public bool KeepFocus { get; set; }
-        public PaletteSetStyles Style { get; set; }
-        public DockSides Dock { get; set; }
-        public int Count => palettes.Count;
-        public Palette this[int i] => palettes[i];
-        public event PaletteSetStateEventHandler StateChanged;
+        public event
+ PaletteSetStateEventHandler StateChanged;
 
         public Palette Add(string name, WinForms.Control control)
         {

@@ -107,7 +107,8 @@ namespace Standin
 
     internal static class Engine
     {
-        internal class PluginCommand { internal string Global; internal MethodInfo Method; internal CommandFlags Flags; }
+        internal class PluginCommand { internal string Global; internal MethodInfo Method; }
+
         internal static readonly Dictionary<string, PluginCommand> Registry = new Dictionary<string, PluginCommand>();
         private static readonly Dictionary<Type, object> instances = new Dictionary<Type, object>();
         internal static string ActiveCommand;
@@ -560,7 +561,6 @@ namespace Standin
 
         private static void Quit()
         {
-            Core.RaiseQuitWillStart();
             var f = CadHost.MainForm;
             if (f != null) f.BeginInvoke(new Action(CadHost.Shutdown));
         }

@@ -16,7 +16,7 @@ namespace Autodesk.AutoCAD.Customization
     {
         public CustomizationSection()
         {
-            MenuGroup = new MenuGroup(this);
+            MenuGroup = new MenuGroup();
             PartialCuiFiles = new PartialCuiFileCollection();
         }
 
@@ -31,14 +31,12 @@ namespace Autodesk.AutoCAD.Customization
         public MenuGroup MenuGroup { get; }
         public string MenuGroupName { get => MenuGroup.Name; set => MenuGroup.Name = value; }
         public PartialCuiFileCollection PartialCuiFiles { get; }
-        public bool IsModified => true;
 
         public MenuMacro getMenuMacro(string id) =>
             MenuGroup.MacroGroups.SelectMany(g => g.MenuMacros).FirstOrDefault(m => m.ElementID == id)
             ?? MenuGroup.MacroGroups.SelectMany(g => g.MenuMacros).FirstOrDefault(m => string.Equals(m.macro.Name, id, StringComparison.OrdinalIgnoreCase));
 
-        public bool Save() => Save(true);
-        public bool Save(bool forceSave) { if (CUIFileName == null) return false; Write(CUIFileName); return true; }
+        public bool Save() { if (CUIFileName == null) return false; Write(CUIFileName); return true; }
         public bool SaveAs(string fileName) { CUIFileName = Standin.Paths.Resolve(fileName); Write(CUIFileName); return true; }
 
         private void Write(string file)
@@ -54,8 +52,7 @@ namespace Autodesk.AutoCAD.Customization
                 {
                     XmlElement me = Child(ge, "Macro", "id", m.ElementID);
                     me.SetAttribute("name", m.macro.Name ?? ""); me.SetAttribute("command", m.macro.Command ?? "");
-                    me.SetAttribute("smallImage", m.macro.SmallImage ?? ""); me.SetAttribute("largeImage", m.macro.LargeImage ?? "");
-                    me.SetAttribute("help", m.macro.HelpString ?? "");
+                    me.SetAttribute("smallImage", m.macro.SmallImage ?? "");
                 }
             }
             foreach (PopMenu p in MenuGroup.PopMenus)
@@ -95,15 +92,15 @@ namespace Autodesk.AutoCAD.Customization
                 foreach (XmlElement me in ge.SelectNodes("Macro"))
                 {
                     var m = new MenuMacro(g, me.GetAttribute("name"), "", me.GetAttribute("id"));
-                    m.macro.Command = me.GetAttribute("command"); m.macro.SmallImage = me.GetAttribute("smallImage");
-                    m.macro.LargeImage = me.GetAttribute("largeImage"); m.macro.HelpString = me.GetAttribute("help");
+                    m.macro.Command = me.GetAttribute("command");
+                    m.macro.SmallImage = me.GetAttribute("smallImage");
                 }
             }
             foreach (XmlElement pe in root.SelectNodes("PopMenu"))
             {
                 var p = new PopMenu(pe.GetAttribute("name"), new StringCollection(), pe.GetAttribute("tag"), MenuGroup);
                 foreach (XmlElement ie in pe.SelectNodes("Item"))
-                    p.PopMenuItems.Add(new PopMenuItem(ie.GetAttribute("macro"), ie.GetAttribute("name"), p));
+                    p.PopMenuItems.Add(new PopMenuItem(ie.GetAttribute("macro"), ie.GetAttribute("name")));
             }
             foreach (XmlElement te in root.SelectNodes("Toolbar"))
             {
@@ -130,8 +127,6 @@ namespace Autodesk.AutoCAD.Customization
 
     public class MenuGroup
     {
-        internal MenuGroup(CustomizationSection owner) { CustomizationSection = owner; }
-        public CustomizationSection CustomizationSection { get; }
         public string Name { get; set; }
         public List<MacroGroup> MacroGroups { get; } = new List<MacroGroup>();
         public List<PopMenu> PopMenus { get; } = new List<PopMenu>();
@@ -140,9 +135,8 @@ namespace Autodesk.AutoCAD.Customization
 
     public class MacroGroup
     {
-        public MacroGroup(string name, MenuGroup parent) { Name = name; Parent = parent; parent?.MacroGroups.Add(this); }
-        public string Name { get; set; }
-        public MenuGroup Parent { get; }
+        public MacroGroup(string name, MenuGroup parent) { Name = name; parent?.MacroGroups.Add(this); }
+        public string Name { get; }
         public List<MenuMacro> MenuMacros { get; } = new List<MenuMacro>();
     }
 
@@ -151,9 +145,7 @@ namespace Autodesk.AutoCAD.Customization
         public string Name { get; set; }
         /// <summary>The macro text, e.g. "^C^COPanoPos".</summary>
         public string Command { get; set; }
-        public string HelpString { get; set; }
         public string SmallImage { get; set; }
-        public string LargeImage { get; set; }
     }
 
     public class MenuMacro
@@ -161,60 +153,55 @@ namespace Autodesk.AutoCAD.Customization
         /// <summary>The command becomes the macro "^C^C" + command; tag is the element id.</summary>
         public MenuMacro(MacroGroup group, string name, string command, string tag)
         {
-            MacroGroup = group;
             ElementID = tag;
             macro = new Macro { Name = name, Command = string.IsNullOrEmpty(command) ? "" : "^C^C" + command };
             group?.MenuMacros.Add(this);
         }
-        public MacroGroup MacroGroup { get; }
         public string ElementID { get; }
         public Macro macro { get; }
-        public string Name => macro.Name;
     }
 
     public class PopMenu
     {
         public PopMenu(string name, StringCollection aliases, string tag, MenuGroup parent)
-        { Name = name; Aliases = aliases; ElementID = tag; parent?.PopMenus.Add(this); }
-        public string Name { get; set; }
-        public StringCollection Aliases { get; }
+        { Name = name; ElementID = tag; parent?.PopMenus.Add(this); }
+        public string Name { get; }
         public string ElementID { get; }
         public List<PopMenuItem> PopMenuItems { get; } = new List<PopMenuItem>();
     }
 
     public class PopMenuItem
     {
-        public PopMenuItem(MenuMacro macro, string name, PopMenu parent, int index) : this(macro?.ElementID, name, parent)
+        public PopMenuItem(MenuMacro macro, string name, PopMenu parent, int index) : this(macro?.ElementID, name)
+
         {
             if (parent == null) return;
             if (index < 0 || index > parent.PopMenuItems.Count) parent.PopMenuItems.Add(this);
             else parent.PopMenuItems.Insert(index, this);
         }
-        internal PopMenuItem(string macroId, string name, PopMenu parent) { MacroID = macroId; Name = name; Parent = parent; }
-        public string MacroID { get; set; }
-        public string Name { get; set; }
-        public PopMenu Parent { get; }
+        internal PopMenuItem(string macroId, string name) { MacroID = macroId; Name = name; }
+        public string MacroID { get; }
+        public string Name { get; }
     }
 
     public class Toolbar
     {
         public Toolbar(string name, MenuGroup parent) { Name = name; parent?.Toolbars.Add(this); }
-        public string Name { get; set; }
+        public string Name { get; }
         public List<ToolbarButton> Buttons { get; } = new List<ToolbarButton>();
-        public List<ToolbarButton> ToolbarItems => Buttons;
     }
 
     public class ToolbarButton
     {
         public ToolbarButton(string macroId, string name, Toolbar parent, int index)
         {
-            MacroID = macroId; Name = name; Parent = parent;
+            MacroID = macroId; Name = name;
             if (parent == null) return;
             if (index < 0 || index > parent.Buttons.Count) parent.Buttons.Add(this); else parent.Buttons.Insert(index, this);
         }
-        public string MacroID { get; set; }
-        public string Name { get; set; }
-        public Toolbar Parent { get; }
+        public string MacroID { get; }
+        public string Name { get; }
+
     }
 }
 

@@ -12,17 +12,11 @@ using Autodesk.AutoCAD.Runtime;
 
 namespace Autodesk.AutoCAD.DatabaseServices
 {
-    public enum OpenMode { ForRead = 0, ForWrite = 1, ForNotify = 2 }
-    public enum Poly3dType { SimplePoly = 0, QuadSplinePoly = 1, CubicSplinePoly = 2 }
-    public enum HatchPatternType { UserDefined = 0, PreDefined = 1, CustomDefined = 2 }
-    [Flags] public enum HatchLoopTypes { Default = 0, External = 1, Polyline = 2, Derived = 4, Textbox = 8, Outermost = 16, NotClosed = 32, SelfIntersecting = 64, TextIsland = 128, Duplicate = 256 }
-    public enum LineWeight
-    {
-        ByLineWeightDefault = -3, ByBlock = -2, ByLayer = -1, LineWeight000 = 0, LineWeight005 = 5, LineWeight009 = 9, LineWeight013 = 13,
-        LineWeight015 = 15, LineWeight018 = 18, LineWeight020 = 20, LineWeight025 = 25, LineWeight030 = 30, LineWeight035 = 35, LineWeight040 = 40,
-        LineWeight050 = 50, LineWeight053 = 53, LineWeight060 = 60, LineWeight070 = 70, LineWeight080 = 80, LineWeight090 = 90, LineWeight100 = 100,
-        LineWeight106 = 106, LineWeight120 = 120, LineWeight140 = 140, LineWeight158 = 158, LineWeight200 = 200, LineWeight211 = 211
-    }
+    public enum OpenMode { ForRead = 0, ForWrite = 1 }
+    public enum Poly3dType { SimplePoly = 0 }
+    public enum HatchPatternType { PreDefined = 1 }
+    [Flags] public enum HatchLoopTypes { Default = 0, External = 1, Outermost = 16 }
+    public enum LineWeight { ByLayer = -1, LineWeight080 = 80 }
 
     public struct ObjectId : IEquatable<ObjectId>
     {
@@ -33,9 +27,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public bool IsNull => Handle == 0;
         public bool IsValid => !IsNull && Database != null && Database.Find(Handle) != null;
         public bool IsErased => IsValid && Database.Find(Handle).IsErased;
-        public RXClass ObjectClass => IsValid ? Database.Find(Handle).GetRXClass() : null;
-        public DBObject GetObject(OpenMode mode) => GetObject(mode, false);
-        public DBObject GetObject(OpenMode mode, bool openErased)
+        public DBObject GetObject(OpenMode mode, bool openErased = false)
         {
             DBObject o = IsNull || Database == null ? null : Database.Find(Handle);
             if (o == null) throw new Runtime.Exception(ErrorStatus.NullObjectId, "eNullObjectId");
@@ -51,37 +43,18 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public override string ToString() => "(" + Handle + ")";
     }
 
-    public class ObjectIdCollection : IEnumerable
-    {
-        private readonly List<ObjectId> items = new List<ObjectId>();
-        public ObjectIdCollection() { }
-        public ObjectIdCollection(ObjectId[] ids) { items.AddRange(ids); }
-        public int Count => items.Count;
-        public ObjectId this[int i] => items[i];
-        public int Add(ObjectId id) { items.Add(id); return items.Count - 1; }
-        public bool Contains(ObjectId id) => items.Contains(id);
-        public IEnumerator GetEnumerator() => items.GetEnumerator();
-    }
 
     public abstract class DBObject : RXObject
     {
         public ObjectId ObjectId { get; internal set; }
         public Database Database { get; internal set; }
         public bool IsErased { get; internal set; }
-        public bool IsNewObject => ObjectId.IsNull;
-        public bool IsWriteEnabled => true;
-        public ObjectId OwnerId { get; internal set; }
         internal abstract string DxfName { get; }
-        internal virtual string ClassName => "AcDb" + GetType().Name;
-        public RXClass GetRXClass() => new RXClass(ClassName, DxfName);
-        public void UpgradeOpen() { }
-        public void DowngradeOpen() { }
-        public void Erase() => Erase(true);
-        public void Erase(bool erasing)
+        public RXClass GetRXClass() => new RXClass(DxfName);
+        public void Erase()
         {
-            if (IsErased == erasing) return;
-            IsErased = erasing;
-            Database?.RaiseErased(this, erasing);
+            IsErased = true;
+            Standin.CadHost.Invalidate();
         }
         /// <summary>Called by setters: the database reports it at once, or when the open transaction commits.</summary>
         protected void Modified() => Database?.NoteModified(this);
@@ -93,29 +66,17 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public DBObject DBObject { get; }
     }
     public delegate void ObjectEventHandler(object sender, ObjectEventArgs e);
-    public class ObjectErasedEventArgs : EventArgs
-    {
-        public ObjectErasedEventArgs(DBObject obj, bool erased) { DBObject = obj; Erased = erased; }
-        public DBObject DBObject { get; }
-        public bool Erased { get; }
-    }
-    public delegate void ObjectErasedEventHandler(object sender, ObjectErasedEventArgs e);
 
     public struct TypedValue
     {
         public TypedValue(int typeCode, object value) { TypeCode = (short)typeCode; Value = value; }
-        public TypedValue(int typeCode) : this(typeCode, null) { }
         public short TypeCode { get; }
         public object Value { get; }
     }
 
     public class HostApplicationServices
     {
-        public static Database WorkingDatabase
-        {
-            get => Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument?.Database;
-            set { }
-        }
+        public static Database WorkingDatabase => Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument?.Database;
     }
 
     public class Database : IDisposable
@@ -125,8 +86,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         private readonly LayerTable layers;
         private readonly BlockTable blocks;
 
-        public Database() : this(true, false) { }
-        public Database(bool buildDefaultDrawing, bool noDocument)
+        public Database()
         {
             TransactionManager = new TransactionManager(this);
             layers = new LayerTable();
@@ -146,12 +106,9 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public ObjectId CurrentSpaceId => blocks[BlockTableRecord.ModelSpace];
         public ObjectId Clayer { get; set; }
         public bool LineWeightDisplay { get; set; }
-        public double Pdsize { get; set; }
-        public string Filename { get; internal set; } = "";
 
         public event ObjectEventHandler ObjectAppended;
         public event ObjectEventHandler ObjectModified;
-        public event ObjectErasedEventHandler ObjectErased;
 
         public void Dispose() { }
 
@@ -188,17 +145,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
             Standin.CadHost.Invalidate();
         }
 
-        internal void RaiseErased(DBObject o, bool erased)
-        {
-            Standin.CadHost.Raise(ObjectErased, this, new ObjectErasedEventArgs(o, erased));
-            Standin.CadHost.Invalidate();
-        }
-
         // Stand-in conveniences for the host's own code.
-        internal BlockTableRecord ModelSpace => (BlockTableRecord)Find(CurrentSpaceId.Handle);
-        internal IEnumerable<Entity> Entities => ModelSpace.Items.Select(id => Find(id.Handle)).OfType<Entity>().Where(e => !e.IsErased);
-        internal LayerTable Layers => layers;
-        internal BlockTable Blocks => blocks;
+        internal IEnumerable<Entity> Entities => ((BlockTableRecord)Find(CurrentSpaceId.Handle)).Items.Select(id => Find(id.Handle)).OfType<Entity>().Where(e => !e.IsErased);
         internal string CurrentLayerName => (Find(Clayer.Handle) as LayerTableRecord)?.Name ?? "0";
         internal LayerTableRecord LayerNamed(string name) => layers.Records.FirstOrDefault(l => string.Equals(l.Name, name, StringComparison.OrdinalIgnoreCase));
     }
@@ -209,12 +157,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
         private readonly List<Transaction> stack = new List<Transaction>();
         internal TransactionManager(Database db) { this.db = db; }
         public Transaction StartTransaction() { var t = new Transaction(this, db); stack.Add(t); return t; }
-        public Transaction TopTransaction => stack.Count == 0 ? null : stack[stack.Count - 1];
-        public int NumberOfActiveTransactions => stack.Count;
-        public DBObject GetObject(ObjectId id, OpenMode mode) => id.GetObject(mode, false);
-        public DBObject GetObject(ObjectId id, OpenMode mode, bool openErased) => id.GetObject(mode, openErased);
-        public DBObject GetObject(ObjectId id, OpenMode mode, bool openErased, bool forceOpenOnLockedLayers) => id.GetObject(mode, openErased);
-        public void AddNewlyCreatedDBObject(DBObject obj, bool add) => TopTransaction?.AddNewlyCreatedDBObject(obj, add);
+        internal Transaction TopTransaction => stack.Count == 0 ? null : stack[stack.Count - 1];
+        public DBObject GetObject(ObjectId id, OpenMode mode, bool openErased = false, bool forceOpenOnLockedLayers = false) => id.GetObject(mode, openErased);
         internal void End(Transaction t) => stack.Remove(t);
     }
 
@@ -227,10 +171,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
         internal readonly List<DBObject> Appended = new List<DBObject>();
         internal readonly List<DBObject> ModifiedSet = new List<DBObject>();
         internal Transaction(TransactionManager m, Database db) { manager = m; }
-        public TransactionManager TransactionManager => manager;
-        public DBObject GetObject(ObjectId id, OpenMode mode) => id.GetObject(mode, false);
-        public DBObject GetObject(ObjectId id, OpenMode mode, bool openErased) => id.GetObject(mode, openErased);
-        public DBObject GetObject(ObjectId id, OpenMode mode, bool openErased, bool forceOpenOnLockedLayers) => id.GetObject(mode, openErased);
+        public DBObject GetObject(ObjectId id, OpenMode mode, bool openErased = false, bool forceOpenOnLockedLayers = false) => id.GetObject(mode, openErased);
+
         public void AddNewlyCreatedDBObject(DBObject obj, bool add) { if (!add) obj.Erase(); }
         public void Commit()
         {
@@ -262,7 +204,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
     {
         internal readonly List<SymbolTableRecord> Records0 = new List<SymbolTableRecord>();
         public bool Has(string name) => Records0.Any(r => !r.IsErased && string.Equals(r.Name, name, StringComparison.OrdinalIgnoreCase));
-        public bool Has(ObjectId id) => Records0.Any(r => r.ObjectId == id);
         public ObjectId this[string name]
         {
             get
@@ -276,7 +217,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         {
             if (Database == null) throw new Runtime.Exception(ErrorStatus.InvalidInput, "eNoDatabase");
             Database.Register(r);
-            r.OwnerId = ObjectId;
             Records0.Add(r);
             Database.Appended(r);
             return r.ObjectId;
@@ -288,9 +228,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
     {
         private Color color = Color.FromColorIndex(ColorMethod.ByAci, 7);
         public Color Color { get => color; set { color = value; Modified(); } }
-        public bool IsOff { get; set; }
-        public bool IsFrozen { get; set; }
-        public bool IsLocked { get; set; }
         internal override string DxfName => "LAYER";
     }
 
@@ -310,14 +247,12 @@ namespace Autodesk.AutoCAD.DatabaseServices
     public class BlockTableRecord : SymbolTableRecord, IEnumerable
     {
         public const string ModelSpace = "*Model_Space";
-        public const string PaperSpace = "*Paper_Space";
         internal readonly List<ObjectId> Items = new List<ObjectId>();
         internal override string DxfName => "BLOCK_RECORD";
         public ObjectId AppendEntity(Entity e)
         {
             if (Database == null) throw new Runtime.Exception(ErrorStatus.InvalidInput, "eNoDatabase");
             Database.Register(e);
-            e.OwnerId = ObjectId;
             if (e.LayerName == null) e.LayerName = Database.CurrentLayerName;
             Items.Add(e.ObjectId);
             e.OnAppended();
@@ -332,17 +267,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         internal string LayerName;
         private Color color = Color.FromColorIndex(ColorMethod.ByLayer, 256);
         public string Layer { get => LayerName ?? "0"; set { LayerName = value; Modified(); } }
-        public ObjectId LayerId
-        {
-            get => Database?.LayerNamed(Layer)?.ObjectId ?? ObjectId.Null;
-            set { if (value.GetObject(OpenMode.ForRead) is LayerTableRecord l) Layer = l.Name; }
-        }
         public Color Color { get => color; set { color = value; Modified(); } }
-        public int ColorIndex { get => color.ColorIndex; set => Color = Color.FromColorIndex(ColorMethod.ByAci, (short)value); }
-        public LineWeight LineWeight { get; set; } = LineWeight.ByLayer;
-        public bool Visible { get; set; } = true;
-        public void SetDatabaseDefaults() { LayerName = HostApplicationServices.WorkingDatabase?.CurrentLayerName ?? "0"; }
-        public void SetDatabaseDefaults(Database db) { LayerName = db?.CurrentLayerName ?? "0"; }
         public void TransformBy(Matrix3d m) { Transform(m); Modified(); }
         internal abstract void Transform(Matrix3d m);
         internal virtual void OnAppended() { }
@@ -384,7 +309,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
             if (!unbounded) t = Math.Max(0, Math.Min(1, t));
             return a + d * t;
         }
-        public double GetDistanceAtParameter(double param) => 0;
     }
 
     public class Line : Curve
@@ -394,37 +318,28 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public Line(Point3d start, Point3d end) { this.start = start; this.end = end; }
         public override Point3d StartPoint { get => start; set { start = value; Modified(); } }
         public override Point3d EndPoint { get => end; set { end = value; Modified(); } }
-        public double Length => start.DistanceTo(end);
         /// <summary>Angle of the line in the XY plane, from the X axis, 0 to 2π.</summary>
         public double Angle { get { double a = Math.Atan2(end.Y - start.Y, end.X - start.X); return a < 0 ? a + 2 * Math.PI : a; } }
-        public Vector3d Delta => end - start;
         internal override string DxfName => "LINE";
         internal override List<Point3d> Outline => new List<Point3d> { start, end };
         internal override void Transform(Matrix3d m) { start = m.Apply(start); end = m.Apply(end); }
     }
 
-    /// <summary>LWPOLYLINE: 2D vertices at one elevation. Bulges are stored but drawn and measured as straight segments.</summary>
+    /// <summary>LWPOLYLINE: 2D vertices at one elevation, straight segments (bulges are ignored).</summary>
     public class Polyline : Curve
     {
         private readonly List<Point2d> vertices = new List<Point2d>();
-        private readonly List<double> bulges = new List<double>();
         private bool closed;
-        public Polyline() { }
-        public Polyline(int vertices) { }
         public int NumberOfVertices => vertices.Count;
         public double Elevation { get; set; }
         public override bool Closed { get => closed; set { closed = value; Modified(); } }
         public void AddVertexAt(int index, Point2d pt, double bulge, double startWidth, double endWidth)
         {
             index = Math.Max(0, Math.Min(index, vertices.Count));
-            vertices.Insert(index, pt); bulges.Insert(index, bulge); Modified();
+            vertices.Insert(index, pt);
+            Modified();
         }
-        public void RemoveVertexAt(int index) { vertices.RemoveAt(index); bulges.RemoveAt(index); Modified(); }
-        public Point2d GetPoint2dAt(int i) => vertices[i];
         public Point3d GetPoint3dAt(int i) => new Point3d(vertices[i].X, vertices[i].Y, Elevation);
-        public void SetPointAt(int i, Point2d p) { vertices[i] = p; Modified(); }
-        public double GetBulgeAt(int i) => bulges[i];
-        public double Length { get { var o = Outline; double l = 0; for (int i = 0; i + 1 < o.Count; i++) l += o[i].DistanceTo(o[i + 1]); if (closed && o.Count > 1) l += o[o.Count - 1].DistanceTo(o[0]); return l; } }
         internal override string DxfName => "LWPOLYLINE";
         internal override List<Point3d> Outline => vertices.Select(v => new Point3d(v.X, v.Y, Elevation)).ToList();
         internal override void Transform(Matrix3d m)
@@ -437,11 +352,9 @@ namespace Autodesk.AutoCAD.DatabaseServices
     public class PolylineVertex3d : Entity
     {
         private Point3d position;
-        public PolylineVertex3d() { }
         public PolylineVertex3d(Point3d position) { this.position = position; }
         public Point3d Position { get => position; set { position = value; Modified(); } }
         internal override string DxfName => "VERTEX";
-        internal override string ClassName => "AcDb3dPolylineVertex";
         internal override List<Point3d> Outline => new List<Point3d> { position };
         internal override void Transform(Matrix3d m) { position = m.Apply(position); }
     }
@@ -451,24 +364,15 @@ namespace Autodesk.AutoCAD.DatabaseServices
     {
         private readonly List<PolylineVertex3d> vertices = new List<PolylineVertex3d>();
         private bool closed;
-        public Polyline3d() { }
         public Polyline3d(Poly3dType type, Point3dCollection vertices, bool closed)
         {
             foreach (Point3d p in vertices) this.vertices.Add(new PolylineVertex3d(p));
             this.closed = closed;
         }
         public override bool Closed { get => closed; set { closed = value; Modified(); } }
-        public ObjectId AppendVertex(PolylineVertex3d v)
-        {
-            vertices.Add(v);
-            if (Database != null) { Database.Register(v); v.OwnerId = ObjectId; }
-            Modified();
-            return v.ObjectId;
-        }
-        internal override void OnAppended() { foreach (var v in vertices) { Database.Register(v); v.OwnerId = ObjectId; } }
+        internal override void OnAppended() { foreach (var v in vertices) Database.Register(v); }
         public IEnumerator GetEnumerator() => vertices.Where(v => !v.IsErased).Select(v => v.ObjectId).ToList().GetEnumerator();
         internal override string DxfName => "POLYLINE";
-        internal override string ClassName => "AcDb3dPolyline";
         internal override List<Point3d> Outline => vertices.Where(v => !v.IsErased).Select(v => v.Position).ToList();
         internal override void Transform(Matrix3d m) { foreach (var v in vertices) v.Position = m.Apply(v.Position); }
     }
@@ -477,16 +381,13 @@ namespace Autodesk.AutoCAD.DatabaseServices
     {
         private Point3d center;
         private double radius;
-        public Circle() { }
-        public Circle(Point3d center, Vector3d normal, double radius) { this.center = center; this.radius = radius; Normal = normal; }
+        /// <summary>In the XY plane: the normal is not kept.</summary>
+        public Circle(Point3d center, Vector3d normal, double radius) { this.center = center; this.radius = radius; }
         public Point3d Center { get => center; set { center = value; Modified(); } }
         public double Radius { get => radius; set { radius = value; Modified(); } }
-        public Vector3d Normal { get; set; } = Vector3d.ZAxis;
-        public double Circumference => 2 * Math.PI * radius;
         public override bool Closed { get => true; set { } }
         public override Point3d GetClosestPointTo(Point3d p, bool extend)
         {
-            // In the circle's plane (normal Z): the point of the circumference towards p.
             Vector3d d = new Vector3d(p.X - center.X, p.Y - center.Y, 0);
             if (d.Length == 0) return new Point3d(center.X + radius, center.Y, center.Z);
             return center + d.GetNormal() * radius;
@@ -502,11 +403,9 @@ namespace Autodesk.AutoCAD.DatabaseServices
     public class DBPoint : Entity
     {
         private Point3d position;
-        public DBPoint() { }
         public DBPoint(Point3d position) { this.position = position; }
         public Point3d Position { get => position; set { position = value; Modified(); } }
         internal override string DxfName => "POINT";
-        internal override string ClassName => "AcDbPoint";
         internal override List<Point3d> Outline => new List<Point3d> { position };
         internal override void Transform(Matrix3d m) { position = m.Apply(position); }
     }
@@ -518,7 +417,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public Point3d Position { get => position; set { position = value; Modified(); } }
         public ObjectId BlockTableRecord { get; }
         public string Name => BlockTableRecord.IsNull ? "" : ((SymbolTableRecord)BlockTableRecord.GetObject(OpenMode.ForRead, true)).Name;
-        public double Rotation { get; set; }
         internal override string DxfName => "INSERT";
         internal override List<Point3d> Outline => new List<Point3d> { position };
         internal override void Transform(Matrix3d m) { position = m.Apply(position); }
@@ -544,10 +442,9 @@ namespace Autodesk.AutoCAD.DatabaseServices
     public class HatchLoop
     {
         public HatchLoop(HatchLoopTypes type) { LoopType = type; }
-        public HatchLoopTypes LoopType { get; set; }
+        public HatchLoopTypes LoopType { get; }
         public Curve2dCollection Curves { get; set; }
         public BulgeVertexCollection Polyline { get; set; }
-        public bool IsPolyline => Polyline != null;
         internal List<Point2d> Vertices => Curves != null ? Curves.Cast<Curve2d>().Select(c => c.StartPoint).ToList()
             : Polyline != null ? Polyline.Cast<BulgeVertex>().Select(b => b.Vertex).ToList() : new List<Point2d>();
     }
@@ -556,18 +453,11 @@ namespace Autodesk.AutoCAD.DatabaseServices
     {
         private readonly List<HatchLoop> loops = new List<HatchLoop>();
         public int NumberOfLoops => loops.Count;
-        public string PatternName { get; private set; } = "SOLID";
-        public HatchPatternType PatternType { get; private set; } = HatchPatternType.PreDefined;
         public double Elevation { get; set; }
-        public bool Associative { get; set; }
-        public Vector3d Normal { get; set; } = Vector3d.ZAxis;
-        public void SetHatchPattern(HatchPatternType type, string name) { PatternType = type; PatternName = name; }
+        /// <summary>Only SOLID hatches are made: the pattern is not kept.</summary>
+        public void SetHatchPattern(HatchPatternType type, string name) { }
         public HatchLoop GetLoopAt(int i) => loops[i];
-        public void AppendLoop(HatchLoop loop) { loops.Add(loop); Modified(); }
-        public void AppendLoop(HatchLoopTypes type, Curve2dCollection edges, IntegerCollection edgeTypes) { AppendLoop(new HatchLoop(type) { Curves = edges }); }
-        public void AppendLoop(HatchLoopTypes type, BulgeVertexCollection vertices) { AppendLoop(new HatchLoop(type) { Polyline = vertices }); }
-        public void EvaluateHatch(bool underEstimateNumLines) { }
-        public double Area => loops.Select((l, i) => (i == 0 ? 1 : -1) * Math.Abs(Standin.Shapes.Area(l.Vertices))).Sum();
+        public void AppendLoop(HatchLoopTypes type, Curve2dCollection edges, IntegerCollection edgeTypes) { loops.Add(new HatchLoop(type) { Curves = edges }); Modified(); }
         internal override string DxfName => "HATCH";
         internal override List<Point3d> Outline => loops.Count == 0 ? new List<Point3d>() : loops[0].Vertices.Select(v => new Point3d(v.X, v.Y, Elevation)).ToList();
         internal override bool ClosedOutline => true;
@@ -599,13 +489,11 @@ namespace Autodesk.AutoCAD.DatabaseServices
     public class MPolygon : Entity
     {
         private readonly List<MPolygonLoop> loops = new List<MPolygonLoop>();
-        public int NumMPolygonLoops => loops.Count;
+
         public double Elevation { get; set; }
         public MPolygonLoop GetMPolygonLoopAt(int i) => loops[i];
         public void AppendMPolygonLoop(MPolygonLoop loop, bool excludeCrossing, double tolerance) { loops.Add(loop); Modified(); }
-        public double Area => loops.Select((l, i) => (i == 0 ? 1 : -1) * Math.Abs(Standin.Shapes.Area(l.Vertices))).Sum();
         internal override string DxfName => "MPOLYGON";
-        internal override string ClassName => "AcDbMPolygon";
         internal override List<Point3d> Outline => loops.Count == 0 ? new List<Point3d>() : loops[0].Vertices.Select(v => new Point3d(v.X, v.Y, Elevation)).ToList();
         internal override bool ClosedOutline => true;
         internal IEnumerable<List<Point2d>> Rings => loops.Select(l => l.Vertices);
@@ -623,14 +511,8 @@ namespace Standin
 
     internal static class Shapes
     {
-        internal static double Area(List<Point2d> ring)
-        {
-            double a = 0;
-            for (int i = 0; i < ring.Count; i++) { Point2d p = ring[i], q = ring[(i + 1) % ring.Count]; a += p.X * q.Y - q.X * p.Y; }
-            return a / 2;
-        }
-
-        internal static bool Inside(List<Point2d> ring, Point2d p)
+        internal static bool Inside
+(List<Point2d> ring, Point2d p)
         {
             bool inside = false;
             for (int i = 0, j = ring.Count - 1; i < ring.Count; j = i++)

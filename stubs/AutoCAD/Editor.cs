@@ -11,37 +11,33 @@ using Autodesk.AutoCAD.Geometry;
 
 namespace Autodesk.AutoCAD.EditorInput
 {
-    public enum PromptStatus { None = 5000, Modeless = 5027, Other = 5028, OK = 5100, Keyword = -5005, Cancel = -5002, Error = -5001 }
+    public enum PromptStatus { OK = 5100, Cancel = -5002, Error = -5001 }
     public enum SamplerStatus { OK = 0, NoChange = 1, Cancel = 2 }
+    /// <summary>Stored only: the stand-in's jig takes the dragged point as it is.</summary>
     [Flags]
     public enum UserInputControls
     {
-        Default = 0, NoZeroResponseAccepted = 1, NoNegativeResponseAccepted = 2, DoNotEchoCancelForCtrlC = 4, DoNotUpdateLastPoint = 8,
-        NoDwgLimitsChecking = 16, NullResponseAccepted = 32, AcceptOtherInputString = 64, GovernedByOrthoMode = 128, GovernedByUCSDetect = 256,
-        NoZDirectionOrtho = 512, UseBasePointElevation = 1024, Accept3dCoordinates = 2048, AcceptMouseUpAsPoint = 4096,
-        AnyBlankTerminatesInput = 8192, InitialBlankTerminatesInput = 16384
+        NullResponseAccepted = 32, GovernedByOrthoMode = 128, GovernedByUCSDetect = 256, UseBasePointElevation = 1024,
+        Accept3dCoordinates = 2048, AnyBlankTerminatesInput = 8192, InitialBlankTerminatesInput = 16384
     }
 
     public class PromptResult
     {
-        internal PromptResult(PromptStatus status, string s) { Status = status; StringResult = s; }
+        internal PromptResult(PromptStatus status) { Status = status; }
         public PromptStatus Status { get; }
-        public string StringResult { get; }
     }
 
     public class PromptPointResult : PromptResult
     {
-        internal PromptPointResult(PromptStatus status, Point3d value) : base(status, null) { Value = value; }
+        internal PromptPointResult(PromptStatus status, Point3d value) : base(status) { Value = value; }
         public Point3d Value { get; }
     }
 
-    public class SelectionSet : IEnumerable
+    public class SelectionSet
     {
         private readonly ObjectId[] ids;
         internal SelectionSet(ObjectId[] ids) { this.ids = ids; }
-        public int Count => ids.Length;
         public ObjectId[] GetObjectIds() => (ObjectId[])ids.Clone();
-        public IEnumerator GetEnumerator() => ids.GetEnumerator();
     }
 
     public class PromptSelectionResult
@@ -55,35 +51,12 @@ namespace Autodesk.AutoCAD.EditorInput
     {
         public SelectionFilter(TypedValue[] values) { Values = values ?? new TypedValue[0]; }
         internal TypedValue[] Values { get; }
-        public TypedValue[] GetFilter() => (TypedValue[])Values.Clone();
     }
 
-    public class PromptOptions
+    public class JigPromptPointOptions
     {
-        public PromptOptions(string message) { Message = message; }
-        public string Message { get; set; }
-        public bool AppendKeywordsToMessage { get; set; }
-    }
-
-    public class PromptPointOptions : PromptOptions
-    {
-        public PromptPointOptions(string message) : base(message) { }
-        public Point3d BasePoint { get; set; }
-        public bool UseBasePoint { get; set; }
-        public bool AllowNone { get; set; }
-        public bool UseDashedLine { get; set; }
-    }
-
-    public class JigPromptOptions : PromptOptions
-    {
-        public JigPromptOptions(string message) : base(message) { }
+        public JigPromptPointOptions(string message) { }
         public UserInputControls UserInputControls { get; set; }
-    }
-
-    public class JigPromptPointOptions : JigPromptOptions
-    {
-        public JigPromptPointOptions() : base("") { }
-        public JigPromptPointOptions(string message) : base(message) { }
         public Point3d BasePoint { get; set; }
         public bool UseBasePoint { get; set; }
     }
@@ -94,7 +67,6 @@ namespace Autodesk.AutoCAD.EditorInput
         private readonly Point3d point;
         internal JigPrompts(Point3d point) { this.point = point; }
         public PromptPointResult AcquirePoint(JigPromptPointOptions options) => new PromptPointResult(PromptStatus.OK, point);
-        public PromptPointResult AcquirePoint(string message) => new PromptPointResult(PromptStatus.OK, point);
     }
 
     public abstract class Jig
@@ -113,47 +85,29 @@ namespace Autodesk.AutoCAD.EditorInput
         internal override bool CallUpdate() => Update();
     }
 
-    public class InputPointContext
-    {
-        internal InputPointContext(Point3d p) { ComputedPoint = p; RawPoint = p; }
-        public Point3d ComputedPoint { get; }
-        public Point3d RawPoint { get; }
-    }
-
-    public class PointMonitorEventArgs : EventArgs
-    {
-        internal PointMonitorEventArgs(Point3d p) { Context = new InputPointContext(p); }
-        public InputPointContext Context { get; }
-        public void AppendToolTipText(string text) { }
-    }
+    /// <summary>The plug-in reads nothing from it: the stand-in passes no cursor context.</summary>
+    public class PointMonitorEventArgs : EventArgs { }
     public delegate void PointMonitorEventHandler(object sender, PointMonitorEventArgs e);
 
     public class Editor
     {
         internal Editor(Document doc) { Document = doc; }
         public Document Document { get; }
-        public Matrix3d CurrentUserCoordinateSystem { get; set; } = Matrix3d.Identity;
-        public bool IsQuiescent => Standin.Engine.ActiveCommand == null;
+        public Matrix3d CurrentUserCoordinateSystem { get; } = Matrix3d.Identity;
         public event PointMonitorEventHandler PointMonitor;
-        internal void RaisePointMonitor(Point3d p) => Standin.CadHost.Raise(PointMonitor, this, new PointMonitorEventArgs(p));
+        internal void RaisePointMonitor() => Standin.CadHost.Raise(PointMonitor, this, new PointMonitorEventArgs());
 
-        public void WriteMessage(string message) => Standin.CadHost.Write(message);
-        public void WriteMessage(string format, params object[] args) => Standin.CadHost.Write(string.Format(format, args));
         /// <summary>Repaints the drawing view (ignored while it is painting).</summary>
         public void UpdateScreen() => Standin.CadHost.Invalidate();
-        public void Regen() => Standin.CadHost.Invalidate();
-
-        public PromptPointResult GetPoint(string message) => GetPoint(new PromptPointOptions(message));
 
         /// <summary>Waits for the next input token: a point answers OK, "\x03" cancels, anything else re-prompts.</summary>
-        public PromptPointResult GetPoint(PromptPointOptions options)
+        public PromptPointResult GetPoint(string message)
         {
             while (true)
             {
-                var t = Standin.Engine.WaitToken(options.Message, true);
+                var t = Standin.Engine.WaitToken(message, true);
                 if (t.Cancel) return new PromptPointResult(PromptStatus.Cancel, Point3d.Origin);
                 if (Standin.Engine.TryPoint(t.Text, out Point3d p)) return new PromptPointResult(PromptStatus.OK, p);
-                if (options.AllowNone && t.Text == ";") return new PromptPointResult(PromptStatus.None, Point3d.Origin);
                 Standin.CadHost.Write("Invalid point.");
             }
         }
@@ -169,52 +123,41 @@ namespace Autodesk.AutoCAD.EditorInput
                 while (true)
                 {
                     var t = Standin.Engine.WaitToken("Drag:", true);
-                    if (t.Cancel) return new PromptResult(PromptStatus.Cancel, null);
+                    if (t.Cancel) return new PromptResult(PromptStatus.Cancel);
                     if (!Standin.Engine.TryPoint(t.Text, out Point3d p)) { Standin.CadHost.Write("Invalid point."); continue; }
-                    SamplerStatus s = jig.CallSampler(new JigPrompts(p));
-                    if (s == SamplerStatus.Cancel) return new PromptResult(PromptStatus.Cancel, null);
+                    if (jig.CallSampler(new JigPrompts(p)) == SamplerStatus.Cancel) return new PromptResult(PromptStatus.Cancel);
                     jig.CallUpdate();
                     Standin.CadHost.Invalidate();
-                    Standin.CadHost.RaisePreTranslate(Standin.Msg.WM_LBUTTONUP, p);
-                    return Standin.Engine.TakeCancel(Document)
-                        ? new PromptResult(PromptStatus.Cancel, null)
-                        : new PromptResult(PromptStatus.OK, null);
+                    Standin.CadHost.RaisePreTranslate(Standin.Msg.WM_LBUTTONUP);
+                    return new PromptResult(Standin.Engine.TakeCancel(Document) ? PromptStatus.Cancel : PromptStatus.OK);
                 }
             }
             finally { Standin.Engine.DraggingJig = null; }
         }
-
-        public PromptSelectionResult SelectAll() => SelectAll(null);
 
         /// <summary>Group code 0 (DXF names, comma list) and 8 (layer names, comma list) are honoured,
         /// case-insensitively; any other code matches nothing. No match: Status Error.</summary>
         public PromptSelectionResult SelectAll(SelectionFilter filter)
         {
             IEnumerable<Entity> ents = Document.Database.Entities;
-            foreach (TypedValue tv in filter?.Values ?? new TypedValue[0])
+            foreach (TypedValue tv in filter.Values)
             {
                 string[] names = (Convert.ToString(tv.Value) ?? "").Split(',').Select(x => x.Trim()).ToArray();
                 if (tv.TypeCode == 0) ents = ents.Where(e => names.Any(n => n == "*" || string.Equals(n, e.GetRXClass().DxfName, StringComparison.OrdinalIgnoreCase)));
                 else if (tv.TypeCode == 8) ents = ents.Where(e => names.Any(n => n == "*" || string.Equals(n, e.Layer, StringComparison.OrdinalIgnoreCase)));
                 else ents = Enumerable.Empty<Entity>();
             }
-            ObjectId[] ids = ents.Select(e => e.ObjectId).ToArray();
-            return ids.Length == 0 ? new PromptSelectionResult(PromptStatus.Error, null) : new PromptSelectionResult(PromptStatus.OK, new SelectionSet(ids));
+            return Selection(ents.Select(e => e.ObjectId));
         }
 
-        /// <summary>The pickfirst set (entities clicked in the view, or set by SetImpliedSelection).</summary>
-        public PromptSelectionResult SelectImplied()
+        /// <summary>The pickfirst set (entities clicked in the view).</summary>
+        public PromptSelectionResult SelectImplied() => Selection(Document.Implied.Where(id => id.IsValid && !id.IsErased));
+
+        private static PromptSelectionResult Selection(IEnumerable<ObjectId> found)
         {
-            ObjectId[] ids = Document.Implied.Where(id => id.IsValid && !id.IsErased).ToArray();
+            ObjectId[] ids = found.ToArray();
             return ids.Length == 0 ? new PromptSelectionResult(PromptStatus.Error, null) : new PromptSelectionResult(PromptStatus.OK, new SelectionSet(ids));
         }
-
-        public void SetImpliedSelection(ObjectId[] ids)
-        {
-            Document.Implied.Clear();
-            if (ids != null) Document.Implied.AddRange(ids);
-            Standin.CadHost.Invalidate();
-        }
-        public void SetImpliedSelection(SelectionSet set) => SetImpliedSelection(set?.GetObjectIds());
     }
+
 }

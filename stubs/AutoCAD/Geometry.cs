@@ -13,10 +13,8 @@ namespace Autodesk.AutoCAD.Geometry
         public Point2d(double x, double y) { X = x; Y = y; }
         public double X { get; }
         public double Y { get; }
-        public static Point2d Origin => new Point2d(0, 0);
         public double GetDistanceTo(Point2d p) => Math.Sqrt((X - p.X) * (X - p.X) + (Y - p.Y) * (Y - p.Y));
         public static Vector2d operator -(Point2d a, Point2d b) => new Vector2d(a.X - b.X, a.Y - b.Y);
-        public static Point2d operator +(Point2d a, Vector2d v) => new Point2d(a.X + v.X, a.Y + v.Y);
         public override string ToString() => string.Format(CultureInfo.InvariantCulture, "({0},{1})", X, Y);
     }
 
@@ -26,9 +24,6 @@ namespace Autodesk.AutoCAD.Geometry
         public double X { get; }
         public double Y { get; }
         public double Length => Math.Sqrt(X * X + Y * Y);
-        public double Angle { get { double a = Math.Atan2(Y, X); return a < 0 ? a + 2 * Math.PI : a; } }
-        public static Vector2d operator *(Vector2d v, double k) => new Vector2d(v.X * k, v.Y * k);
-        public double DotProduct(Vector2d v) => X * v.X + Y * v.Y;
     }
 
     public struct Point3d
@@ -39,8 +34,6 @@ namespace Autodesk.AutoCAD.Geometry
         public double Z { get; }
         public static Point3d Origin => new Point3d(0, 0, 0);
         public double DistanceTo(Point3d p) => (this - p).Length;
-        public Point3d TransformBy(Matrix3d m) => m.Apply(this);
-        public Point2d Convert2d() => new Point2d(X, Y);
         public static Vector3d operator -(Point3d a, Point3d b) => new Vector3d(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
         public static Point3d operator +(Point3d a, Vector3d v) => new Point3d(a.X + v.X, a.Y + v.Y, a.Z + v.Z);
         public static Point3d operator -(Point3d a, Vector3d v) => new Point3d(a.X - v.X, a.Y - v.Y, a.Z - v.Z);
@@ -57,14 +50,11 @@ namespace Autodesk.AutoCAD.Geometry
         public double X { get; }
         public double Y { get; }
         public double Z { get; }
-        public static Vector3d XAxis => new Vector3d(1, 0, 0);
-        public static Vector3d YAxis => new Vector3d(0, 1, 0);
         public static Vector3d ZAxis => new Vector3d(0, 0, 1);
         public double Length => Math.Sqrt(X * X + Y * Y + Z * Z);
         public double DotProduct(Vector3d v) => X * v.X + Y * v.Y + Z * v.Z;
         public Vector3d GetNormal() { double l = Length; return l == 0 ? this : new Vector3d(X / l, Y / l, Z / l); }
         public static Vector3d operator *(Vector3d v, double k) => new Vector3d(v.X * k, v.Y * k, v.Z * k);
-        public static Vector3d operator *(double k, Vector3d v) => v * k;
     }
 
     /// <summary>An affine 4x4 matrix, row-major.</summary>
@@ -75,20 +65,6 @@ namespace Autodesk.AutoCAD.Geometry
         private double[] M => m ?? new double[] { 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1 };
         public static Matrix3d Identity => new Matrix3d(new double[] { 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1 });
         public static Matrix3d Displacement(Vector3d v) => new Matrix3d(new double[] { 1, 0, 0, v.X, 0, 1, 0, v.Y, 0, 0, 1, v.Z, 0, 0, 0, 1 });
-        public static Matrix3d Rotation(double angle, Vector3d axis, Point3d center)
-        {
-            double c = Math.Cos(angle), s = Math.Sin(angle);
-            if (axis.Z < 0) s = -s; // rotation in the XY plane only
-            double tx = center.X - c * center.X + s * center.Y, ty = center.Y - s * center.X - c * center.Y;
-            return new Matrix3d(new double[] { c, -s, 0, tx, s, c, 0, ty, 0, 0, 1, 0, 0, 0, 0, 1 });
-        }
-        public double this[int row, int col] => M[row * 4 + col];
-        public static Matrix3d operator *(Matrix3d a, Matrix3d b)
-        {
-            double[] r = new double[16], x = a.M, y = b.M;
-            for (int i = 0; i < 4; i++) for (int j = 0; j < 4; j++) for (int k = 0; k < 4; k++) r[i * 4 + j] += x[i * 4 + k] * y[k * 4 + j];
-            return new Matrix3d(r);
-        }
         internal Point3d Apply(Point3d p)
         {
             double[] a = M;
@@ -104,10 +80,7 @@ namespace Autodesk.AutoCAD.Geometry
         public int Count => items.Count;
         public Point3d this[int i] { get => items[i]; set => items[i] = value; }
         public int Add(Point3d p) { items.Add(p); return items.Count - 1; }
-        public void Insert(int i, Point3d p) => items.Insert(i, p);
-        public void RemoveAt(int i) => items.RemoveAt(i);
         public void Clear() => items.Clear();
-        public bool Contains(Point3d p) => items.Contains(p);
         public IEnumerator GetEnumerator() => items.GetEnumerator();
         public void Dispose() { }
         internal List<Point3d> List => items;
@@ -116,10 +89,6 @@ namespace Autodesk.AutoCAD.Geometry
     public class IntegerCollection : IEnumerable
     {
         private readonly List<int> items = new List<int>();
-        public IntegerCollection() { }
-        public IntegerCollection(int[] values) { items.AddRange(values); }
-        public int Count => items.Count;
-        public int this[int i] => items[i];
         public int Add(int v) { items.Add(v); return items.Count - 1; }
         public IEnumerator GetEnumerator() => items.GetEnumerator();
     }
@@ -152,7 +121,6 @@ namespace Autodesk.AutoCAD.Geometry
         public LineSegment2d(Point2d start, Point2d end) { a = start; b = end; }
         public override Point2d StartPoint => a;
         public override Point2d EndPoint => b;
-        public double Length => a.GetDistanceTo(b);
         public Line2d GetLine() => new Line2d(a, b);
         public double GetDistanceTo(Point2d p)
         {
@@ -175,9 +143,9 @@ namespace Autodesk.AutoCAD.Geometry
 
 namespace Autodesk.AutoCAD.Colors
 {
-    public enum ColorMethod { ByBlock = 0xC1, ByLayer = 0xC0, ByColor = 0xC2, ByAci = 0xC3, ByPen = 0xC4, Foreground = 0xC5, LayerOff = 0xC6, LayerFrozen = 0xC7, None = 0xC8 }
+    public enum ColorMethod { ByBlock = 0xC1, ByLayer = 0xC0, ByColor = 0xC2, ByAci = 0xC3 }
 
-    public enum TransparencyMethod { ByLayer = 0, ByBlock = 1, ByAlpha = 2, ErrorValue = 3 }
+    public enum TransparencyMethod { ByLayer = 0, ByAlpha = 2 }
 
     public struct Transparency
     {
@@ -186,8 +154,6 @@ namespace Autodesk.AutoCAD.Colors
         /// <summary>0 is fully transparent, 255 opaque.</summary>
         public byte Alpha { get; }
         public TransparencyMethod TransparencyMethod { get; }
-        public bool IsByAlpha => TransparencyMethod == TransparencyMethod.ByAlpha;
-        public bool IsByLayer => TransparencyMethod == TransparencyMethod.ByLayer;
     }
 
     public struct EntityColor
@@ -197,7 +163,6 @@ namespace Autodesk.AutoCAD.Colors
         public byte Red { get; }
         public byte Green { get; }
         public byte Blue { get; }
-        public ColorMethod ColorMethod => set ? ColorMethod.ByColor : ColorMethod.ByLayer;
         internal bool IsSet => set;
 
         /// <summary>The RGB of an AutoCAD Colour Index as 0x00RRGGBB. The stand-in computes the ACI
@@ -243,8 +208,6 @@ namespace Autodesk.AutoCAD.Colors
         public byte Red { get; }
         public byte Green { get; }
         public byte Blue { get; }
-        public bool IsByLayer => ColorMethod == ColorMethod.ByLayer;
-        public bool IsByAci => ColorMethod == ColorMethod.ByAci;
         public static Color FromRgb(byte r, byte g, byte b) => new Color(ColorMethod.ByColor, 7, r, g, b);
         public static Color FromColorIndex(ColorMethod method, short index)
         {
@@ -260,28 +223,15 @@ namespace Autodesk.AutoCAD.Colors
 
 namespace Autodesk.AutoCAD.Runtime
 {
+    /// <summary>The stand-in runs every command the same way (modal or session).</summary>
     [Flags]
-    public enum CommandFlags
-    {
-        Modal = 0, Transparent = 1, UsePickSet = 2, Redraw = 4, NoPerspective = 8, NoMultiple = 16, NoTileMode = 32,
-        NoPaperSpace = 64, NoOem = 256, Undefined = 512, InProgress = 1024, Defun = 2048, NoNewStack = 65536,
-        NoInternalLock = 131072, DocReadLock = 524288, DocExclusiveLock = 1048576, Session = 2097152, Interruptible = 4194304,
-        NoHistory = 8388608, NoUndoMarker = 16777216, NoBlockEditor = 33554432, ActionMacro = 8388608, NoActionRecording = 536870912
-    }
+    public enum CommandFlags { Modal = 0, Session = 2097152 }
 
     [AttributeUsage(AttributeTargets.Method, AllowMultiple = true)]
     public sealed class CommandMethodAttribute : Attribute
     {
-        public CommandMethodAttribute(string globalName) : this(null, globalName, null, CommandFlags.Modal) { }
-        public CommandMethodAttribute(string globalName, CommandFlags flags) : this(null, globalName, null, flags) { }
-        public CommandMethodAttribute(string groupName, string globalName, CommandFlags flags) : this(groupName, globalName, null, flags) { }
-        public CommandMethodAttribute(string groupName, string globalName, string localizedNameId, CommandFlags flags)
-        { GroupName = groupName; GlobalName = globalName; LocalizedNameId = localizedNameId; Flags = flags; }
-        public string GroupName { get; }
+        public CommandMethodAttribute(string groupName, string globalName, CommandFlags flags) { GlobalName = globalName; }
         public string GlobalName { get; }
-        public string LocalizedNameId { get; }
-        public CommandFlags Flags { get; }
-        public string HelpTopic { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.Assembly, AllowMultiple = true)]
@@ -291,12 +241,6 @@ namespace Autodesk.AutoCAD.Runtime
         public Type Type { get; }
     }
 
-    [AttributeUsage(AttributeTargets.Assembly)]
-    public sealed class ExtensionApplicationAttribute : Attribute
-    {
-        public ExtensionApplicationAttribute(Type type) { Type = type; }
-        public Type Type { get; }
-    }
 
     public interface IExtensionApplication
     {
@@ -304,25 +248,23 @@ namespace Autodesk.AutoCAD.Runtime
         void Terminate();
     }
 
-    public enum ErrorStatus { OK = 0, InvalidInput = 5, KeyNotFound = 15, WasErased = 3, NullObjectId = 4, NotApplicable = 3, InvalidObjectId = 90 }
+    public enum ErrorStatus { InvalidInput = 5, KeyNotFound = 15, WasErased = 3, NullObjectId = 4 }
 
     public class Exception : System.Exception
     {
-        public Exception(ErrorStatus status) : base(status.ToString()) { ErrorStatus = status; }
         public Exception(ErrorStatus status, string message) : base(message) { ErrorStatus = status; }
         public ErrorStatus ErrorStatus { get; }
     }
 
     public class RXClass
     {
-        internal RXClass(string name, string dxfName) { Name = name; DxfName = dxfName; }
-        public string Name { get; }
+        internal RXClass(string dxfName) { DxfName = dxfName; }
         public string DxfName { get; }
     }
 
     public abstract class RXObject : IDisposable
     {
-        public bool IsDisposed { get; private set; }
-        public virtual void Dispose() { IsDisposed = true; }
+        public virtual void Dispose() { }
     }
+
 }

@@ -14,7 +14,7 @@ using Color = System.Drawing.Color;
 
 namespace Autodesk.AutoCAD.GraphicsInterface
 {
-    public enum TransientDrawingMode { DirectShortTerm = 0, Highlight = 1, DirectTopmost = 2, Main = 3, Contrast = 4, AllDrawingModes = 5 }
+    public enum TransientDrawingMode { Main = 3 }
     public enum FillType { FillAlways = 1, FillNever = 2 }
 
     public abstract class Drawable : RXObject
@@ -22,8 +22,6 @@ namespace Autodesk.AutoCAD.GraphicsInterface
         protected abstract int SubSetAttributes(DrawableTraits traits);
         protected abstract bool SubWorldDraw(WorldDraw wd);
         protected abstract void SubViewportDraw(ViewportDraw vd);
-        public virtual bool IsPersistent => false;
-        public virtual ObjectId Id => ObjectId.Null;
         internal int CallSetAttributes(DrawableTraits t) => SubSetAttributes(t);
         internal bool CallWorldDraw(WorldDraw wd) => SubWorldDraw(wd);
         internal void CallViewportDraw(ViewportDraw vd) => SubViewportDraw(vd);
@@ -44,18 +42,14 @@ namespace Autodesk.AutoCAD.GraphicsInterface
         public LineWeight LineWeight { get; set; } = LineWeight.ByLayer;
         public bool Sectionable { get; set; }
         public double Thickness { get; set; }
-        public ObjectId LayerId { get; set; }
     }
 
     public class DrawableTraits : SubEntityTraits { }
 
+    /// <summary>Text is drawn in Arial: the font is not kept.</summary>
     public class FontDescriptor
     {
-        public FontDescriptor(string typeface, bool bold, bool italic, int charset, int pitchAndFamily)
-        { TypeFace = typeface; Bold = bold; Italic = italic; }
-        public string TypeFace { get; }
-        public bool Bold { get; }
-        public bool Italic { get; }
+        public FontDescriptor(string typeface, bool bold, bool italic, int charset, int pitchAndFamily) { }
     }
 
     public class TextStyle
@@ -92,13 +86,12 @@ namespace Autodesk.AutoCAD.GraphicsInterface
             canvas.Paint(p);
             return false;
         }
-        public bool Circle(Point3d p1, Point3d p2, Point3d p3) => false;
         public bool Polyline(Point3dCollection points, Vector3d normal, IntPtr subEntityMarkers)
         {
             canvas.Paint(Record("Polyline", points.List, false));
             return false;
         }
-        public bool Polyline(Point3dCollection points) => Polyline(points, Vector3d.ZAxis, IntPtr.Zero);
+
         public bool Polygon(Point3dCollection points)
         {
             canvas.Paint(Record("Polygon", points.List, true));
@@ -112,8 +105,6 @@ namespace Autodesk.AutoCAD.GraphicsInterface
             canvas.Paint(p);
             return false;
         }
-        public bool Text(Point3d position, Vector3d normal, Vector3d direction, double height, double width, double oblique, string message)
-            => Text(position, normal, direction, message, true, new TextStyle { TextSize = height });
     }
 
     public class WorldDraw
@@ -121,9 +112,6 @@ namespace Autodesk.AutoCAD.GraphicsInterface
         internal WorldDraw(Standin.Canvas canvas, SubEntityTraits traits, Drawable owner) { SubEntityTraits = traits; Geometry = new WorldGeometry(canvas, traits, owner); }
         public WorldGeometry Geometry { get; }
         public SubEntityTraits SubEntityTraits { get; }
-        public bool IsDragging => false;
-        public bool RegenAbort => false;
-        public int RegenType => 2;
     }
 
     public class ViewportDraw
@@ -137,10 +125,8 @@ namespace Autodesk.AutoCAD.GraphicsInterface
     public class TransientManager
     {
         private static readonly TransientManager detached = new TransientManager();
-        /// <summary>Stand-in: the drawables registered here, in drawing order (inspectable by tests).</summary>
-        public List<Drawable> Transients { get; } = new List<Drawable>();
-        /// <summary>Stand-in: how many times UpdateTransient was called.</summary>
-        public int UpdateCount { get; private set; }
+        /// <summary>Stand-in: the drawables registered here, in drawing order.</summary>
+        internal List<Drawable> Transients { get; } = new List<Drawable>();
 
         public static TransientManager CurrentTransientManager =>
             Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument?.TransientManager ?? detached;
@@ -158,18 +144,7 @@ namespace Autodesk.AutoCAD.GraphicsInterface
             if (removed) Standin.CadHost.Invalidate();
             return removed;
         }
-        public bool EraseTransients(TransientDrawingMode mode, int subDrawingMode, IntegerCollection viewportNumbers)
-        {
-            bool any = Transients.Count > 0;
-            Transients.Clear();
-            Standin.CadHost.Invalidate();
-            return any;
-        }
-        public void UpdateTransient(Drawable d, IntegerCollection viewportNumbers)
-        {
-            UpdateCount++;
-            Standin.CadHost.Invalidate();
-        }
+        public void UpdateTransient(Drawable d, IntegerCollection viewportNumbers) => Standin.CadHost.Invalidate();
     }
 }
 
@@ -177,7 +152,7 @@ namespace Standin
 {
     using Autodesk.AutoCAD.GraphicsInterface;
 
-    /// <summary>One drawn primitive of the last paint (stand-in only, for tests).</summary>
+    /// <summary>One primitive drawn by a transient (stand-in only, for tests).</summary>
     public class Primitive
     {
         /// <summary>"Circle", "Polyline", "Polygon" or "Text".</summary>
@@ -192,26 +167,25 @@ namespace Standin
         public LineWeight LineWeight { get; set; }
         /// <summary>The transient that drew it.</summary>
         public object Drawable { get; set; }
-        public override string ToString() => $"{Kind} {Points.Length} pts r={Radius} {Text} {Color} filled={Filled}";
     }
 
     /// <summary>The drawing view's mapping from world to pixels, and the painting of primitives.</summary>
-    public class Canvas
+    internal class Canvas
     {
         internal readonly List<Primitive> Primitives = new List<Primitive>();
         private readonly Graphics g;
-        public Canvas(Graphics g, Point3d center, double viewSize, int width, int height)
+        internal Canvas(Graphics g, Point3d center, double viewSize, int width, int height)
         {
-            this.g = g; Center = center; ViewSize = viewSize <= 0 ? 1 : viewSize; Width = width; Height = height;
+            this.g = g; Center = center; Scale = height / (viewSize <= 0 ? 1 : viewSize); Width = width; Height = height;
         }
-        public Point3d Center { get; }
-        public double ViewSize { get; }
-        public int Width { get; }
-        public int Height { get; }
-        public double Scale => Height / ViewSize;
-        public PointF ToPixel(Point3d p) => new PointF((float)(Width / 2.0 + (p.X - Center.X) * Scale), (float)(Height / 2.0 - (p.Y - Center.Y) * Scale));
-        public PointF ToPixel(Point2d p) => ToPixel(new Point3d(p.X, p.Y, 0));
-        public Point3d ToWorld(float x, float y) => new Point3d(Center.X + (x - Width / 2.0) / Scale, Center.Y - (y - Height / 2.0) / Scale, 0);
+        private Point3d Center { get; }
+        private int Width { get; }
+        internal int Height { get; }
+        internal double Scale { get; }
+        internal PointF ToPixel(Point3d p) => new PointF((float)(Width / 2.0 + (p.X - Center.X) * Scale), (float)(Height / 2.0 - (p.Y - Center.Y) * Scale));
+        internal PointF ToPixel(Point2d p) => ToPixel(new Point3d(p.X, p.Y, 0));
+        internal Point3d ToWorld(float x, float y)
+ => new Point3d(Center.X + (x - Width / 2.0) / Scale, Center.Y - (y - Height / 2.0) / Scale, 0);
 
         internal static Color ColorOf(SubEntityTraits t)
         {

@@ -32,7 +32,6 @@ namespace Autodesk.Gis.Map.Platform
             return size / (screen.Y / 96.0 * 0.0254);
         }
 
-        public string GetName() => Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument?.Name ?? "";
     }
 }
 
@@ -69,10 +68,9 @@ namespace Standin
 
 namespace OSGeo.MapGuide
 {
-    public class MgException : Exception { public MgException(string message) : base(message) { } public string GetExceptionMessage() => Message; }
+    public class MgException : Exception { public MgException(string message) : base(message) { } }
     public class MgCoordinateSystemConversionFailedException : MgException { public MgCoordinateSystemConversionFailedException(string m) : base(m) { } }
     public class MgCoordinateSystemLoadFailedException : MgException { public MgCoordinateSystemLoadFailedException(string m) : base(m) { } }
-    public class MgInvalidArgumentException : MgException { public MgInvalidArgumentException(string m) : base(m) { } }
 
     public class MgCoordinate
     {
@@ -80,9 +78,6 @@ namespace OSGeo.MapGuide
         public double X { get; }
         public double Y { get; }
         public double Z { get; }
-        public double GetX() => X;
-        public double GetY() => Y;
-        public double GetZ() => Z;
     }
 
     public class MgCoordinateSystem
@@ -90,11 +85,6 @@ namespace OSGeo.MapGuide
         internal MgCoordinateSystem(CoordinateSystem cs, int epsg) { Cs = cs; Epsg = epsg; }
         internal CoordinateSystem Cs { get; }
         internal int Epsg { get; }
-        public string GetCsCode() => Epsg > 0 ? CsCodes.IdOf(Epsg) : Cs.Name;
-        public int GetEpsgCode() => Epsg;
-        public string GetDescription() => Cs.Name;
-        public bool IsGeodetic() => Cs is GeographicCoordinateSystem;
-        public bool IsProjected() => Cs is ProjectedCoordinateSystem;
         /// <summary>The WKT.</summary>
         public override string ToString() => Cs.WKT;
     }
@@ -104,14 +94,8 @@ namespace OSGeo.MapGuide
         private readonly MathTransform transform;
         internal MgCoordinateSystemTransform(MgCoordinateSystem source, MgCoordinateSystem target)
         {
-            Source = source; Target = target;
             transform = new CoordinateTransformationFactory().CreateFromCoordinateSystems(source.Cs, target.Cs).MathTransform;
         }
-        public MgCoordinateSystem Source { get; }
-        public MgCoordinateSystem Target { get; }
-        public MgCoordinateSystem GetSource() => Source;
-        public MgCoordinateSystem GetTarget() => Target;
-        public MgCoordinate Transform(double x, double y) => Transform(x, y, 0);
         /// <summary>X and Y through ProjNET; Z is kept (both systems are on WGS 84).</summary>
         public MgCoordinate Transform(double x, double y, double z)
         {
@@ -128,7 +112,6 @@ namespace OSGeo.MapGuide
             int epsg = CsCodes.EpsgOf(csCode);
             return new MgCoordinateSystem(EpsgCatalog.Get(epsg), epsg);
         }
-        public bool Has(string csCode) { try { CsCodes.EpsgOf(csCode); return true; } catch (MgException) { return false; } }
     }
 
     public class MgCoordinateSystemCatalog
@@ -157,8 +140,8 @@ namespace OSGeo.MapGuide
 
         public string ConvertWktToCoordinateSystemCode(string wkt) => CsCodes.IdOf(WktCode(wkt));
         public int ConvertWktToEpsgCode(string wkt) => WktCode(wkt);
-        public string ConvertCoordinateSystemCodeToWkt(string csCode) => EpsgCatalog.WktOf(CsCodes.EpsgOf(csCode));
-        public string ConvertEpsgCodeToWkt(int code)
+        public string
+ ConvertEpsgCodeToWkt(int code)
         {
             if (EpsgCatalog.Get(code) == null) throw new MgCoordinateSystemConversionFailedException("EPSG code not in catalog: " + code);
             return EpsgCatalog.WktOf(code);

@@ -10,10 +10,11 @@ namespace Orbit.Tests
 {
     public class OverlayTests
     {
-        /// <summary>One entity of each supported kind near photo cam1/0004 (549030,5655600), and two
-        /// farther than the distance of 50.</summary>
+        /// <summary>One entity of each supported kind near photo cam1/0004 (549030,5655600), and three
+        /// farther than the distance of 50 (the far hatch first, before any area that is sent).</summary>
         private static readonly string Drawing = string.Join("\n",
             "-LAYER Overlay 5",
+            "HATCH 549300,5655900 549310,5655900 549310,5655910 549300,5655910",
             "POINT 549040,5655610,10",
             "INSERT POLE 549020,5655590",
             "LINE 549000,5655620 549060,5655620 ;",

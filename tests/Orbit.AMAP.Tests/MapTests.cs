@@ -114,6 +114,11 @@ namespace Orbit.Tests
                 Assert.Equal("No measurement available to save as feature.", Ui.LastMessage());
 
                 Ui.Measure("line", "549021 5655611 10", "549041 5655613 11");
+                Ui.Messages.Clear();
+                Ui.Modal = Ui.Choose("featuresComboBox", "No such layer", "button1");
+                Ui.Command("OMEAS2LAYER");
+                Assert.Contains("No layer selected, please select a layer from the list.", Ui.Messages);
+
                 int before = Entities<Polyline3d>("POLYLINE", "Trees").Count;
                 Ui.Modal = Ui.Choose("featuresComboBox", "Trees", "button1");
                 Ui.Command("OMEAS2LAYER");

@@ -83,12 +83,17 @@ namespace Orbit.Tests
                 WaitForRefresh();
                 Assert.Equal(3, Layers["Overlay_Point"].FeatureCount);
 
+                // Moved beyond the distance, it is taken away again.
+                Ui.Command("MOVE L 100,0");
+                WaitForRefresh();
+                Assert.Equal(2, Layers["Overlay_Point"].FeatureCount);
+
                 // A measurement saved on it is not: OMEAS2LAYER's appends are skipped.
                 Ui.Measure("point", "549036 5655606 10");
                 Ui.Modal = Ui.Choose("featuresComboBox", "Overlay", "button1");
                 Ui.Command("OMEAS2LAYER");
                 WaitForRefresh();
-                Assert.Equal(3, Layers["Overlay_Point"].FeatureCount);
+                Assert.Equal(2, Layers["Overlay_Point"].FeatureCount);
 
                 Ui.Modal = Overlay("Overlay", true, "button2");
                 Ui.Command("OLAYER2PANO");

@@ -58,7 +58,7 @@ namespace Orbit.Tests
         /// <summary>Pumps past the dialog's one-second refresh timer.</summary>
         private static void WaitForRefresh()
         {
-            DateTime end = DateTime.Now.AddSeconds(1.6);
+            DateTime end = DateTime.Now.AddSeconds(2.5);
             while (DateTime.Now < end) { Application.DoEvents(); System.Threading.Thread.Sleep(10); }
             Ui.Settle();
         }

@@ -7,13 +7,13 @@ using Standin;
 
 static class Program
 {
-    [STAThread]
-    static void Main(string[] args)
-    {
-        CadHost.Start();
-        CadHost.NetLoad(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Orbit.AMAP.dll"));
-        if (args.Length > 0)
-            CadHost.RunScript(args[0]);
-        System.Windows.Forms.Application.Run(CadHost.MainForm);
-    }
+	[STAThread]
+	static void Main(string[] args)
+	{
+		CadHost.Start();
+		CadHost.NetLoad(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Orbit.AMAP.dll"));
+		if (args.Length > 0)
+			CadHost.RunScript(args[0]);
+		System.Windows.Forms.Application.Run(CadHost.MainForm);
+	}
 }

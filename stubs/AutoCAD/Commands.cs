@@ -32,569 +32,462 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text;
-using System.Windows.Forms;
 using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.Colors;
 using Autodesk.AutoCAD.Customization;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.Geometry;
-using Autodesk.AutoCAD.Runtime;
 using Core = Autodesk.AutoCAD.ApplicationServices.Core.Application;
 using Exception = System.Exception;
 
 namespace Standin
 {
-    internal class Token
-    {
-        internal string Text = "";
-        internal bool Quoted, Expr, Cancel;
-        internal static Token CancelToken => new Token { Text = "\x03", Cancel = true };
-        public override string ToString() => Cancel ? "^C" : Quoted ? "\"" + Text + "\"" : Text;
-    }
+	internal class Token
+	{
+		internal string Text = "";
+		internal bool Quoted, Expr, Cancel;
+	}
 
-    internal static class Tokenizer
-    {
-        internal static Token Peek(StringBuilder sb, out int length)
-        {
-            int i = 0, n = sb.Length;
-            length = 0;
-            while (i < n && char.IsWhiteSpace(sb[i])) i++;
-            if (i >= n) return null;
-            char c = sb[i];
-            var t = new Token();
-            if (c == '\x03') { length = i + 1; return Token.CancelToken; }
-            if (c == '"')
-            {
-                int j = i + 1;
-                while (j < n && sb[j] != '"') j++;
-                t.Text = sb.ToString(i + 1, Math.Min(j, n) - i - 1);
-                t.Quoted = true;
-                length = Math.Min(j + 1, n);
-                return t;
-            }
-            if (c == '(')
-            {
-                int depth = 0, j = i;
-                bool quote = false;
-                for (; j < n; j++)
-                {
-                    if (sb[j] == '"') quote = !quote;
-                    else if (!quote && sb[j] == '(') depth++;
-                    else if (!quote && sb[j] == ')' && --depth == 0) break;
-                }
-                length = Math.Min(j + 1, n);
-                t.Text = sb.ToString(i, length - i);
-                t.Expr = true;
-                return t;
-            }
-            int k = i;
-            while (k < n && !char.IsWhiteSpace(sb[k]) && sb[k] != '\x03' && sb[k] != '(') k++;
-            t.Text = sb.ToString(i, k - i);
-            length = k;
-            return t;
-        }
+	internal static class Tokenizer
+	{
+		internal static Token Peek(StringBuilder sb, out int length)
+		{
+			int i = 0, n = sb.Length;
+			while (i < n && char.IsWhiteSpace(sb[i])) i++;
+			length = i + 1;
+			if (i >= n) return null;
+			char c = sb[i];
+			if (c == '\x03') return new Token { Text = "\x03", Cancel = true };
+			int j = i + 1;
+			if (c == '"')
+			{
+				while (j < n && sb[j] != '"') j++;
+				length = Math.Min(j + 1, n);
+				return new Token { Text = sb.ToString(i + 1, Math.Min(j, n) - i - 1), Quoted = true };
+			}
+			if (c == '(')
+			{
+				bool quote = false;
+				for (int depth = 1; j < n && depth > 0; j++)
+				{
+					if (sb[j] == '"') quote = !quote;
+					else if (!quote && sb[j] == '(') depth++;
+					else if (!quote && sb[j] == ')') depth--;
+				}
+				length = j;
+				return new Token { Text = sb.ToString(i, j - i), Expr = true };
+			}
+			while (j < n && !char.IsWhiteSpace(sb[j]) && sb[j] != '\x03' && sb[j] != '(') j++;
+			length = j;
+			return new Token { Text = sb.ToString(i, j - i) };
+		}
 
-        internal static Token Take(StringBuilder sb)
-        {
-            Token t = Peek(sb, out int len);
-            sb.Remove(0, len);
-            return t;
-        }
-    }
+		internal static Token Take(StringBuilder sb)
+		{
+			Token t = Peek(sb, out int len);
+			sb.Remove(0, Math.Min(len, sb.Length));
+			return t;
+		}
+	}
 
-    internal class CancelledException : Exception { }
+	internal class CancelledException : Exception { }
 
-    internal static class Engine
-    {
-        internal class PluginCommand { internal string Global; internal MethodInfo Method; }
+	internal class Command
+	{
+		internal string Global;
+		internal Action Action;
+	}
 
-        internal static readonly Dictionary<string, PluginCommand> Registry = new Dictionary<string, PluginCommand>();
-        private static readonly Dictionary<Type, object> instances = new Dictionary<Type, object>();
-        internal static string ActiveCommand;
-        internal static bool Busy;
-        internal static bool WaitingForPoint;
-        internal static Jig DraggingJig;
-        internal static DateTime Deadline = DateTime.MaxValue;
+	internal static class Engine
+	{
+		internal static readonly Dictionary<string, Command> Registry = new Dictionary<string, Command>();
+		private static readonly Dictionary<Type, object> instances = new Dictionary<Type, object>();
+		internal static string ActiveCommand;
+		internal static bool Busy;
+		internal static bool WaitingForPoint;
+		internal static Jig DraggingJig;
+		internal static DateTime Deadline = DateTime.MaxValue;
 
-        internal static void Reset() { Registry.Clear(); instances.Clear(); ActiveCommand = null; Busy = false; WaitingForPoint = false; DraggingJig = null; }
+		internal static void Reset() { Registry.Clear(); instances.Clear(); ActiveCommand = null; Busy = false; WaitingForPoint = false; DraggingJig = null; }
 
-        private static Document Doc => Core.DocumentManager.MdiActiveDocument;
+		internal static string PointText(Point3d p) => string.Format(CultureInfo.InvariantCulture, "{0:R},{1:R},{2:R}", p.X, p.Y, p.Z);
 
-        internal static string PointText(Point3d p) => string.Format(CultureInfo.InvariantCulture, "{0:R},{1:R},{2:R}", p.X, p.Y, p.Z);
+		internal static bool TryPoint(string s, out Point3d p)
+		{
+			p = Point3d.Origin;
+			string[] parts = (s ?? "").Split(',');
+			if (parts.Length < 2 || parts.Length > 3) return false;
+			var v = new double[3];
+			for (int i = 0; i < parts.Length; i++)
+				if (!double.TryParse(parts[i], NumberStyles.Float, CultureInfo.InvariantCulture, out v[i])) return false;
+			p = new Point3d(v[0], v[1], v[2]);
+			return true;
+		}
 
-        internal static bool TryPoint(string s, out Point3d p)
-        {
-            p = Point3d.Origin;
-            string[] parts = (s ?? "").Split(',');
-            if (parts.Length < 2 || parts.Length > 3) return false;
-            var v = new double[3];
-            for (int i = 0; i < parts.Length; i++)
-                if (!double.TryParse(parts[i], NumberStyles.Float, CultureInfo.InvariantCulture, out v[i])) return false;
-            p = new Point3d(v[0], v[1], v[2]);
-            return true;
-        }
+		/// <summary>Waits for the next input token, pumping the message loop; past the Pump deadline, or when the host closes, a cancel.</summary>
+		internal static Token WaitToken(string prompt, bool point)
+		{
+			if (!string.IsNullOrEmpty(prompt)) CadHost.Write(prompt.Trim());
+			bool was = WaitingForPoint;
+			WaitingForPoint = point;
+			try
+			{
+				while (true)
+				{
+					Document d = Core.DocumentManager.MdiActiveDocument;
+					Token t = d == null ? null : Tokenizer.Take(d.Input);
+					if (t != null) return t;
+					if (!CadHost.IsStarted || CadHost.Closing || DateTime.Now > Deadline) { CadHost.Write("*Cancel* (no input)"); return new Token { Cancel = true }; }
+					System.Windows.Forms.Application.DoEvents();
+					System.Threading.Thread.Sleep(3);
+				}
+			}
+			finally { WaitingForPoint = was; }
+		}
 
-        /// <summary>Waits for the next token of the active drawing's input, pumping the message loop. Past the
-        /// Pump deadline, or when the host closes, it answers a cancel.</summary>
-        internal static Token WaitToken(string prompt, bool point)
-        {
-            if (!string.IsNullOrEmpty(prompt)) CadHost.Write(prompt.Trim());
-            bool was = WaitingForPoint;
-            WaitingForPoint = point;
-            try
-            {
-                while (true)
-                {
-                    Document d = Doc;
-                    Token t = d == null ? null : Tokenizer.Take(d.Input);
-                    if (t != null) return t;
-                    if (!CadHost.IsStarted || CadHost.Closing || DateTime.Now > Deadline) { CadHost.Write("*Cancel* (no input)"); return Token.CancelToken; }
-                    System.Windows.Forms.Application.DoEvents();
-                    System.Threading.Thread.Sleep(3);
-                }
-            }
-            finally { WaitingForPoint = was; }
-        }
+		/// <summary>Waits for a point; null when cancelled, anything else re-prompts.</summary>
+		internal static Point3d? WaitPoint(string prompt)
+		{
+			while (true)
+			{
+				Token t = WaitToken(prompt, true);
+				if (t.Cancel) return null;
+				if (TryPoint(t.Text, out Point3d p)) return p;
+				CadHost.Write("Invalid point.");
+			}
+		}
 
-        /// <summary>Takes the first "\x03" waiting in the drawing's input, if any.</summary>
-        internal static bool TakeCancel(Document d)
-        {
-            System.Windows.Forms.Application.DoEvents();
-            int i = d.Input.ToString().IndexOf('\x03');
-            if (i < 0) return false;
-            d.Input.Remove(i, 1);
-            return true;
-        }
+		/// <summary>Runs the next top-level token of the active drawing, when no command is active.</summary>
+		internal static bool Step()
+		{
+			Document d = Core.DocumentManager.MdiActiveDocument;
+			if (Busy || ActiveCommand != null || d == null) return false;
+			Token t = Tokenizer.Take(d.Input);
+			if (t == null) return false;
+			Busy = true;
+			try
+			{
+				string name = t.Text.TrimStart('_', '.', '-', '\'').ToUpperInvariant();
+				if (t.Cancel || t.Text == ";" || name.Length == 0) return true;
+				if (t.Expr) Lisp.Eval(d, t.Text);
+				else if (Builtins.Table.TryGetValue(name, out Command c) || Registry.TryGetValue(name, out c)) Run(d, c.Global, c.Action);
+				else CadHost.Write("Unknown command \"" + t.Text.ToUpperInvariant() + "\".  Press F1 for help.");
+			}
+			catch (Exception ex) { CadHost.Write("; error: " + CadHost.Inner(ex).Message); }
+			finally { Busy = false; }
+			return true;
+		}
 
-        /// <summary>Runs the next top-level token of the active drawing, when no command is active.</summary>
-        internal static bool Step()
-        {
-            if (Busy || ActiveCommand != null) return false;
-            Document d = Doc;
-            if (d == null) return false;
-            Token t = Tokenizer.Take(d.Input);
-            if (t == null) return false;
-            Busy = true;
-            try { Dispatch(d, t); }
-            finally { Busy = false; }
-            return true;
-        }
+		internal static void Register(MethodInfo m, string global)
+		{
+			Registry[global] = new Command
+			{
+				Global = global,
+				Action = () =>
+				{
+					object target = null;
+					if (!m.IsStatic && !instances.TryGetValue(m.DeclaringType, out target))
+						instances[m.DeclaringType] = target = Activator.CreateInstance(m.DeclaringType, true);
+					m.Invoke(target, null);
+				}
+			};
+		}
 
-        private static void Dispatch(Document d, Token t)
-        {
-            if (t.Cancel || t.Text == ";") return;
-            if (t.Expr) { try { Lisp.Run(d, t.Text); } catch (Exception ex) { CadHost.Write("; error: " + CadHost.Inner(ex).Message); } return; }
-            string name = t.Text.TrimStart('_', '.', '-', '\'').ToUpperInvariant();
-            if (name.Length == 0) return;
-            if (Builtins.Table.TryGetValue(name, out var b)) { Run(d, b.Global, b.Action); return; }
-            if (Registry.TryGetValue(name, out PluginCommand c)) { Run(d, c.Global, () => Invoke(c)); return; }
-            if (TryPoint(t.Text, out _) || double.TryParse(t.Text, NumberStyles.Float, CultureInfo.InvariantCulture, out _)) { CadHost.Write("Point or option keyword required."); return; }
-            CadHost.Write("Unknown command \"" + t.Text.ToUpperInvariant() + "\".  Press F1 for help.");
-        }
+		/// <summary>CommandInProgress is the global name; CommandWillStart before, CommandEnded after.</summary>
+		private static void Run(Document d, string global, Action action)
+		{
+			CadHost.Write("Command: " + global);
+			ActiveCommand = d.CommandInProgress = global;
+			try
+			{
+				d.RaiseWillStart(global);
+				action();
+			}
+			catch (CancelledException) { CadHost.Write("*Cancel*"); }
+			catch (Exception ex) { Exception i = CadHost.Inner(ex); CadHost.Write("; error: " + i.GetType().Name + ": " + i.Message); }
+			finally
+			{
+				d.CommandInProgress = "";
+				ActiveCommand = null;
+				d.RaiseEnded(global);
+				CadHost.Invalidate();
+			}
+		}
+	}
 
-        private static void Invoke(PluginCommand c)
-        {
-            object target = null;
-            if (!c.Method.IsStatic && !instances.TryGetValue(c.Method.DeclaringType, out target))
-                instances[c.Method.DeclaringType] = target = Activator.CreateInstance(c.Method.DeclaringType, true);
-            c.Method.Invoke(target, null);
-        }
+	/// <summary>The few AutoLISP expressions the plug-in sends, read with the input tokenizer.</summary>
+	internal static class Lisp
+	{
+		internal static object Eval(Document d, string expr)
+		{
+			var rest = new StringBuilder(expr.Substring(1, expr.Length - (expr.EndsWith(")") ? 2 : 1)));
+			string fn = (Tokenizer.Take(rest)?.Text ?? "").ToLowerInvariant();
+			var args = new List<object>();
+			for (Token t = Tokenizer.Take(rest); t != null; t = Tokenizer.Take(rest))
+			{
+				if (t.Quoted) args.Add(t.Text);
+				else if (t.Expr) args.Add(Eval(d, t.Text));
+				else if (long.TryParse(t.Text, NumberStyles.Integer, CultureInfo.InvariantCulture, out long l)) args.Add(l);
+				else if (double.TryParse(t.Text, NumberStyles.Float, CultureInfo.InvariantCulture, out double v)) args.Add(v);
+				else args.Add(t.Text.Equals("nil", StringComparison.OrdinalIgnoreCase) ? null : t.Text);
+			}
+			switch (fn)
+			{
+				case "setvar": SysVars.Set(Convert.ToString(args[0]), args[1]); return args[1];
+				case "getvar": { object v = SysVars.Get(Convert.ToString(args[0])); CadHost.Write(Convert.ToString(v, CultureInfo.InvariantCulture)); return v; }
+				case "princ": if (args.Count > 0 && args[0] != null) CadHost.Write(Convert.ToString(args[0], CultureInfo.InvariantCulture)); return args.Count > 0 ? args[0] : "";
+				case "command":
+					// The arguments run next, ahead of what is already queued; "" is Enter.
+					d.Input.Insert(0, string.Concat(args.Select(a => (a is string s ? (s.Length == 0 ? ";" : "\"" + s + "\"") : Convert.ToString(a, CultureInfo.InvariantCulture)) + " ")));
+					return null;
+				default: throw new InvalidOperationException("no function definition: " + fn.ToUpperInvariant());
+			}
+		}
+	}
 
-        /// <summary>CommandInProgress is the global name in upper case; CommandWillStart before, CommandEnded after.</summary>
-        internal static void Run(Document d, string global, Action action)
-        {
-            CadHost.Write("Command: " + global);
-            ActiveCommand = global;
-            d.CommandInProgress = global;
-            try
-            {
-                d.RaiseWillStart(global);
-                action();
-            }
-            catch (CancelledException) { CadHost.Write("*Cancel*"); }
-            catch (Exception ex) { Exception i = CadHost.Inner(ex); CadHost.Write("; error: " + i.GetType().Name + ": " + i.Message); }
-            finally
-            {
-                d.CommandInProgress = "";
-                ActiveCommand = null;
-                d.RaiseEnded(global);
-                CadHost.Invalidate();
-            }
-        }
-    }
+	internal static class Builtins
+	{
+		internal static readonly Dictionary<string, Command> Table = new Dictionary<string, Command>();
 
-    /// <summary>The few AutoLISP expressions the plug-in sends.</summary>
-    internal static class Lisp
-    {
-        internal static void Run(Document d, string text)
-        {
-            int pos = 0;
-            object expr = Read(text, ref pos);
-            Eval(d, expr);
-        }
+		static Builtins()
+		{
+			Add("LINE", Line); Add("PLINE", () => Poly(false)); Add("3DPOLY", () => Poly(true)); Add("CIRCLE", CircleCmd);
+			Add("POINT", () => Append(new DBPoint(PointArg("Specify a point:")))); Add("INSERT", Insert); Add("HATCH", HatchCmd); Add("MPOLYGON", MPolygonCmd);
+			Add("MOVE", Move); Add("ERASE", Erase); Add("LAYER", Layer, "-LAYER"); Add("ZOOM", Zoom); Add("MAPCSASSIGN", MapCs);
+			Add("SCRIPT", Script); Add("QNEW", () => Core.DocumentManager.Create(null)); Add("OPEN", Open);
+			Add("CLOSE", () => Core.DocumentManager.Close(Doc)); Add("QUIT", () => CadHost.MainForm?.BeginInvoke(new Action(CadHost.Shutdown)));
+			Add("NETLOAD", () => CadHost.NetLoad(Arg("Assembly file name:"))); Add("CUILOAD", CuiLoad); Add("MENUUNLOAD", MenuUnload);
+			Add("REDRAW", CadHost.Invalidate); Add("REGEN", CadHost.Invalidate);
+		}
 
-        private static object Read(string s, ref int i)
-        {
-            while (i < s.Length && char.IsWhiteSpace(s[i])) i++;
-            if (i >= s.Length) return null;
-            if (s[i] == '(')
-            {
-                i++;
-                var list = new List<object>();
-                while (true)
-                {
-                    while (i < s.Length && char.IsWhiteSpace(s[i])) i++;
-                    if (i >= s.Length) break;
-                    if (s[i] == ')') { i++; break; }
-                    list.Add(Read(s, ref i));
-                }
-                return list;
-            }
-            if (s[i] == '"')
-            {
-                int j = s.IndexOf('"', i + 1);
-                if (j < 0) j = s.Length;
-                string str = s.Substring(i + 1, j - i - 1);
-                i = Math.Min(j + 1, s.Length);
-                return new StringBuilder(str); // a string literal
-            }
-            int k = i;
-            while (k < s.Length && !char.IsWhiteSpace(s[k]) && s[k] != '(' && s[k] != ')') k++;
-            string atom = s.Substring(i, k - i);
-            i = k;
-            if (long.TryParse(atom, NumberStyles.Integer, CultureInfo.InvariantCulture, out long l)) return l;
-            if (double.TryParse(atom, NumberStyles.Float, CultureInfo.InvariantCulture, out double dbl)) return dbl;
-            return atom; // a symbol
-        }
+		private static void Add(string name, Action a, string global = null) => Table[name] = new Command { Global = global ?? name, Action = a };
 
-        private static object Eval(Document d, object e)
-        {
-            if (e is StringBuilder sb) return sb.ToString();
-            if (!(e is List<object> list)) return e is string sym && sym.Equals("nil", StringComparison.OrdinalIgnoreCase) ? null : e;
-            if (list.Count == 0) return null;
-            string fn = (list[0] as string ?? "").ToLowerInvariant();
-            var args = list.Skip(1).Select(a => Eval(d, a)).ToList();
-            switch (fn)
-            {
-                case "setvar": SysVars.Set(Convert.ToString(args[0]), args[1]); return args[1];
-                case "getvar": { object v = SysVars.Get(Convert.ToString(args[0])); CadHost.Write(Convert.ToString(v, CultureInfo.InvariantCulture)); return v; }
-                case "princ": if (args.Count > 0 && args[0] != null) CadHost.Write(Convert.ToString(args[0], CultureInfo.InvariantCulture)); return args.Count > 0 ? args[0] : "";
-                case "command":
-                    {
-                        // The arguments run next, ahead of what is already queued; "" is Enter.
-                        var text = new StringBuilder();
-                        foreach (object a in args)
-                            text.Append(a is string s ? (s.Length == 0 ? ";" : "\"" + s + "\"") : Convert.ToString(a, CultureInfo.InvariantCulture)).Append(' ');
-                        d.Input.Insert(0, text.ToString());
-                        return null;
-                    }
-                default: throw new InvalidOperationException("no function definition: " + fn.ToUpperInvariant());
-            }
-        }
-    }
+		private static Document Doc => Core.DocumentManager.MdiActiveDocument;
+		private static Database Db => Doc.Database;
 
-    internal static class Builtins
-    {
-        internal class Builtin { internal string Global; internal Action Action; }
-        internal static readonly Dictionary<string, Builtin> Table = new Dictionary<string, Builtin>();
+		private static string Arg(string prompt)
+		{
+			Token t = Engine.WaitToken(prompt, false);
+			if (t.Cancel) throw new CancelledException();
+			return t.Text;
+		}
 
-        static Builtins()
-        {
-            Add("LINE", Line); Add("PLINE", () => Poly(false)); Add("3DPOLY", () => Poly(true)); Add("CIRCLE", CircleCmd);
-            Add("POINT", PointCmd); Add("INSERT", Insert); Add("HATCH", HatchCmd); Add("MPOLYGON", MPolygonCmd);
-            Add("MOVE", Move); Add("ERASE", Erase); Add("LAYER", Layer, "-LAYER"); Add("ZOOM", Zoom); Add("MAPCSASSIGN", MapCs);
-            Add("SCRIPT", Script); Add("QNEW", () => Core.DocumentManager.Create(null)); Add("NEW", () => Core.DocumentManager.Create(null));
-            Add("OPEN", Open); Add("CLOSE", () => Core.DocumentManager.Close(Doc)); Add("QUIT", Quit); Add("EXIT", Quit, "QUIT");
-            Add("NETLOAD", () => CadHost.NetLoad(Arg("Assembly file name:"))); Add("CUILOAD", CuiLoad); Add("MENUUNLOAD", MenuUnload);
-            Add("REDRAW", CadHost.Invalidate); Add("REGEN", CadHost.Invalidate);
-        }
+		private static Point3d PointArg(string prompt) => Engine.WaitPoint(prompt) ?? throw new CancelledException();
 
-        private static void Add(string name, Action a, string global = null) => Table[name] = new Builtin { Global = global ?? name, Action = a };
+		private static double NumArg(string prompt)
+		{
+			while (true)
+			{
+				if (double.TryParse(Arg(prompt), NumberStyles.Float, CultureInfo.InvariantCulture, out double v)) return v;
+				CadHost.Write("Requires numeric value.");
+			}
+		}
 
-        private static Document Doc => Core.DocumentManager.MdiActiveDocument;
-        private static Database Db => Doc.Database;
-        private static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
+		private static bool NextIs(string word)
+		{
+			Token t = Tokenizer.Peek(Doc.Input, out int len);
+			if (t == null || t.Cancel || !string.Equals(t.Text, word, StringComparison.OrdinalIgnoreCase)) return false;
+			Doc.Input.Remove(0, len);
+			return true;
+		}
 
-        private static string Arg(string prompt)
-        {
-            Token t = Engine.WaitToken(prompt, false);
-            if (t.Cancel) throw new CancelledException();
-            return t.Text;
-        }
+		/// <summary>At least min points (waiting for them), then as many as follow.</summary>
+		private static List<Point3d> Points(int min)
+		{
+			var pts = new List<Point3d>();
+			Token t;
+			while (pts.Count < min || ((t = Tokenizer.Peek(Doc.Input, out _)) != null && !t.Quoted && Engine.TryPoint(t.Text, out _)))
+				pts.Add(PointArg(pts.Count == 0 ? "Specify first point:" : "Specify next point:"));
+			return pts;
+		}
 
-        private static Point3d PointArg(string prompt)
-        {
-            while (true)
-            {
-                Token t = Engine.WaitToken(prompt, true);
-                if (t.Cancel) throw new CancelledException();
-                if (Engine.TryPoint(t.Text, out Point3d p)) return p;
-                CadHost.Write("Invalid point.");
-            }
-        }
+		/// <summary>Appends to model space on the current layer (ObjectAppended follows).</summary>
+		private static void Append(Entity e) => Doc.LastEntity = ((BlockTableRecord)Db.CurrentSpaceId.GetObject(OpenMode.ForWrite)).AppendEntity(e);
 
-        private static double NumArg(string prompt)
-        {
-            while (true)
-            {
-                string s = Arg(prompt);
-                if (double.TryParse(s, NumberStyles.Float, Inv, out double v)) return v;
-                CadHost.Write("Requires numeric value.");
-            }
-        }
+		private static void Line()
+		{
+			List<Point3d> pts = Points(2);
+			if (NextIs("C")) pts.Add(pts[0]);
+			NextIs(";");
+			for (int i = 0; i + 1 < pts.Count; i++) Append(new Line(pts[i], pts[i + 1]));
+		}
 
-        private static bool NextIsPoint() { Token t = Tokenizer.Peek(Doc.Input, out _); return t != null && !t.Quoted && Engine.TryPoint(t.Text, out _); }
+		private static void Poly(bool threeD)
+		{
+			List<Point3d> pts = Points(2);
+			bool closed = NextIs("C");
+			NextIs(";");
+			if (threeD) { Append(new Polyline3d(Poly3dType.SimplePoly, new Point3dCollection(pts.ToArray()), closed)); return; }
+			var pl = new Polyline { Elevation = pts[0].Z };
+			for (int i = 0; i < pts.Count; i++) pl.AddVertexAt(i, new Point2d(pts[i].X, pts[i].Y), 0, 0, 0);
+			pl.Closed = closed;
+			Append(pl);
+		}
 
-        private static bool NextIs(string word)
-        {
-            Token t = Tokenizer.Peek(Doc.Input, out int len);
-            if (t == null || t.Cancel || !string.Equals(t.Text, word, StringComparison.OrdinalIgnoreCase)) return false;
-            Doc.Input.Remove(0, len);
-            return true;
-        }
+		private static void CircleCmd()
+		{
+			Point3d c = PointArg("Specify center point for circle:");
+			Append(new Circle(c, Vector3d.ZAxis, NumArg("Specify radius of circle:")));
+		}
 
-        /// <summary>At least min points (waiting for them), then as many as follow.</summary>
-        private static List<Point3d> Points(int min)
-        {
-            var pts = new List<Point3d>();
-            while (pts.Count < min || NextIsPoint()) pts.Add(PointArg(pts.Count == 0 ? "Specify first point:" : "Specify next point:"));
-            return pts;
-        }
+		private static void Insert()
+		{
+			string name = Arg("Enter block name:");
+			Point3d p = PointArg("Specify insertion point:");
+			var bt = (BlockTable)Db.BlockTableId.GetObject(OpenMode.ForWrite);
+			Append(new BlockReference(p, bt.Has(name) ? bt[name] : bt.Add(new BlockTableRecord { Name = name })));
+		}
 
-        private static void EndList() => NextIs(";");
+		private static void HatchCmd()
+		{
+			var loops = new List<List<Point3d>> { Points(3) };
+			while (NextIs("L")) loops.Add(Points(3));
+			NextIs(";");
+			var h = new Hatch { Elevation = loops[0][0].Z };
+			h.SetHatchPattern(HatchPatternType.PreDefined, "SOLID");
+			foreach (List<Point3d> l in loops)
+			{
+				var edges = new Curve2dCollection();
+				var types = new IntegerCollection();
+				for (int j = 0; j < l.Count; j++)
+				{
+					Point3d a = l[j], b = l[(j + 1) % l.Count];
+					edges.Add(new LineSegment2d(new Point2d(a.X, a.Y), new Point2d(b.X, b.Y)));
+					types.Add(1);
+				}
+				h.AppendLoop(l == loops[0] ? HatchLoopTypes.Outermost | HatchLoopTypes.External : HatchLoopTypes.Default, edges, types);
+			}
+			Append(h);
+		}
 
-        /// <summary>Appends to model space in a committed transaction (ObjectAppended follows).</summary>
-        private static void Append(Entity e)
-        {
-            using (Transaction tr = Db.TransactionManager.StartTransaction())
-            {
-                var ms = (BlockTableRecord)tr.GetObject(Db.CurrentSpaceId, OpenMode.ForWrite);
-                Doc.LastEntity = ms.AppendEntity(e);
-                tr.AddNewlyCreatedDBObject(e, true);
-                tr.Commit();
-            }
-        }
+		private static void MPolygonCmd()
+		{
+			List<Point3d> pts = Points(3);
+			NextIs(";");
+			var loop = new MPolygonLoop();
+			foreach (Point3d p in pts) loop.Add(new BulgeVertex(new Point2d(p.X, p.Y), 0));
+			var m = new MPolygon { Elevation = pts[0].Z };
+			m.AppendMPolygonLoop(loop, false, 0);
+			Append(m);
+		}
 
-        private static void Line()
-        {
-            List<Point3d> pts = Points(2);
-            if (NextIs("C")) pts.Add(pts[0]);
-            EndList();
-            for (int i = 0; i + 1 < pts.Count; i++) Append(new Line(pts[i], pts[i + 1]));
-        }
+		/// <summary>The implied selection, or the last entity after "L"; each is changed in one transaction.</summary>
+		private static int Edit(Func<Action<Entity>> before)
+		{
+			List<ObjectId> ids = NextIs("L") ? new List<ObjectId> { Doc.LastEntity } : Doc.Implied.ToList();
+			ids.RemoveAll(id => !id.IsValid || id.IsErased);
+			Action<Entity> change = before();
+			if (ids.Count == 0) { CadHost.Write("Nothing selected."); return 0; }
+			using (Transaction tr = Db.TransactionManager.StartTransaction())
+			{
+				foreach (ObjectId id in ids) change((Entity)tr.GetObject(id, OpenMode.ForWrite));
+				tr.Commit();
+			}
+			return ids.Count;
+		}
 
-        private static void Poly(bool threeD)
-        {
-            List<Point3d> pts = Points(2);
-            bool closed = NextIs("C");
-            EndList();
-            if (threeD) { Append(new Polyline3d(Poly3dType.SimplePoly, new Point3dCollection(pts.ToArray()), closed)); return; }
-            var pl = new Polyline { Elevation = pts[0].Z };
-            for (int i = 0; i < pts.Count; i++) pl.AddVertexAt(i, new Point2d(pts[i].X, pts[i].Y), 0, 0, 0);
-            pl.Closed = closed;
-            Append(pl);
-        }
+		private static void Move() => Edit(() =>
+		{
+			Point3d v = PointArg("Specify displacement:");
+			return e => e.TransformBy(Matrix3d.Displacement(new Vector3d(v.X, v.Y, v.Z)));
+		});
 
-        private static void CircleCmd()
-        {
-            Point3d c = PointArg("Specify center point for circle:");
-            Append(new Circle(c, Vector3d.ZAxis, NumArg("Specify radius of circle:")));
-        }
+		private static void Erase()
+		{
+			int n = Edit(() => e => e.Erase());
+			if (n == 0) return;
+			Doc.Implied.Clear();
+			CadHost.Write(n + " found, erased.");
+		}
 
-        private static void PointCmd() => Append(new DBPoint(PointArg("Specify a point:")));
+		private static void Layer()
+		{
+			string name = Arg("Enter layer name:");
+			string colour = Arg("Enter color (ACI number or r,g,b):");
+			Color c;
+			string[] rgb = colour.Split(',');
+			if (rgb.Length == 3 && rgb.All(x => byte.TryParse(x, out _))) c = Color.FromRgb(byte.Parse(rgb[0]), byte.Parse(rgb[1]), byte.Parse(rgb[2]));
+			else if (short.TryParse(colour, out short aci) && aci >= 1 && aci <= 255) c = Color.FromColorIndex(ColorMethod.ByAci, aci);
+			else { CadHost.Write("Invalid color: " + colour); return; }
+			LayerTableRecord l = Db.LayerNamed(name);
+			if (l != null) l.Color = c;
+			else ((LayerTable)Db.LayerTableId.GetObject(OpenMode.ForWrite)).Add(l = new LayerTableRecord { Name = name, Color = c });
+			Db.Clayer = l.ObjectId;
+		}
 
-        private static void Insert()
-        {
-            string name = Arg("Enter block name:");
-            Point3d p = PointArg("Specify insertion point:");
-            ObjectId btr;
-            using (Transaction tr = Db.TransactionManager.StartTransaction())
-            {
-                var bt = (BlockTable)tr.GetObject(Db.BlockTableId, OpenMode.ForWrite);
-                btr = bt.Has(name) ? bt[name] : bt.Add(new BlockTableRecord { Name = name });
-                tr.Commit();
-            }
-            Append(new BlockReference(p, btr));
-        }
+		private static void Zoom()
+		{
+			string opt = Arg("Specify corner of window, or [Center/Extents]:").ToUpperInvariant();
+			Document d = Doc;
+			if (opt == "C" || opt == "CENTER")
+			{
+				Point3d c = PointArg("Specify center point:");
+				double h = NumArg("Enter magnification or height:");
+				if (h <= 0) { CadHost.Write("Requires a positive height."); return; }
+				d.ViewCenter = new Point3d(c.X, c.Y, 0);
+				d.ViewSize = h;
+			}
+			else if (opt == "E" || opt == "EXTENTS")
+			{
+				var pts = d.Database.Entities.SelectMany(e => e.Outline).ToList();
+				if (pts.Count == 0) return;
+				double x0 = pts.Min(p => p.X), x1 = pts.Max(p => p.X), y0 = pts.Min(p => p.Y), y1 = pts.Max(p => p.Y);
+				System.Drawing.Size s = CadHost.ViewPixels;
+				d.ViewCenter = new Point3d((x0 + x1) / 2, (y0 + y1) / 2, 0);
+				d.ViewSize = Math.Max(1e-6, Math.Max(y1 - y0, (x1 - x0) * s.Height / s.Width) * 1.1);
+			}
+			else { CadHost.Write("Invalid option: " + opt); return; }
+			d.RaiseViewChanged();
+		}
 
-        private static List<List<Point3d>> Loops()
-        {
-            var loops = new List<List<Point3d>> { Points(3) };
-            while (NextIs("L")) loops.Add(Points(3));
-            EndList();
-            return loops;
-        }
+		private static void MapCs()
+		{
+			string code = Arg("Enter coordinate system code:").Trim();
+			if (code.Length == 0 || code.Equals("NONE", StringComparison.OrdinalIgnoreCase)) { Doc.Map.Wkt = ""; CadHost.Write("Coordinate system cleared."); return; }
+			int epsg = EpsgCatalog.ParseCode(code);
+			if (EpsgCatalog.Get(epsg) == null) { CadHost.Write("Unknown coordinate system: " + code); return; }
+			Doc.Map.Wkt = EpsgCatalog.WktOf(epsg);
+			CadHost.Write("Coordinate system set to EPSG:" + epsg + " (" + CsCodes.IdOf(epsg) + ").");
+		}
 
-        private static void HatchCmd()
-        {
-            List<List<Point3d>> loops = Loops();
-            var h = new Hatch { Elevation = loops[0][0].Z };
-            h.SetHatchPattern(HatchPatternType.PreDefined, "SOLID");
-            for (int i = 0; i < loops.Count; i++)
-            {
-                var edges = new Curve2dCollection();
-                var types = new IntegerCollection();
-                List<Point3d> l = loops[i];
-                for (int j = 0; j < l.Count; j++)
-                {
-                    edges.Add(new LineSegment2d(new Point2d(l[j].X, l[j].Y), new Point2d(l[(j + 1) % l.Count].X, l[(j + 1) % l.Count].Y)));
-                    types.Add(1);
-                }
-                h.AppendLoop(i == 0 ? HatchLoopTypes.Outermost | HatchLoopTypes.External : HatchLoopTypes.Default, edges, types);
-            }
-            Append(h);
-        }
+		private static void Script()
+		{
+			string f = Paths.Resolve(Arg("Enter script file name:"));
+			if (!File.Exists(f)) { CadHost.Write("Script file not found: " + f); return; }
+			Doc.Input.Insert(0, File.ReadAllText(f) + "\n");
+		}
 
-        private static void MPolygonCmd()
-        {
-            List<Point3d> pts = Points(3);
-            EndList();
-            var loop = new MPolygonLoop();
-            foreach (Point3d p in pts) loop.Add(new BulgeVertex(new Point2d(p.X, p.Y), 0));
-            var m = new MPolygon { Elevation = pts[0].Z };
-            m.AppendMPolygonLoop(loop, false, 0);
-            Append(m);
-        }
+		private static void Open()
+		{
+			try { Core.DocumentManager.Open(Arg("Enter name of drawing to open:")); }
+			catch (Autodesk.AutoCAD.Runtime.Exception ex) { CadHost.Write(ex.Message); }
+		}
 
-        private static List<ObjectId> Targets()
-        {
-            if (NextIs("L")) return Doc.LastEntity.IsValid && !Doc.LastEntity.IsErased ? new List<ObjectId> { Doc.LastEntity } : new List<ObjectId>();
-            return Doc.Implied.Where(id => id.IsValid && !id.IsErased).ToList();
-        }
+		private static void CuiLoad()
+		{
+			string f = Paths.Resolve(Arg("Enter name of customization file to load:"));
+			if (!File.Exists(f)) { CadHost.Write("Customization file not found: " + f); return; }
+			var main = new CustomizationSection(SysVars.MenuName() + ".cuix");
+			string full = Path.GetFullPath(f).ToLowerInvariant();
+			if (!main.PartialCuiFiles.Contains(full)) main.PartialCuiFiles.Add(full);
+			main.Save();
+			CadHost.ReloadMenus();
+			CadHost.Write("Customization file loaded successfully. Customization Group: " + new CustomizationSection(f).MenuGroupName);
+		}
 
-        private static void Move()
-        {
-            List<ObjectId> ids = Targets();
-            Point3d v = PointArg("Specify displacement:");
-            if (ids.Count == 0) { CadHost.Write("Nothing selected."); return; }
-            using (Transaction tr = Db.TransactionManager.StartTransaction())
-            {
-                foreach (ObjectId id in ids) ((Entity)tr.GetObject(id, OpenMode.ForWrite)).TransformBy(Matrix3d.Displacement(new Vector3d(v.X, v.Y, v.Z)));
-                tr.Commit();
-            }
-        }
-
-        private static void Erase()
-        {
-            List<ObjectId> ids = Targets();
-            if (ids.Count == 0) { CadHost.Write("Nothing selected."); return; }
-            using (Transaction tr = Db.TransactionManager.StartTransaction())
-            {
-                foreach (ObjectId id in ids) tr.GetObject(id, OpenMode.ForWrite).Erase();
-                tr.Commit();
-            }
-            Doc.Implied.Clear();
-            CadHost.Write(ids.Count + " found, erased.");
-        }
-
-        private static void Layer()
-        {
-            string name = Arg("Enter layer name:");
-            string colour = Arg("Enter color (ACI number or r,g,b):");
-            Color c;
-            string[] rgb = colour.Split(',');
-            if (rgb.Length == 3 && rgb.All(x => byte.TryParse(x, out _))) c = Color.FromRgb(byte.Parse(rgb[0]), byte.Parse(rgb[1]), byte.Parse(rgb[2]));
-            else if (short.TryParse(colour, out short aci) && aci >= 1 && aci <= 255) c = Color.FromColorIndex(ColorMethod.ByAci, aci);
-            else { CadHost.Write("Invalid color: " + colour); return; }
-            using (Transaction tr = Db.TransactionManager.StartTransaction())
-            {
-                var lt = (LayerTable)tr.GetObject(Db.LayerTableId, OpenMode.ForWrite);
-                LayerTableRecord l;
-                if (lt.Has(name)) { l = (LayerTableRecord)tr.GetObject(lt[name], OpenMode.ForWrite); l.Color = c; }
-                else { l = new LayerTableRecord { Name = name, Color = c }; lt.Add(l); tr.AddNewlyCreatedDBObject(l, true); }
-                Db.Clayer = l.ObjectId;
-                tr.Commit();
-            }
-        }
-
-        private static void Zoom()
-        {
-            string opt = Arg("Specify corner of window, or [Center/Extents]:").ToUpperInvariant();
-            Document d = Doc;
-            if (opt == "C" || opt == "CENTER")
-            {
-                Point3d c = PointArg("Specify center point:");
-                double h = NumArg("Enter magnification or height:");
-                if (h <= 0) { CadHost.Write("Requires a positive height."); return; }
-                d.ViewCenter = new Point3d(c.X, c.Y, 0);
-                d.ViewSize = h;
-            }
-            else if (opt == "E" || opt == "EXTENTS")
-            {
-                var pts = d.Database.Entities.SelectMany(e => e is Circle ci ? new[] { ci.Center + new Vector3d(ci.Radius, ci.Radius, 0), ci.Center - new Vector3d(ci.Radius, ci.Radius, 0) } : e.Outline.ToArray()).ToList();
-                if (pts.Count == 0) return;
-                double x0 = pts.Min(p => p.X), x1 = pts.Max(p => p.X), y0 = pts.Min(p => p.Y), y1 = pts.Max(p => p.Y);
-                System.Drawing.Size s = CadHost.ViewPixels;
-                d.ViewCenter = new Point3d((x0 + x1) / 2, (y0 + y1) / 2, 0);
-                d.ViewSize = Math.Max(1e-6, Math.Max(y1 - y0, (x1 - x0) * s.Height / s.Width) * 1.1);
-            }
-            else { CadHost.Write("Invalid option: " + opt); return; }
-            d.RaiseViewChanged();
-            CadHost.Invalidate();
-        }
-
-        private static void MapCs()
-        {
-            string code = Arg("Enter coordinate system code:").Trim();
-            Document d = Doc;
-            if (code.Length == 0 || code.Equals("NONE", StringComparison.OrdinalIgnoreCase)) { d.Map.Wkt = ""; CadHost.Write("Coordinate system cleared."); return; }
-            int epsg = EpsgCatalog.ParseCode(code);
-            if (epsg < 0 || EpsgCatalog.Get(epsg) == null) { CadHost.Write("Unknown coordinate system: " + code); return; }
-            d.Map.Wkt = EpsgCatalog.WktOf(epsg);
-            CadHost.Write("Coordinate system set to EPSG:" + epsg + " (" + CsCodes.IdOf(epsg) + ").");
-        }
-
-        private static void Script()
-        {
-            string f = Paths.Resolve(Arg("Enter script file name:"));
-            if (!File.Exists(f)) { CadHost.Write("Script file not found: " + f); return; }
-            Doc.Input.Insert(0, File.ReadAllText(f) + "\n");
-        }
-
-        private static void Open()
-        {
-            string f = Arg("Enter name of drawing to open:");
-            try { Core.DocumentManager.Open(f); }
-            catch (Autodesk.AutoCAD.Runtime.Exception ex) { CadHost.Write(ex.Message); }
-        }
-
-        private static void Quit()
-        {
-            var f = CadHost.MainForm;
-            if (f != null) f.BeginInvoke(new Action(CadHost.Shutdown));
-        }
-
-        private static CustomizationSection MainCui() => new CustomizationSection(SysVars.MenuName() + ".cuix");
-
-        private static void CuiLoad()
-        {
-            string f = Paths.Resolve(Arg("Enter name of customization file to load:"));
-            if (!File.Exists(f)) { CadHost.Write("Customization file not found: " + f); return; }
-            CustomizationSection main = MainCui();
-            string full = Path.GetFullPath(f).ToLowerInvariant();
-            if (!main.PartialCuiFiles.Contains(full)) main.PartialCuiFiles.Add(full);
-            main.Save();
-            CadHost.ReloadMenus();
-            CadHost.Write("Customization file loaded successfully. Customization Group: " + new CustomizationSection(f).MenuGroupName);
-        }
-
-        private static void MenuUnload()
-        {
-            string group = Arg("Enter the name of the Customization Group to unload:");
-            CustomizationSection main = MainCui();
-            var gone = main.PartialCuiFiles.Where(p =>
-            {
-                if (Path.GetFileNameWithoutExtension(Paths.Norm(p)).Equals(group, StringComparison.OrdinalIgnoreCase)) return true;
-                string r = Paths.Resolve(p);
-                try { return File.Exists(r) && string.Equals(new CustomizationSection(r).MenuGroupName, group, StringComparison.OrdinalIgnoreCase); }
-                catch { return false; }
-            }).ToList();
-            if (gone.Count == 0) { CadHost.Write("Customization Group " + group + " not found."); return; }
-            foreach (string p in gone) main.PartialCuiFiles.Remove(p);
-            main.Save();
-            CadHost.ReloadMenus();
-            CadHost.Write("Customization file unloaded successfully. Customization Group: " + group);
-        }
-    }
+		/// <summary>Unloads the partial files whose name or menu group is the group.</summary>
+		private static void MenuUnload()
+		{
+			string group = Arg("Enter the name of the Customization Group to unload:");
+			var main = new CustomizationSection(SysVars.MenuName() + ".cuix");
+			var gone = main.PartialCuiFiles.Where(p => Path.GetFileNameWithoutExtension(Paths.Norm(p)).Equals(group, StringComparison.OrdinalIgnoreCase)
+				|| string.Equals(new CustomizationSection(p).MenuGroupName, group, StringComparison.OrdinalIgnoreCase)).ToList();
+			if (gone.Count == 0) { CadHost.Write("Customization Group " + group + " not found."); return; }
+			foreach (string p in gone) main.PartialCuiFiles.Remove(p);
+			main.Save();
+			CadHost.ReloadMenus();
+			CadHost.Write("Customization file unloaded successfully. Customization Group: " + group);
+		}
+	}
 }

@@ -8,263 +8,239 @@ using System.Globalization;
 
 namespace Autodesk.AutoCAD.Geometry
 {
-    public struct Point2d
-    {
-        public Point2d(double x, double y) { X = x; Y = y; }
-        public double X { get; }
-        public double Y { get; }
-        public double GetDistanceTo(Point2d p) => Math.Sqrt((X - p.X) * (X - p.X) + (Y - p.Y) * (Y - p.Y));
-        public static Vector2d operator -(Point2d a, Point2d b) => new Vector2d(a.X - b.X, a.Y - b.Y);
-        public override string ToString() => string.Format(CultureInfo.InvariantCulture, "({0},{1})", X, Y);
-    }
+	public struct Point2d
+	{
+		public Point2d(double x, double y) { X = x; Y = y; }
+		public double X { get; }
+		public double Y { get; }
+		public double GetDistanceTo(Point2d p) => Math.Sqrt((X - p.X) * (X - p.X) + (Y - p.Y) * (Y - p.Y));
+		public static Vector2d operator -(Point2d a, Point2d b) => new Vector2d(a.X - b.X, a.Y - b.Y);
+		public override string ToString() => string.Format(CultureInfo.InvariantCulture, "({0},{1})", X, Y);
+	}
 
-    public struct Vector2d
-    {
-        public Vector2d(double x, double y) { X = x; Y = y; }
-        public double X { get; }
-        public double Y { get; }
-        public double Length => Math.Sqrt(X * X + Y * Y);
-    }
+	public struct Vector2d
+	{
+		public Vector2d(double x, double y) { X = x; Y = y; }
+		public double X { get; }
+		public double Y { get; }
+		public double Length => Math.Sqrt(X * X + Y * Y);
+	}
 
-    public struct Point3d
-    {
-        public Point3d(double x, double y, double z) { X = x; Y = y; Z = z; }
-        public double X { get; }
-        public double Y { get; }
-        public double Z { get; }
-        public static Point3d Origin => new Point3d(0, 0, 0);
-        public double DistanceTo(Point3d p) => (this - p).Length;
-        public static Vector3d operator -(Point3d a, Point3d b) => new Vector3d(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
-        public static Point3d operator +(Point3d a, Vector3d v) => new Point3d(a.X + v.X, a.Y + v.Y, a.Z + v.Z);
-        public static Point3d operator -(Point3d a, Vector3d v) => new Point3d(a.X - v.X, a.Y - v.Y, a.Z - v.Z);
-        public static bool operator ==(Point3d a, Point3d b) => a.X == b.X && a.Y == b.Y && a.Z == b.Z;
-        public static bool operator !=(Point3d a, Point3d b) => !(a == b);
-        public override bool Equals(object o) => o is Point3d p && p == this;
-        public override int GetHashCode() => X.GetHashCode() ^ (Y.GetHashCode() * 31) ^ (Z.GetHashCode() * 17);
-        public override string ToString() => string.Format(CultureInfo.InvariantCulture, "({0},{1},{2})", X, Y, Z);
-    }
+	public struct Point3d
+	{
+		public Point3d(double x, double y, double z) { X = x; Y = y; Z = z; }
+		public double X { get; }
+		public double Y { get; }
+		public double Z { get; }
+		public static Point3d Origin => new Point3d(0, 0, 0);
+		public double DistanceTo(Point3d p) => (this - p).Length;
+		public static Vector3d operator -(Point3d a, Point3d b) => new Vector3d(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
+		public static Point3d operator +(Point3d a, Vector3d v) => new Point3d(a.X + v.X, a.Y + v.Y, a.Z + v.Z);
+		public static Point3d operator -(Point3d a, Vector3d v) => new Point3d(a.X - v.X, a.Y - v.Y, a.Z - v.Z);
+		public static bool operator ==(Point3d a, Point3d b) => a.X == b.X && a.Y == b.Y && a.Z == b.Z;
+		public static bool operator !=(Point3d a, Point3d b) => !(a == b);
+		public override bool Equals(object o) => o is Point3d p && p == this;
+		public override int GetHashCode() => X.GetHashCode() ^ (Y.GetHashCode() * 31) ^ (Z.GetHashCode() * 17);
+		public override string ToString() => string.Format(CultureInfo.InvariantCulture, "({0},{1},{2})", X, Y, Z);
+	}
 
-    public struct Vector3d
-    {
-        public Vector3d(double x, double y, double z) { X = x; Y = y; Z = z; }
-        public double X { get; }
-        public double Y { get; }
-        public double Z { get; }
-        public static Vector3d ZAxis => new Vector3d(0, 0, 1);
-        public double Length => Math.Sqrt(X * X + Y * Y + Z * Z);
-        public double DotProduct(Vector3d v) => X * v.X + Y * v.Y + Z * v.Z;
-        public Vector3d GetNormal() { double l = Length; return l == 0 ? this : new Vector3d(X / l, Y / l, Z / l); }
-        public static Vector3d operator *(Vector3d v, double k) => new Vector3d(v.X * k, v.Y * k, v.Z * k);
-    }
+	public struct Vector3d
+	{
+		public Vector3d(double x, double y, double z) { X = x; Y = y; Z = z; }
+		public double X { get; }
+		public double Y { get; }
+		public double Z { get; }
+		public static Vector3d ZAxis => new Vector3d(0, 0, 1);
+		public double Length => Math.Sqrt(X * X + Y * Y + Z * Z);
+		public double DotProduct(Vector3d v) => X * v.X + Y * v.Y + Z * v.Z;
+		public Vector3d GetNormal() { double l = Length; return l == 0 ? this : new Vector3d(X / l, Y / l, Z / l); }
+		public static Vector3d operator *(Vector3d v, double k) => new Vector3d(v.X * k, v.Y * k, v.Z * k);
+	}
 
-    /// <summary>An affine 4x4 matrix, row-major.</summary>
-    public struct Matrix3d
-    {
-        private readonly double[] m;
-        private Matrix3d(double[] v) { m = v; }
-        private double[] M => m ?? new double[] { 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1 };
-        public static Matrix3d Identity => new Matrix3d(new double[] { 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1 });
-        public static Matrix3d Displacement(Vector3d v) => new Matrix3d(new double[] { 1, 0, 0, v.X, 0, 1, 0, v.Y, 0, 0, 1, v.Z, 0, 0, 0, 1 });
-        internal Point3d Apply(Point3d p)
-        {
-            double[] a = M;
-            return new Point3d(a[0] * p.X + a[1] * p.Y + a[2] * p.Z + a[3], a[4] * p.X + a[5] * p.Y + a[6] * p.Z + a[7], a[8] * p.X + a[9] * p.Y + a[10] * p.Z + a[11]);
-        }
-    }
+	/// <summary>An affine 4x4 matrix, row-major.</summary>
+	public struct Matrix3d
+	{
+		private readonly double[] m;
+		private Matrix3d(double[] v) { m = v; }
+		private double[] M => m ?? new double[] { 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1 };
+		public static Matrix3d Identity => new Matrix3d(new double[] { 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1 });
+		public static Matrix3d Displacement(Vector3d v) => new Matrix3d(new double[] { 1, 0, 0, v.X, 0, 1, 0, v.Y, 0, 0, 1, v.Z, 0, 0, 0, 1 });
+		internal Point3d Apply(Point3d p)
+		{
+			double[] a = M;
+			return new Point3d(a[0] * p.X + a[1] * p.Y + a[2] * p.Z + a[3], a[4] * p.X + a[5] * p.Y + a[6] * p.Z + a[7], a[8] * p.X + a[9] * p.Y + a[10] * p.Z + a[11]);
+		}
+	}
 
-    public class Point3dCollection : IEnumerable, IDisposable
-    {
-        private readonly List<Point3d> items = new List<Point3d>();
-        public Point3dCollection() { }
-        public Point3dCollection(Point3d[] points) { items.AddRange(points); }
-        public int Count => items.Count;
-        public Point3d this[int i] { get => items[i]; set => items[i] = value; }
-        public int Add(Point3d p) { items.Add(p); return items.Count - 1; }
-        public void Clear() => items.Clear();
-        public IEnumerator GetEnumerator() => items.GetEnumerator();
-        public void Dispose() { }
-        internal List<Point3d> List => items;
-    }
+	public class Point3dCollection : IEnumerable, IDisposable
+	{
+		private readonly List<Point3d> items = new List<Point3d>();
+		public Point3dCollection() { }
+		public Point3dCollection(Point3d[] points) { items.AddRange(points); }
+		public int Count => items.Count;
+		public Point3d this[int i] { get => items[i]; set => items[i] = value; }
+		public int Add(Point3d p) { items.Add(p); return items.Count - 1; }
+		public void Clear() => items.Clear();
+		public IEnumerator GetEnumerator() => items.GetEnumerator();
+		public void Dispose() { }
+		internal List<Point3d> List => items;
+	}
 
-    public class IntegerCollection : IEnumerable
-    {
-        private readonly List<int> items = new List<int>();
-        public int Add(int v) { items.Add(v); return items.Count - 1; }
-        public IEnumerator GetEnumerator() => items.GetEnumerator();
-    }
+	public class IntegerCollection : IEnumerable
+	{
+		private readonly List<int> items = new List<int>();
+		public int Add(int v) { items.Add(v); return items.Count - 1; }
+		public IEnumerator GetEnumerator() => items.GetEnumerator();
+	}
 
-    public abstract class Curve2d
-    {
-        public abstract Point2d StartPoint { get; }
-        public abstract Point2d EndPoint { get; }
-    }
+	public abstract class Curve2d
+	{
+		public abstract Point2d StartPoint { get; }
+		public abstract Point2d EndPoint { get; }
+	}
 
-    /// <summary>The unbounded line through two points.</summary>
-    public class Line2d : Curve2d
-    {
-        private readonly Point2d a, b;
-        public Line2d(Point2d p1, Point2d p2) { a = p1; b = p2; }
-        public override Point2d StartPoint => a;
-        public override Point2d EndPoint => b;
-        public double GetDistanceTo(Point2d p)
-        {
-            Vector2d d = b - a;
-            double l = d.Length;
-            if (l == 0) return p.GetDistanceTo(a);
-            return Math.Abs(d.X * (p.Y - a.Y) - d.Y * (p.X - a.X)) / l;
-        }
-    }
+	public class Line2d : Curve2d
+	{
+		private readonly Point2d a, b;
+		public Line2d(Point2d p1, Point2d p2) { a = p1; b = p2; }
+		public override Point2d StartPoint => a;
+		public override Point2d EndPoint => b;
+		public double GetDistanceTo(Point2d p)
+		{
+			Vector2d d = b - a;
+			double l = d.Length;
+			if (l == 0) return p.GetDistanceTo(a);
+			return Math.Abs(d.X * (p.Y - a.Y) - d.Y * (p.X - a.X)) / l;
+		}
+	}
 
-    public class LineSegment2d : Curve2d
-    {
-        private readonly Point2d a, b;
-        public LineSegment2d(Point2d start, Point2d end) { a = start; b = end; }
-        public override Point2d StartPoint => a;
-        public override Point2d EndPoint => b;
-        public Line2d GetLine() => new Line2d(a, b);
-        public double GetDistanceTo(Point2d p)
-        {
-            Vector2d d = b - a;
-            double l2 = d.X * d.X + d.Y * d.Y;
-            double t = l2 == 0 ? 0 : Math.Max(0, Math.Min(1, ((p.X - a.X) * d.X + (p.Y - a.Y) * d.Y) / l2));
-            return p.GetDistanceTo(new Point2d(a.X + t * d.X, a.Y + t * d.Y));
-        }
-    }
+	public class LineSegment2d : Curve2d
+	{
+		private readonly Point2d a, b;
+		public LineSegment2d(Point2d start, Point2d end) { a = start; b = end; }
+		public override Point2d StartPoint => a;
+		public override Point2d EndPoint => b;
+		public Line2d GetLine() => new Line2d(a, b);
+		public double GetDistanceTo(Point2d p)
+		{
+			Vector2d d = b - a;
+			double l2 = d.X * d.X + d.Y * d.Y;
+			double t = l2 == 0 ? 0 : Math.Max(0, Math.Min(1, ((p.X - a.X) * d.X + (p.Y - a.Y) * d.Y) / l2));
+			return p.GetDistanceTo(new Point2d(a.X + t * d.X, a.Y + t * d.Y));
+		}
+	}
 
-    public class Curve2dCollection : IEnumerable
-    {
-        private readonly List<Curve2d> items = new List<Curve2d>();
-        public int Count => items.Count;
-        public Curve2d this[int i] => items[i];
-        public int Add(Curve2d c) { items.Add(c); return items.Count - 1; }
-        public IEnumerator GetEnumerator() => items.GetEnumerator();
-    }
+	public class Curve2dCollection : IEnumerable
+	{
+		private readonly List<Curve2d> items = new List<Curve2d>();
+		public int Count => items.Count;
+		public Curve2d this[int i] => items[i];
+		public int Add(Curve2d c) { items.Add(c); return items.Count - 1; }
+		public IEnumerator GetEnumerator() => items.GetEnumerator();
+	}
 }
 
 namespace Autodesk.AutoCAD.Colors
 {
-    public enum ColorMethod { ByBlock = 0xC1, ByLayer = 0xC0, ByColor = 0xC2, ByAci = 0xC3 }
+	public enum ColorMethod { ByBlock = 0xC1, ByLayer = 0xC0, ByColor = 0xC2, ByAci = 0xC3 }
 
-    public enum TransparencyMethod { ByLayer = 0, ByAlpha = 2 }
+	public enum TransparencyMethod { ByLayer = 0, ByAlpha = 2 }
 
-    public struct Transparency
-    {
-        public Transparency(byte alpha) { Alpha = alpha; TransparencyMethod = TransparencyMethod.ByAlpha; }
-        public Transparency(TransparencyMethod method) { Alpha = 255; TransparencyMethod = method; }
-        /// <summary>0 is fully transparent, 255 opaque.</summary>
-        public byte Alpha { get; }
-        public TransparencyMethod TransparencyMethod { get; }
-    }
+	public struct Transparency
+	{
+		public Transparency(byte alpha) { Alpha = alpha; TransparencyMethod = TransparencyMethod.ByAlpha; }
+		public Transparency(TransparencyMethod method) { Alpha = 255; TransparencyMethod = method; }
+		public byte Alpha { get; }
+		public TransparencyMethod TransparencyMethod { get; }
+	}
 
-    public struct EntityColor
-    {
-        private readonly bool set;
-        public EntityColor(byte red, byte green, byte blue) { Red = red; Green = green; Blue = blue; set = true; }
-        public byte Red { get; }
-        public byte Green { get; }
-        public byte Blue { get; }
-        internal bool IsSet => set;
+	public struct EntityColor
+	{
+		private readonly bool set;
+		public EntityColor(byte red, byte green, byte blue) { Red = red; Green = green; Blue = blue; set = true; }
+		public byte Red { get; }
+		public byte Green { get; }
+		public byte Blue { get; }
+		internal bool IsSet => set;
 
-        /// <summary>The RGB of an AutoCAD Colour Index as 0x00RRGGBB. The stand-in computes the ACI
-        /// palette: 1-9 the fixed colours, 10-249 hue rows of 10 (24 hues, 15 degrees apart; even
-        /// entries full, odd entries pale; brightness falling along the row), 250-255 greys.</summary>
-        public static int LookUpRgb(byte aci)
-        {
-            int r, g, b;
-            switch (aci)
-            {
-                case 0: case 7: r = g = b = 255; break;
-                case 1: r = 255; g = 0; b = 0; break;
-                case 2: r = 255; g = 255; b = 0; break;
-                case 3: r = 0; g = 255; b = 0; break;
-                case 4: r = 0; g = 255; b = 255; break;
-                case 5: r = 0; g = 0; b = 255; break;
-                case 6: r = 255; g = 0; b = 255; break;
-                case 8: r = g = b = 128; break;
-                case 9: r = g = b = 192; break;
-                default:
-                    if (aci >= 250) { r = g = b = 51 + (aci - 250) * 41; if (aci == 255) r = g = b = 255; break; }
-                    int hue = (aci / 10 - 1) * 15, step = aci % 10;
-                    double[] value = { 1.0, 1.0, 0.8, 0.8, 0.6, 0.6, 0.5, 0.5, 0.3, 0.3 };
-                    double sat = step % 2 == 0 ? 1.0 : 0.5, v = value[step];
-                    double h = hue / 60.0, c = v * sat, x = c * (1 - Math.Abs(h % 2 - 1)), m = v - c;
-                    double rr, gg, bb;
-                    if (h < 1) { rr = c; gg = x; bb = 0; } else if (h < 2) { rr = x; gg = c; bb = 0; }
-                    else if (h < 3) { rr = 0; gg = c; bb = x; } else if (h < 4) { rr = 0; gg = x; bb = c; }
-                    else if (h < 5) { rr = x; gg = 0; bb = c; } else { rr = c; gg = 0; bb = x; }
-                    r = (int)Math.Round((rr + m) * 255); g = (int)Math.Round((gg + m) * 255); b = (int)Math.Round((bb + m) * 255);
-                    break;
-            }
-            return (r << 16) | (g << 8) | b;
-        }
-    }
+		/// <summary>The RGB of an AutoCAD Colour Index as 0x00RRGGBB, computed: 1-6 the full hues 60 degrees apart,
+		/// 8 and 9 greys, 10-249 rows of 10 per hue 15 degrees apart (odd entries pale, darker along the row),
+		/// 250-255 greys, else white.</summary>
+		public static int LookUpRgb(byte aci)
+		{
+			double hue = (aci / 10 - 1) * 15, sat = aci % 2 == 0 ? 1 : 0.5, v = new[] { 1, 1, 0.8, 0.8, 0.6, 0.6, 0.5, 0.5, 0.3, 0.3 }[aci % 10];
+			if (aci >= 1 && aci <= 6) { hue = (aci - 1) * 60; sat = v = 1; }
+			else if (aci < 10 || aci >= 250) { sat = 0; v = (aci == 8 ? 128 : aci == 9 ? 192 : aci >= 250 && aci < 255 ? 51 + (aci - 250) * 41 : 255) / 255.0; }
+			int F(int n) { double k = (n + hue / 60) % 6; return (int)Math.Round((v - v * sat * Math.Max(0, Math.Min(1, Math.Min(k, 4 - k)))) * 255); }
+			return (F(5) << 16) | (F(3) << 8) | F(1);
+		}
+	}
 
-    public sealed class Color
-    {
-        private Color(ColorMethod method, short index, byte r, byte g, byte b) { ColorMethod = method; ColorIndex = index; Red = r; Green = g; Blue = b; }
-        public ColorMethod ColorMethod { get; }
-        /// <summary>The ACI number (256 by layer, 0 by block); for a true colour the nearest is not computed: 7.</summary>
-        public short ColorIndex { get; }
-        public byte Red { get; }
-        public byte Green { get; }
-        public byte Blue { get; }
-        public static Color FromRgb(byte r, byte g, byte b) => new Color(ColorMethod.ByColor, 7, r, g, b);
-        public static Color FromColorIndex(ColorMethod method, short index)
-        {
-            if (method == ColorMethod.ByLayer || index == 256) return new Color(ColorMethod.ByLayer, 256, 255, 255, 255);
-            if (method == ColorMethod.ByBlock || index == 0) return new Color(ColorMethod.ByBlock, 0, 255, 255, 255);
-            int rgb = EntityColor.LookUpRgb((byte)index);
-            return new Color(ColorMethod.ByAci, index, (byte)(rgb >> 16), (byte)(rgb >> 8), (byte)rgb);
-        }
-        public System.Drawing.Color ColorValue => System.Drawing.Color.FromArgb(Red, Green, Blue);
-        public override string ToString() => ColorMethod == ColorMethod.ByColor ? $"{Red},{Green},{Blue}" : ColorMethod == ColorMethod.ByAci ? ColorIndex.ToString() : ColorMethod.ToString();
-    }
+	public sealed class Color
+	{
+		private Color(ColorMethod method, short index, byte r, byte g, byte b) { ColorMethod = method; ColorIndex = index; Red = r; Green = g; Blue = b; }
+		public ColorMethod ColorMethod { get; }
+		/// <summary>256 by layer, 0 by block; 7 for a true colour (the nearest is not computed).</summary>
+		public short ColorIndex { get; }
+		public byte Red { get; }
+		public byte Green { get; }
+		public byte Blue { get; }
+		public static Color FromRgb(byte r, byte g, byte b) => new Color(ColorMethod.ByColor, 7, r, g, b);
+		public static Color FromColorIndex(ColorMethod method, short index)
+		{
+			if (method == ColorMethod.ByLayer || index == 256) return new Color(ColorMethod.ByLayer, 256, 255, 255, 255);
+			if (method == ColorMethod.ByBlock || index == 0) return new Color(ColorMethod.ByBlock, 0, 255, 255, 255);
+			int rgb = EntityColor.LookUpRgb((byte)index);
+			return new Color(ColorMethod.ByAci, index, (byte)(rgb >> 16), (byte)(rgb >> 8), (byte)rgb);
+		}
+		public System.Drawing.Color ColorValue => System.Drawing.Color.FromArgb(Red, Green, Blue);
+		public override string ToString() => ColorMethod == ColorMethod.ByColor ? $"{Red},{Green},{Blue}" : ColorMethod == ColorMethod.ByAci ? ColorIndex.ToString() : ColorMethod.ToString();
+	}
 }
 
 namespace Autodesk.AutoCAD.Runtime
 {
-    /// <summary>The stand-in runs every command the same way (modal or session).</summary>
-    [Flags]
-    public enum CommandFlags { Modal = 0, Session = 2097152 }
+	[Flags]
+	public enum CommandFlags { Modal = 0, Session = 2097152 }
 
-    [AttributeUsage(AttributeTargets.Method, AllowMultiple = true)]
-    public sealed class CommandMethodAttribute : Attribute
-    {
-        public CommandMethodAttribute(string groupName, string globalName, CommandFlags flags) { GlobalName = globalName; }
-        public string GlobalName { get; }
-    }
+	[AttributeUsage(AttributeTargets.Method, AllowMultiple = true)]
+	public sealed class CommandMethodAttribute : Attribute
+	{
+		public CommandMethodAttribute(string groupName, string globalName, CommandFlags flags) { GlobalName = globalName; }
+		public string GlobalName { get; }
+	}
 
-    [AttributeUsage(AttributeTargets.Assembly, AllowMultiple = true)]
-    public sealed class CommandClassAttribute : Attribute
-    {
-        public CommandClassAttribute(Type type) { Type = type; }
-        public Type Type { get; }
-    }
+	[AttributeUsage(AttributeTargets.Assembly, AllowMultiple = true)]
+	public sealed class CommandClassAttribute : Attribute
+	{
+		public CommandClassAttribute(Type type) { Type = type; }
+		public Type Type { get; }
+	}
 
 
-    public interface IExtensionApplication
-    {
-        void Initialize();
-        void Terminate();
-    }
+	public interface IExtensionApplication
+	{
+		void Initialize();
+		void Terminate();
+	}
 
-    public enum ErrorStatus { InvalidInput = 5, KeyNotFound = 15, WasErased = 3, NullObjectId = 4 }
+	public enum ErrorStatus { InvalidInput = 5, KeyNotFound = 15, WasErased = 3, NullObjectId = 4 }
 
-    public class Exception : System.Exception
-    {
-        public Exception(ErrorStatus status, string message) : base(message) { ErrorStatus = status; }
-        public ErrorStatus ErrorStatus { get; }
-    }
+	public class Exception : System.Exception
+	{
+		public Exception(ErrorStatus status, string message) : base(message) { ErrorStatus = status; }
+		public ErrorStatus ErrorStatus { get; }
+	}
 
-    public class RXClass
-    {
-        internal RXClass(string dxfName) { DxfName = dxfName; }
-        public string DxfName { get; }
-    }
+	public class RXClass
+	{
+		internal RXClass(string dxfName) { DxfName = dxfName; }
+		public string DxfName { get; }
+	}
 
-    public abstract class RXObject : IDisposable
-    {
-        public virtual void Dispose() { }
-    }
+	public abstract class RXObject : IDisposable
+	{
+		public virtual void Dispose() { }
+	}
 
 }

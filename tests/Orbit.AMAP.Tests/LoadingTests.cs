@@ -9,50 +9,50 @@ using Core = Autodesk.AutoCAD.ApplicationServices.Core.Application;
 
 namespace Orbit.Tests
 {
-    public class LoadingTests
-    {
-        private static string OrbitFolder => Path.Combine(Ui.DataHome, "Orbit", "Orbit for Autodesk");
+	public class LoadingTests
+	{
+		private static string OrbitFolder => Path.Combine(Ui.DataHome, "Orbit", "Orbit for Autodesk");
 
-        private static ToolStripMenuItem OrbitMenu() =>
-            CadHost.MainForm.MainMenuStrip.Items.OfType<ToolStripMenuItem>().FirstOrDefault(m => m.Text == "Orbit Mobile Mapping");
+		private static ToolStripMenuItem OrbitMenu() =>
+			CadHost.MainForm.MainMenuStrip.Items.OfType<ToolStripMenuItem>().FirstOrDefault(m => m.Text == "Orbit Mobile Mapping");
 
-        [Fact]
-        public void LoadingExtractsSettingsTrustsFolderOnceAndBuildsMenuOnFirstIdle()
-        {
-            Ui.Run(() =>
-            {
-                foreach (string f in new[] { "log4net.config", "Orbit.AMAP.dll", "Orbit.AMAP.dll.config" })
-                    Assert.True(File.Exists(Path.Combine(OrbitFolder, f)), f);
-                Assert.Contains("<add key=\"distance\" value=\"50\" />", File.ReadAllText(Path.Combine(OrbitFolder, "Orbit.AMAP.dll.config")));
+		[Fact]
+		public void LoadingExtractsSettingsTrustsFolderOnceAndBuildsMenuOnFirstIdle()
+		{
+			Ui.Run(() =>
+			{
+				foreach (string f in new[] { "log4net.config", "Orbit.AMAP.dll", "Orbit.AMAP.dll.config" })
+					Assert.True(File.Exists(Path.Combine(OrbitFolder, f)), f);
+				Assert.Contains("<add key=\"distance\" value=\"50\" />", File.ReadAllText(Path.Combine(OrbitFolder, "Orbit.AMAP.dll.config")));
 
-                // A second initialisation finds the folder already trusted.
-                ((IExtensionApplication)new MyPlugin()).Initialize();
-                CadHost.Pump();
-                string trusted = ";" + Core.GetSystemVariable("TRUSTEDPATHS") + ";";
-                Assert.Single(trusted.Split(';'), p => p == Ui.Bin);
+				// A second initialisation finds the folder already trusted.
+				((IExtensionApplication)new MyPlugin()).Initialize();
+				CadHost.Pump();
+				string trusted = ";" + Core.GetSystemVariable("TRUSTEDPATHS") + ";";
+				Assert.Single(trusted.Split(';'), p => p == Ui.Bin);
 
-                ToolStripMenuItem menu = OrbitMenu();
-                Assert.NotNull(menu);
-                string[] items = menu.DropDownItems.Cast<ToolStripItem>().Select(i => i.Text).ToArray();
-                Assert.Equal(7, items.Length);
-                Assert.Contains("Show/hide photo positions on map", items);
-                Assert.Contains("OShowPanoWin", items);
-                Assert.Equal(7, CadHost.Toolbar.Items.Count);
-            });
-        }
+				ToolStripMenuItem menu = OrbitMenu();
+				Assert.NotNull(menu);
+				string[] items = menu.DropDownItems.Cast<ToolStripItem>().Select(i => i.Text).ToArray();
+				Assert.Equal(7, items.Length);
+				Assert.Contains("Show/hide photo positions on map", items);
+				Assert.Contains("OShowPanoWin", items);
+				Assert.Equal(7, CadHost.Toolbar.Items.Count);
+			});
+		}
 
-        [Fact]
-        public void OcuiRebuildsTheMissingPartialFileAndMenu()
-        {
-            Ui.Run(() =>
-            {
-                string cui = Path.Combine(OrbitFolder, "cui", "Orbit.cuix");
-                Assert.True(File.Exists(cui));
-                File.Delete(cui);
-                Ui.Command("OCUI");
-                Assert.True(File.Exists(cui));
-                Assert.Equal(7, OrbitMenu().DropDownItems.Count);
-            });
-        }
-    }
+		[Fact]
+		public void OcuiRebuildsTheMissingPartialFileAndMenu()
+		{
+			Ui.Run(() =>
+			{
+				string cui = Path.Combine(OrbitFolder, "cui", "Orbit.cuix");
+				Assert.True(File.Exists(cui));
+				File.Delete(cui);
+				Ui.Command("OCUI");
+				Assert.True(File.Exists(cui));
+				Assert.Equal(7, OrbitMenu().DropDownItems.Count);
+			});
+		}
+	}
 }

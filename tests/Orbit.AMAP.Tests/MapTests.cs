@@ -12,133 +12,133 @@ using Core = Autodesk.AutoCAD.ApplicationServices.Core.Application;
 
 namespace Orbit.Tests
 {
-    public class MapTests
-    {
-        /// <summary>Centres the view on the street at the given map scale.</summary>
-        internal static void ZoomToScale(double scale, string centre = "549050,5655600")
-        {
-            double perUnit = new CRS().GetScale() / (double)Core.GetSystemVariable("VIEWSIZE");
-            Ui.Command("ZOOM C " + centre + " " + (scale / perUnit).ToString(System.Globalization.CultureInfo.InvariantCulture));
-        }
+	public class MapTests
+	{
+		/// <summary>Centres the view on the street at the given map scale.</summary>
+		internal static void ZoomToScale(double scale, string centre = "549050,5655600")
+		{
+			double perUnit = new CRS().GetScale() / (double)Core.GetSystemVariable("VIEWSIZE");
+			Ui.Command("ZOOM C " + centre + " " + (scale / perUnit).ToString(System.Globalization.CultureInfo.InvariantCulture));
+		}
 
-        internal static void OpenViewer()
-        {
-            Ui.SignIn();
-            Ui.CloseViewers();
-            Common.NewPanoWindow = false;
-            Ui.Command("OGETPANO 549030,5655600 549030,5655610");
-        }
+		internal static void OpenViewer()
+		{
+			Ui.SignIn();
+			Ui.CloseViewers();
+			Common.NewPanoWindow = false;
+			Ui.Command("OGETPANO 549030,5655600 549030,5655610");
+		}
 
-        /// <summary>The entities of one DXF type on one layer, read in a transaction.</summary>
-        internal static List<T> Entities<T>(string dxf, string layer) where T : Entity
-        {
-            var doc = Core.DocumentManager.MdiActiveDocument;
-            PromptSelectionResult r = doc.Editor.SelectAll(new SelectionFilter(new[] { new TypedValue(0, dxf), new TypedValue(8, layer) }));
-            if (r.Status != PromptStatus.OK) return new List<T>();
-            using (Transaction tr = doc.Database.TransactionManager.StartTransaction())
-                return r.Value.GetObjectIds().Select(id => (T)tr.GetObject(id, OpenMode.ForRead)).ToList();
-        }
+		/// <summary>The entities of one DXF type on one layer, read in a transaction.</summary>
+		internal static List<T> Entities<T>(string dxf, string layer) where T : Entity
+		{
+			var doc = Core.DocumentManager.MdiActiveDocument;
+			PromptSelectionResult r = doc.Editor.SelectAll(new SelectionFilter(new[] { new TypedValue(0, dxf), new TypedValue(8, layer) }));
+			if (r.Status != PromptStatus.OK) return new List<T>();
+			using (Transaction tr = doc.Database.TransactionManager.StartTransaction())
+				return r.Value.GetObjectIds().Select(id => (T)tr.GetObject(id, OpenMode.ForRead)).ToList();
+		}
 
-        internal static List<Point3d> Vertices(Polyline3d polyline)
-        {
-            using (Transaction tr = Core.DocumentManager.MdiActiveDocument.Database.TransactionManager.StartTransaction())
-                return polyline.Cast<ObjectId>().Select(id => ((PolylineVertex3d)tr.GetObject(id, OpenMode.ForRead)).Position).ToList();
-        }
+		internal static List<Point3d> Vertices(Polyline3d polyline)
+		{
+			using (Transaction tr = Core.DocumentManager.MdiActiveDocument.Database.TransactionManager.StartTransaction())
+				return polyline.Cast<ObjectId>().Select(id => ((PolylineVertex3d)tr.GetObject(id, OpenMode.ForRead)).Position).ToList();
+		}
 
-        [Fact]
-        public void PhotoPositionsShowByScaleBandAndToggle()
-        {
-            Ui.Run(() =>
-            {
-                Ui.SignIn();
-                ZoomToScale(1000);
-                Ui.Command("OPANOPOS");
-                var circles = Ui.Drawn<PhotoPositions>().Where(p => p.Kind == "Circle").ToList();
-                Assert.Equal(Enumerable.Range(0, 11).Select(i => 549000.0 + 10 * i), circles.Select(c => c.Points[0].X).OrderBy(x => x));
-                Assert.All(circles, c => Assert.Equal(5655600, c.Points[0].Y, 6));
+		[Fact]
+		public void PhotoPositionsShowByScaleBandAndToggle()
+		{
+			Ui.Run(() =>
+			{
+				Ui.SignIn();
+				ZoomToScale(1000);
+				Ui.Command("OPANOPOS");
+				var circles = Ui.Drawn<PhotoPositions>().Where(p => p.Kind == "Circle").ToList();
+				Assert.Equal(Enumerable.Range(0, 11).Select(i => 549000.0 + 10 * i), circles.Select(c => c.Points[0].X).OrderBy(x => x));
+				Assert.All(circles, c => Assert.Equal(5655600, c.Points[0].Y, 6));
 
-                // Coverage band: the coverage path instead of the positions.
-                ZoomToScale(10000);
-                var path = Ui.Drawn<PhotoPositions>().Single();
-                Assert.Equal("Polyline", path.Kind);
-                Assert.Equal(11, path.Points.Length);
+				// Coverage band: the coverage path instead of the positions.
+				ZoomToScale(10000);
+				var path = Ui.Drawn<PhotoPositions>().Single();
+				Assert.Equal("Polyline", path.Kind);
+				Assert.Equal(11, path.Points.Length);
 
-                // 1:50000 and beyond: nothing, with a message, and the layer is gone.
-                ZoomToScale(60000);
-                Assert.Equal("Nothing is shown at this scale", Ui.LastMessage());
-                Assert.Empty(Ui.Drawn<PhotoPositions>());
+				// 1:50000 and beyond: nothing, with a message, and the layer is gone.
+				ZoomToScale(60000);
+				Assert.Equal("Nothing is shown at this scale", Ui.LastMessage());
+				Assert.Empty(Ui.Drawn<PhotoPositions>());
 
-                ZoomToScale(1000);
-                Ui.Command("OPANOPOS");
-                Assert.Equal(11, Ui.Drawn<PhotoPositions>().Count);
-                Ui.Command("OPANOPOS");
-                Assert.Empty(Ui.Drawn<PhotoPositions>());
-            });
-        }
+				ZoomToScale(1000);
+				Ui.Command("OPANOPOS");
+				Assert.Equal(11, Ui.Drawn<PhotoPositions>().Count);
+				Ui.Command("OPANOPOS");
+				Assert.Empty(Ui.Drawn<PhotoPositions>());
+			});
+		}
 
-        [Fact]
-        public void MeasurementsFromTheViewerAreDrawnAndCleared()
-        {
-            Ui.Run(() =>
-            {
-                OpenViewer();
-                Ui.Measure("point", "549020 5655610 10");
-                Primitive point = Ui.Drawn<Measurements>().Single();
-                Assert.Equal("Circle", point.Kind);
-                Assert.Equal(new Point3d(549020, 5655610, 10), point.Points[0]);
+		[Fact]
+		public void MeasurementsFromTheViewerAreDrawnAndCleared()
+		{
+			Ui.Run(() =>
+			{
+				OpenViewer();
+				Ui.Measure("point", "549020 5655610 10");
+				Primitive point = Ui.Drawn<Measurements>().Single();
+				Assert.Equal("Circle", point.Kind);
+				Assert.Equal(new Point3d(549020, 5655610, 10), point.Points[0]);
 
-                Ui.Measure("line", "549020 5655610 10", "549040 5655612 11");
-                Primitive line = Ui.Drawn<Measurements>().Single();
-                Assert.Equal("Polyline", line.Kind);
-                Assert.Equal(new Point3d(549040, 5655612, 11), line.Points[1]);
+				Ui.Measure("line", "549020 5655610 10", "549040 5655612 11");
+				Primitive line = Ui.Drawn<Measurements>().Single();
+				Assert.Equal("Polyline", line.Kind);
+				Assert.Equal(new Point3d(549040, 5655612, 11), line.Points[1]);
 
-                Ui.Measure("area", "549020 5655610 10", "549040 5655610 10", "549040 5655630 10");
-                var area = Ui.Drawn<Measurements>();
-                Assert.Equal(new[] { "Polygon", "Polyline" }, area.Select(p => p.Kind).OrderBy(k => k));
-                Assert.All(area, p => Assert.Equal(p.Points[0], p.Points[3]));
+				Ui.Measure("area", "549020 5655610 10", "549040 5655610 10", "549040 5655630 10");
+				var area = Ui.Drawn<Measurements>();
+				Assert.Equal(new[] { "Polygon", "Polyline" }, area.Select(p => p.Kind).OrderBy(k => k));
+				Assert.All(area, p => Assert.Equal(p.Points[0], p.Points[3]));
 
-                Ui.Click(Ui.ViewerPanel("1"), "clearButton");
-                Assert.Null(Utils.CustomLayers.Measurements);
-                Assert.Empty(Ui.Drawn<Measurements>());
-            });
-        }
+				Ui.Click(Ui.ViewerPanel("1"), "clearButton");
+				Assert.Null(Utils.CustomLayers.Measurements);
+				Assert.Empty(Ui.Drawn<Measurements>());
+			});
+		}
 
-        [Fact]
-        public void Meas2LayerSavesTheMeasurementOnTheChosenLayer()
-        {
-            Ui.Run(() =>
-            {
-                OpenViewer();
-                Ui.Click(Ui.ViewerPanel("1"), "clearButton");
-                Ui.Command("OMEAS2LAYER");
-                Assert.Equal("No measurement available to save as feature.", Ui.LastMessage());
+		[Fact]
+		public void Meas2LayerSavesTheMeasurementOnTheChosenLayer()
+		{
+			Ui.Run(() =>
+			{
+				OpenViewer();
+				Ui.Click(Ui.ViewerPanel("1"), "clearButton");
+				Ui.Command("OMEAS2LAYER");
+				Assert.Equal("No measurement available to save as feature.", Ui.LastMessage());
 
-                Ui.Measure("line", "549021 5655611 10", "549041 5655613 11");
-                Ui.Messages.Clear();
-                Ui.Modal = Ui.Choose("featuresComboBox", "No such layer", "button1");
-                Ui.Command("OMEAS2LAYER");
-                Assert.Contains("No layer selected, please select a layer from the list.", Ui.Messages);
+				Ui.Measure("line", "549021 5655611 10", "549041 5655613 11");
+				Ui.Messages.Clear();
+				Ui.Modal = Ui.Choose("featuresComboBox", "No such layer", "button1");
+				Ui.Command("OMEAS2LAYER");
+				Assert.Contains("No layer selected, please select a layer from the list.", Ui.Messages);
 
-                int before = Entities<Polyline3d>("POLYLINE", "Trees").Count;
-                Ui.Modal = Ui.Choose("featuresComboBox", "Trees", "button1");
-                Ui.Command("OMEAS2LAYER");
-                var lines = Entities<Polyline3d>("POLYLINE", "Trees");
-                Assert.Equal(before + 1, lines.Count);
-                Assert.Equal(new[] { new Point3d(549021, 5655611, 10), new Point3d(549041, 5655613, 11) }, Vertices(lines.Last()));
-                Assert.False(lines.Last().Closed);
+				int before = Entities<Polyline3d>("POLYLINE", "Trees").Count;
+				Ui.Modal = Ui.Choose("featuresComboBox", "Trees", "button1");
+				Ui.Command("OMEAS2LAYER");
+				var lines = Entities<Polyline3d>("POLYLINE", "Trees");
+				Assert.Equal(before + 1, lines.Count);
+				Assert.Equal(new[] { new Point3d(549021, 5655611, 10), new Point3d(549041, 5655613, 11) }, Vertices(lines.Last()));
+				Assert.False(lines.Last().Closed);
 
-                Ui.Measure("area", "549020 5655610 10", "549040 5655610 10", "549040 5655630 10");
-                Ui.Modal = Ui.Choose("featuresComboBox", "Buildings", "button1");
-                Ui.Command("OMEAS2LAYER");
-                Polyline3d ring = Entities<Polyline3d>("POLYLINE", "Buildings").Last();
-                Assert.True(ring.Closed);
-                Assert.Equal(3, Vertices(ring).Count);
+				Ui.Measure("area", "549020 5655610 10", "549040 5655610 10", "549040 5655630 10");
+				Ui.Modal = Ui.Choose("featuresComboBox", "Buildings", "button1");
+				Ui.Command("OMEAS2LAYER");
+				Polyline3d ring = Entities<Polyline3d>("POLYLINE", "Buildings").Last();
+				Assert.True(ring.Closed);
+				Assert.Equal(3, Vertices(ring).Count);
 
-                Ui.Measure("point", "549033 5655609 10");
-                Ui.Modal = Ui.Choose("featuresComboBox", "Poles", "button1");
-                Ui.Command("OMEAS2LAYER");
-                Assert.Contains(Entities<DBPoint>("POINT", "Poles"), p => p.Position == new Point3d(549033, 5655609, 10));
-            });
-        }
-    }
+				Ui.Measure("point", "549033 5655609 10");
+				Ui.Modal = Ui.Choose("featuresComboBox", "Poles", "button1");
+				Ui.Command("OMEAS2LAYER");
+				Assert.Contains(Entities<DBPoint>("POINT", "Poles"), p => p.Position == new Point3d(549033, 5655609, 10));
+			});
+		}
+	}
 }

@@ -752,6 +752,7 @@ namespace Orbit
             if (acadCRS != -1)
             {
                 OrbitWebClient client = Common.OrbitPanoControl.OrbitWebClient;
+                foundLayers.Clear();
 
                 foreach (String sLayer in layerList)
                 {
@@ -773,8 +774,8 @@ namespace Orbit
 				    }
 
                     // Only layers that had at least one sublayer in the viewer are redrawn.
-                    // foundLayers is not cleared here. It keeps every layer collected since the
-                    // last DeleteOverlays, and all of them are processed below.
+                    // foundLayers is cleared above, so only the layers whose sublayers this run
+                    // removed are processed below.
                     if ((foundLayer) && (!foundLayers.Contains(sLayer)))
                     {
                         foundLayers.Add(sLayer);

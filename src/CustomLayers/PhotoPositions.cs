@@ -186,6 +186,7 @@ namespace Orbit.CustomLayers
                     // Fields of view are removed when entering the coverage band. They are shown
                     // again only after photo positions are drawn.
                     Utils.CustomLayers.RemoveFOVs();
+                    Utils.CustomLayers.UpdateEvents();
                     
                     // PhotoCoverages view
                     if (!Utils.Common.CheckPanoramaViability())
@@ -234,6 +235,7 @@ namespace Orbit.CustomLayers
                     // Coverages view - already drawn, redraw
                     DrawPositions();
                     Utils.CustomLayers.RemoveFOVs();
+                    Utils.CustomLayers.UpdateEvents();
                     // No request is sent in this branch. The coverage handler is detached and
                     // requestID is reset so that the next request branch attaches the photo
                     // position handler again.

@@ -383,8 +383,8 @@ namespace Orbit.Utils
         }
 
         /// <summary>
-        /// Also detaches all per-document handlers, even while positions or measurements are still
-        /// shown. Those then stop redrawing until a Show call or a document switch reattaches them.
+        /// Also detaches all per-document handlers. PhotoPositions.Draw reattaches them in the
+        /// coverage band, where the positions layer stays shown.
         /// </summary>
         internal static void RemoveFOVs()
         {

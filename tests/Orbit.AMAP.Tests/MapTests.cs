@@ -73,6 +73,25 @@ namespace Orbit.Tests
 				Assert.Equal(11, Ui.Drawn<PhotoPositions>().Count);
 				Ui.Command("OPANOPOS");
 				Assert.Empty(Ui.Drawn<PhotoPositions>());
+
+				// Started in the coverage band with no handler left from cones or measurements (a
+				// fresh drawing, whose handlers OLOGIN takes down), zooming in draws the positions.
+				Ui.CloseViewers();
+				Ui.Command("QNEW\nMAPCSASSIGN 32631");
+				try
+				{
+					Ui.Command("OLOGIN");
+					Ui.SignIn();
+					ZoomToScale(10000);
+					Ui.Command("OPANOPOS");
+					Assert.Equal("Polyline", Ui.Drawn<PhotoPositions>().Single().Kind);
+					ZoomToScale(1000);
+					Assert.Equal(11, Ui.Drawn<PhotoPositions>().Count(p => p.Kind == "Circle"));
+				}
+				finally
+				{
+					Ui.Command("CLOSE");
+				}
 			});
 		}
 

@@ -78,10 +78,19 @@ namespace Orbit.Tests
 				Assert.Equal("0.0.255", Layers["Overlay_Point"].Legend.FillColor);
 				Assert.Contains("Overlay", Common.orbitLayers);
 
+				// A second layer, kept as it is by the photo change that refreshes every overlay
+				// and by the edits on the first layer.
+				Ui.Modal = Overlay("Roads", false, "button1");
+				Ui.Command("OLAYER2PANO");
+				int roads = Layers["Roads_Line"].FeatureCount;
+				Ui.Command("OGETPANO 549030,5655600 549030,5655610");
+				Assert.Equal(roads, Layers["Roads_Line"].FeatureCount);
+
 				// A point drawn on the overlaid layer is sent after the refresh delay.
 				Ui.Command("-LAYER Overlay 5\nPOINT 549035,5655605,10\n-LAYER 0 7");
 				WaitForRefresh();
 				Assert.Equal(3, Layers["Overlay_Point"].FeatureCount);
+				Assert.Equal(roads, Layers["Roads_Line"].FeatureCount);
 
 				// Moved beyond the distance, it is taken away again.
 				Ui.Command("MOVE L 100,0");
@@ -99,6 +108,8 @@ namespace Orbit.Tests
 				Ui.Command("OLAYER2PANO");
 				Assert.DoesNotContain(Layers.Keys, k => k.StartsWith("Overlay_"));
 				Assert.DoesNotContain("Overlay", Common.orbitLayers);
+				Ui.Modal = Overlay("Roads", false, "button2");
+				Ui.Command("OLAYER2PANO");
 			});
 		}
 

@@ -91,8 +91,8 @@ namespace Orbit
 			{
 				Orbit.Logger.log.Info("Events Begin");
 			}
-			// Nothing in this class detaches these command and database handlers, so edits keep
-			// driving the refresh timer after the dialog closes.
+			// These command and database handlers, and the timer's, stay after the dialog closes, so
+			// edits keep driving the refresh timer. They are detached when the drawing is deactivated.
 			acDoc.CommandWillStart += new CommandEventHandler(acDoc_CommandWillStart);
 			acDoc.CommandEnded += new CommandEventHandler(acDoc_CommandEnded);
             acCurDb.ObjectAppended += new ObjectEventHandler(acCurDb_ObjectAppended);    
@@ -126,8 +126,14 @@ namespace Orbit
 			Orbit.Utils.Common.OrbitPanoControl.OrbitWebClient.ShowLoginPanel();
 			Application.ReloadAllMenus();
 
-            // Each document handler detaches itself, so it runs once per dialog construction.
+            // Each document handler detaches itself, so it runs once per dialog construction. The
+            // drawing's handlers and the timer's go too; the dialog made on activation adds its own.
             Application.DocumentManager.DocumentToBeDeactivated -= DocumentManager_DocumentToBeDeactivated;
+            e.Document.CommandWillStart -= acDoc_CommandWillStart;
+            e.Document.CommandEnded -= acDoc_CommandEnded;
+            e.Document.Database.ObjectAppended -= acCurDb_ObjectAppended;
+            e.Document.Database.ObjectModified -= acCurDb_ObjectModified;
+            tim.Tick -= tim_Tick;
 		}
 
 		/// <summary>
@@ -1062,7 +1068,8 @@ namespace Orbit
 							}
 							else if (ent.GetRXClass().DxfName == "POLYLINE")
 							{
-								Polyline3d pol = ent as Polyline3d;
+								// A 3D polyline, or an old-style 2D one, which has the same DXF name.
+								Curve pol = ent as Curve;
 
 								Point3d currentPoint = pol.GetClosestPointTo(originSeletion, false);
 								Point3d currentPointScaled = new Point3d(currentPoint.X, pol.GetClosestPointTo(originSeletion, false).Y, 0);
@@ -1107,13 +1114,22 @@ namespace Orbit
 								Point2d currentPoint = new Point2d(originSeletion.X, originSeletion.Y);
 								Hatch poly = ent as Hatch;
 
-								// Only the first loop is tested. GetLine gives the unbounded line
-								// through a segment, so the test measures distance to that line,
-								// not to the segment's ends.
+								// Only the first loop is tested, by the distance to each of its
+								// edges. A polyline loop has no Curves: its edges run between its
+								// vertices, bulges dropped as in the text built for it.
 								HatchLoop loop = poly.GetLoopAt(0);
-								foreach (LineSegment2d segment in loop.Curves)
+								Curve2dCollection edges = loop.Curves;
+								if (edges == null)
 								{
-									if (segment.GetLine().GetDistanceTo(currentPoint) < distance)
+									edges = new Curve2dCollection();
+									for (int i = 0; i < loop.Polyline.Count; i++)
+									{
+										edges.Add(new LineSegment2d(loop.Polyline[i].Vertex, loop.Polyline[(i + 1) % loop.Polyline.Count].Vertex));
+									}
+								}
+								foreach (Curve2d segment in edges)
+								{
+									if (segment.GetDistanceTo(currentPoint) < distance)
 									{
 										if (nArea == 1)
 										{
@@ -1214,10 +1230,14 @@ namespace Orbit
 
 				    tr.Commit();
 				}
-				catch (System.Exception)
+				catch (System.Exception ex)
                 {
                     // On an exception the transaction is aborted, but the WKT built so far is kept
                     // and still wrapped below.
+                    if (Orbit.Logger.isErrorEnabled)
+                    {
+                        Orbit.Logger.log.Error("SelectFeaturesByBuffer", ex);
+                    }
                     tr.Abort();
                 }
 			}
@@ -1400,12 +1420,12 @@ namespace Orbit
 		}
 
 		/// <summary>
-		/// Builds the well-known text for a 3D polyline.
+		/// Builds the well-known text for a 3D polyline or an old-style 2D polyline.
 		/// </summary>
 		/// <param name="polyline">The line descriptor</param>
 		/// <param name="tr">Current transaction</param>
 		/// <returns>The WKT of the graphic element</returns>
-		private String BuildWellKnownText(Polyline3d polyline, Transaction tr)
+		private String BuildWellKnownText(Curve polyline, Transaction tr)
 		{
 			String polylineWKT = "";
 			String firstVertex = "";
@@ -1414,17 +1434,18 @@ namespace Orbit
 			String orbitCRS = Common.OrbitPanoControl.OrbitWebClient.GetCRS();
 			double[] aPoint = new double[3];
 
-			// The vertices of a 3D polyline are separate objects and are opened through the
-			// caller's transaction.
-			foreach (ObjectId id in polyline)
+			// The vertices of a 3D or 2D polyline are separate objects and are opened through the
+			// caller's transaction. A 2D vertex lies in its polyline's plane, which places it.
+			foreach (ObjectId id in (System.Collections.IEnumerable)polyline)
 			{
-				PolylineVertex3d vertex = (PolylineVertex3d)tr.GetObject(id, OpenMode.ForRead);
+				Entity vertexObject = (Entity)tr.GetObject(id, OpenMode.ForRead);
+				Point3d vertex = (vertexObject is Vertex2d) ? ((Polyline2d)polyline).VertexPosition((Vertex2d)vertexObject) : ((PolylineVertex3d)vertexObject).Position;
 
 				if (String.IsNullOrEmpty(polylineWKT))
 				{
-					aPoint[0] = vertex.Position.X;
-					aPoint[1] = vertex.Position.Y;
-					aPoint[2] = vertex.Position.Z;
+					aPoint[0] = vertex.X;
+					aPoint[1] = vertex.Y;
+					aPoint[2] = vertex.Z;
 
 					if ((orbitCRS != myCRS) && (Convert.ToInt32(myCRS) > -1))
 					{
@@ -1435,9 +1456,9 @@ namespace Orbit
 				}
 				else
 				{
-					aPoint[0] = vertex.Position.X;
-					aPoint[1] = vertex.Position.Y;
-					aPoint[2] = vertex.Position.Z;
+					aPoint[0] = vertex.X;
+					aPoint[1] = vertex.Y;
+					aPoint[2] = vertex.Z;
 
 					if ((orbitCRS != myCRS) && (Convert.ToInt32(myCRS) > -1))
 					{
@@ -1574,7 +1595,7 @@ namespace Orbit
                         polylineWKT += ",";
                     }
                 }
-                else if (polygon.GetLoopAt(i).LoopType.ToString().IndexOf(HatchLoopTypes.Outermost.ToString(), StringComparison.CurrentCulture) >= 0)
+                else if (polygon.GetLoopAt(i).LoopType.ToString().IndexOf(HatchLoopTypes.Polyline.ToString(), StringComparison.CurrentCulture) >= 0)
                 { 
                     var points = polygon.GetLoopAt(i).Polyline;
 
@@ -1793,14 +1814,15 @@ namespace Orbit
                                 // are.
                                 if (layerTableRecord.Name.Equals(layerName, System.StringComparison.InvariantCultureIgnoreCase))
                                 {
-                                    foundLayer = layerTableRecord;
+                                    foundLayer = (LayerTableRecord)layerTableRecord.Clone();
                                     break;
                                 }
                             }
                         }
 
-                        // Nothing is changed, so the transaction is aborted. The method returns
-                        // null when the layer is missing or an error occurs.
+                        // Nothing is changed, so the transaction is aborted. It closes the record,
+                        // so a copy is returned. The method returns null when the layer is missing
+                        // or an error occurs.
                         tr.Abort();
                     }
                     catch (System.Exception ex)

@@ -8,13 +8,15 @@
 // minimum is given); an optional ";" after a list is taken as its end.
 //
 //   LINE p1 p2 [p3 ...] [C]          one LINE entity per segment (C closes back to p1)
-//   PLINE p1 p2 [p3 ...] [C]         an LWPOLYLINE at p1's elevation; C closes it
+//   PLINE p1 p2 [p3 ...] [C]         an LWPOLYLINE at p1's elevation (an old-style 2D POLYLINE when the
+//                                    system variable PLINETYPE is 0); C closes it
 //   3DPOLY p1 p2 [p3 ...] [C]        a 3D POLYLINE
 //   CIRCLE centre radius
 //   POINT p
 //   INSERT name p                    a block reference (the block record is made when missing)
-//   HATCH p1 p2 p3 [...] [L q1 q2 q3 [...]]...   a SOLID hatch: the first ring is the outer boundary,
-//                                    each "L" starts an inner loop; rings close by themselves (line edges)
+//   HATCH [P] p1 p2 p3 [...] [L [P] q1 q2 q3 [...]]...   a SOLID hatch: the first ring is the outer
+//                                    boundary, each "L" starts an inner loop; rings close by themselves
+//                                    (line edges, or a polyline loop after "P", as from a polyline boundary)
 //   MPOLYGON p1 p2 p3 [...]          an MPolygon of one loop
 //   MOVE [L] dx,dy[,dz]              moves the implied selection (or the last entity with L)
 //   ERASE [L]                        erases the implied selection (or the last entity with L)
@@ -319,6 +321,7 @@ namespace Standin
 			bool closed = NextIs("C");
 			NextIs(";");
 			if (threeD) { Append(new Polyline3d(Poly3dType.SimplePoly, new Point3dCollection(pts.ToArray()), closed)); return; }
+			if (Convert.ToInt32(SysVars.Get("PLINETYPE")) == 0) { Append(new Polyline2d(pts.Select(p => new Point3d(p.X, p.Y, pts[0].Z)), closed)); return; }
 			var pl = new Polyline { Elevation = pts[0].Z };
 			for (int i = 0; i < pts.Count; i++) pl.AddVertexAt(i, new Point2d(pts[i].X, pts[i].Y), 0, 0, 0);
 			pl.Closed = closed;
@@ -341,13 +344,22 @@ namespace Standin
 
 		private static void HatchCmd()
 		{
-			var loops = new List<List<Point3d>> { Points(3) };
-			while (NextIs("L")) loops.Add(Points(3));
+			var loops = new List<List<Point3d>>();
+			var polylines = new List<bool>();
+			do { polylines.Add(NextIs("P")); loops.Add(Points(3)); } while (NextIs("L"));
 			NextIs(";");
 			var h = new Hatch { Elevation = loops[0][0].Z };
 			h.SetHatchPattern(HatchPatternType.PreDefined, "SOLID");
 			foreach (List<Point3d> l in loops)
 			{
+				HatchLoopTypes type = l == loops[0] ? HatchLoopTypes.Outermost | HatchLoopTypes.External : HatchLoopTypes.Default;
+				if (polylines[loops.IndexOf(l)])
+				{
+					var vertices = new BulgeVertexCollection();
+					foreach (Point3d p in l) vertices.Add(new BulgeVertex(new Point2d(p.X, p.Y), 0));
+					h.AppendLoop(new HatchLoop(type | HatchLoopTypes.Polyline) { Polyline = vertices });
+					continue;
+				}
 				var edges = new Curve2dCollection();
 				var types = new IntegerCollection();
 				for (int j = 0; j < l.Count; j++)
@@ -356,7 +368,7 @@ namespace Standin
 					edges.Add(new LineSegment2d(new Point2d(a.X, a.Y), new Point2d(b.X, b.Y)));
 					types.Add(1);
 				}
-				h.AppendLoop(l == loops[0] ? HatchLoopTypes.Outermost | HatchLoopTypes.External : HatchLoopTypes.Default, edges, types);
+				h.AppendLoop(type, edges, types);
 			}
 			Append(h);
 		}

@@ -1,7 +1,8 @@
 // Stand-in for the host (AutoCAD Map 3D) .NET API: the drawing database (Autodesk.AutoCAD.DatabaseServices):
 // object ids, transactions, the layer and block tables, model space, the entity types the plug-in reads
-// (Line, Polyline, Polyline3d, Circle, DBPoint, BlockReference, Hatch, MPolygon) with their DXF names and
-// nearest-point maths, and the database events.
+// (Line, Polyline, Polyline3d, Polyline2d, Circle, DBPoint, BlockReference, Hatch, MPolygon) with their DXF
+// names and nearest-point maths, and the database events. A layer's colour is read only while the record is
+// open in a transaction, as the host's objects are closed when their transaction ends.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -15,7 +16,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
 	public enum OpenMode { ForRead = 0, ForWrite = 1 }
 	public enum Poly3dType { SimplePoly = 0 }
 	public enum HatchPatternType { PreDefined = 1 }
-	[Flags] public enum HatchLoopTypes { Default = 0, External = 1, Outermost = 16 }
+	[Flags] public enum HatchLoopTypes { Default = 0, External = 1, Polyline = 2, Outermost = 16 }
 	public enum LineWeight { ByLayer = -1, LineWeight080 = 80 }
 
 	public struct ObjectId : IEquatable<ObjectId>
@@ -47,7 +48,11 @@ namespace Autodesk.AutoCAD.DatabaseServices
 		public ObjectId ObjectId { get; internal set; }
 		public Database Database { get; internal set; }
 		public bool IsErased { get; internal set; }
+		/// <summary>The transactions that have it open.</summary>
+		internal int OpenCount;
 		internal abstract string DxfName { get; }
+		/// <summary>A copy outside the database, which stays readable.</summary>
+		public object Clone() { var c = (DBObject)MemberwiseClone(); c.ObjectId = default(ObjectId); c.Database = null; c.OpenCount = 0; return c; }
 		public RXClass GetRXClass() => new RXClass(DxfName);
 		public void Erase()
 		{
@@ -154,7 +159,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
 		internal TransactionManager(Database db) { this.db = db; }
 		public Transaction StartTransaction() { var t = new Transaction(this); stack.Add(t); return t; }
 		internal Transaction TopTransaction => stack.Count == 0 ? null : stack[stack.Count - 1];
-		public DBObject GetObject(ObjectId id, OpenMode mode, bool openErased = false, bool forceOpenOnLockedLayers = false) => id.GetObject(mode, openErased);
+		public DBObject GetObject(ObjectId id, OpenMode mode, bool openErased = false, bool forceOpenOnLockedLayers = false) => TopTransaction?.GetObject(id, mode, openErased) ?? id.GetObject(mode, openErased);
 		internal void End(Transaction t) => stack.Remove(t);
 	}
 
@@ -165,8 +170,15 @@ namespace Autodesk.AutoCAD.DatabaseServices
 		private bool ended;
 		internal readonly List<DBObject> Appended = new List<DBObject>();
 		internal readonly List<DBObject> ModifiedSet = new List<DBObject>();
+		private readonly List<DBObject> opened = new List<DBObject>();
 		internal Transaction(TransactionManager m) { manager = m; }
-		public DBObject GetObject(ObjectId id, OpenMode mode, bool openErased = false, bool forceOpenOnLockedLayers = false) => id.GetObject(mode, openErased);
+		public DBObject GetObject(ObjectId id, OpenMode mode, bool openErased = false, bool forceOpenOnLockedLayers = false)
+		{
+			DBObject o = id.GetObject(mode, openErased);
+			o.OpenCount++;
+			opened.Add(o);
+			return o;
+		}
 
 		public void AddNewlyCreatedDBObject(DBObject obj, bool add) { if (!add) obj.Erase(); }
 		public void Commit()
@@ -178,13 +190,16 @@ namespace Autodesk.AutoCAD.DatabaseServices
 			foreach (DBObject o in ModifiedSet.Where(o => !Appended.Contains(o)))
 				if (parent != null) parent.ModifiedSet.Add(o); else o.Database?.RaiseModified(o);
 			if (parent != null) parent.Appended.AddRange(Appended);
+			if (parent != null) parent.opened.AddRange(opened); else Close();
 		}
+		private void Close() { foreach (DBObject o in opened) o.OpenCount--; }
 		public void Abort()
 		{
 			if (ended) return;
 			ended = true;
 			manager.End(this);
 			foreach (DBObject o in Appended) o.Erase();
+			Close();
 		}
 		public void Dispose() => Abort();
 	}
@@ -222,7 +237,12 @@ namespace Autodesk.AutoCAD.DatabaseServices
 	public class LayerTableRecord : SymbolTableRecord
 	{
 		private Color color = Color.FromColorIndex(ColorMethod.ByAci, 7);
-		public Color Color { get => color; set { color = value; Modified(); } }
+		public Color Color
+		{
+			get { if (Database != null && OpenCount == 0) throw new Runtime.Exception(ErrorStatus.NotOpenForRead, "eNotOpenForRead"); return color; }
+			set { color = value; Modified(); }
+		}
+		internal Color LayerColor => color;
 		internal override string DxfName => "LAYER";
 	}
 
@@ -368,6 +388,34 @@ namespace Autodesk.AutoCAD.DatabaseServices
 		internal override void Transform(Matrix3d m) { foreach (var v in vertices) v.Position = m.Apply(v.Position); }
 	}
 
+	public class Vertex2d : Entity
+	{
+		internal Point3d Position;
+		internal Vertex2d(Point3d position) { Position = position; }
+		internal override string DxfName => "VERTEX";
+		internal override List<Point3d> Outline => new List<Point3d> { Position };
+		internal override void Transform(Matrix3d m) { Position = m.Apply(Position); }
+	}
+
+	/// <summary>An old-style 2D POLYLINE in the XY plane, its vertices at its elevation.</summary>
+	public class Polyline2d : Curve, IEnumerable
+	{
+		private readonly List<Vertex2d> vertices = new List<Vertex2d>();
+		private bool closed;
+		internal Polyline2d(IEnumerable<Point3d> points, bool closed)
+		{
+			foreach (Point3d p in points) vertices.Add(new Vertex2d(p));
+			this.closed = closed;
+		}
+		public override bool Closed { get => closed; set { closed = value; Modified(); } }
+		public Point3d VertexPosition(Vertex2d v) => v.Position;
+		internal override void OnAppended() { foreach (var v in vertices) Database.Register(v); }
+		public IEnumerator GetEnumerator() => vertices.Where(v => !v.IsErased).Select(v => v.ObjectId).ToList().GetEnumerator();
+		internal override string DxfName => "POLYLINE";
+		internal override List<Point3d> Outline => vertices.Where(v => !v.IsErased).Select(v => v.Position).ToList();
+		internal override void Transform(Matrix3d m) { foreach (var v in vertices) v.Position = m.Apply(v.Position); }
+	}
+
 	public class Circle : Curve
 	{
 		private Point3d center;
@@ -446,7 +494,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
 		public double Elevation { get; set; }
 		public void SetHatchPattern(HatchPatternType type, string name) { }
 		public HatchLoop GetLoopAt(int i) => loops[i];
-		public void AppendLoop(HatchLoopTypes type, Curve2dCollection edges, IntegerCollection edgeTypes) { loops.Add(new HatchLoop(type) { Curves = edges }); Modified(); }
+		public void AppendLoop(HatchLoopTypes type, Curve2dCollection edges, IntegerCollection edgeTypes) => AppendLoop(new HatchLoop(type) { Curves = edges });
+		public void AppendLoop(HatchLoop loop) { loops.Add(loop); Modified(); }
 		internal override string DxfName => "HATCH";
 		internal override List<Point3d> Outline => loops.Count == 0 ? new List<Point3d>() : loops[0].Vertices.Select(v => new Point3d(v.X, v.Y, Elevation)).ToList();
 		internal override bool ClosedOutline => true;

@@ -97,21 +97,7 @@ namespace Autodesk.AutoCAD.Geometry
 	{
 		public abstract Point2d StartPoint { get; }
 		public abstract Point2d EndPoint { get; }
-	}
-
-	public class Line2d : Curve2d
-	{
-		private readonly Point2d a, b;
-		public Line2d(Point2d p1, Point2d p2) { a = p1; b = p2; }
-		public override Point2d StartPoint => a;
-		public override Point2d EndPoint => b;
-		public double GetDistanceTo(Point2d p)
-		{
-			Vector2d d = b - a;
-			double l = d.Length;
-			if (l == 0) return p.GetDistanceTo(a);
-			return Math.Abs(d.X * (p.Y - a.Y) - d.Y * (p.X - a.X)) / l;
-		}
+		public abstract double GetDistanceTo(Point2d p);
 	}
 
 	public class LineSegment2d : Curve2d
@@ -120,8 +106,7 @@ namespace Autodesk.AutoCAD.Geometry
 		public LineSegment2d(Point2d start, Point2d end) { a = start; b = end; }
 		public override Point2d StartPoint => a;
 		public override Point2d EndPoint => b;
-		public Line2d GetLine() => new Line2d(a, b);
-		public double GetDistanceTo(Point2d p)
+		public override double GetDistanceTo(Point2d p)
 		{
 			Vector2d d = b - a;
 			double l2 = d.X * d.X + d.Y * d.Y;
@@ -224,7 +209,7 @@ namespace Autodesk.AutoCAD.Runtime
 		void Terminate();
 	}
 
-	public enum ErrorStatus { InvalidInput = 5, KeyNotFound = 15, WasErased = 3, NullObjectId = 4 }
+	public enum ErrorStatus { InvalidInput = 5, KeyNotFound = 15, WasErased = 3, NullObjectId = 4, NotOpenForRead = 79 }
 
 	public class Exception : System.Exception
 	{

@@ -12,8 +12,8 @@ using Core = Autodesk.AutoCAD.ApplicationServices.Core.Application;
 
 namespace Orbit.Tests
 {
-	/// <summary>Tests that open or close drawings. They run last: each drawing switch leaves the
-	/// overlay dialog's handlers of the former instance attached.</summary>
+	/// <summary>Tests that open or close drawings. They run last: each drawing switch takes the
+	/// overlays, the map layers and the sign-in down.</summary>
 	public class DrawingSwitchTests
 	{
 		private static double[] Convert(CoordinateSystem from, CoordinateSystem to, double x, double y) =>

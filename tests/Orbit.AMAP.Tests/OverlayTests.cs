@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Windows.Forms;
 using Orbit.Utils;
 using Standin;
@@ -135,6 +136,46 @@ namespace Orbit.Tests
 				Ui.Command("OLAYER2PANO");
 				Assert.Equal(4, Layers["Overlay_Line"].FeatureCount);
 				Assert.Equal(2, Layers["Overlay_Area"].FeatureCount);
+			});
+		}
+
+		[Fact]
+		public void OldStylePolylinesAndHatchesOfPolylineLoopsAreSent()
+		{
+			Ui.Run(() =>
+			{
+				Prepare();
+				// A hatch of polyline loops, as from polyline boundaries, then an old-style 2D polyline.
+				Ui.Command(string.Join("\n", "-LAYER Older 3",
+					"HATCH P 549070,5655570 549090,5655570 549090,5655590 549070,5655590 L P 549075,5655575 549085,5655575 549085,5655585",
+					"(setvar \"PLINETYPE\" 0)", "PLINE 549010,5655560,4 549050,5655560,4 549050,5655565,4 C", "(setvar \"PLINETYPE\" 2)",
+					"-LAYER 0 7"));
+				Ui.Modal = Overlay("Older", true, "button1");
+				Ui.Command("OLAYER2PANO");
+				Assert.Equal("MULTIPOLYGON Z(((549070 5655570 0,549090 5655570 0,549090 5655590 0,549070 5655590 0,549070 5655570 0),"
+					+ "(549075 5655575 0,549085 5655575 0,549085 5655585 0,549075 5655575 0)), "
+					+ "((549010 5655560 4,549050 5655560 4,549050 5655565 4,549010 5655560 4)))", Layers["Older_Area"].Wkt[0]);
+				Ui.Modal = Overlay("Older", true, "button2");
+				Ui.Command("OLAYER2PANO");
+			});
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		private static WeakReference Dialog() => new WeakReference(MyPlugin.l2p);
+
+		[Fact]
+		public void TheDialogMadeAnewOnADrawingSwitchLetsTheFormerOneGo()
+		{
+			Ui.Run(() =>
+			{
+				Prepare();
+				WeakReference former = Dialog();
+				Ui.Command("QNEW");
+				Ui.Command("CLOSE");
+				GC.Collect();
+				GC.WaitForPendingFinalizers();
+				GC.Collect();
+				Assert.False(former.IsAlive);
 			});
 		}
 	}

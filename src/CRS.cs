@@ -123,10 +123,16 @@ namespace Orbit
 
         /// <summary>
         /// Converts a drawing point into WGS84. Unlike TransformPointOtoA, it never skips the
-        /// transform when the codes match or the code is missing.
+        /// transform when the codes match; when the drawing has no code (-1), a copy of src is
+        /// returned unchanged, as there.
         /// </summary>
         public double[] TransformPointAtoO(double[] src)
         {
+            if (GetCRS() < 0)
+            {
+                return (double[])src.Clone();
+            }
+
             if (CRSOrbit == null)
             {
                 CRSOrbit = coordSysFactory.Create(coordSysFactory.ConvertEpsgCodeToWkt(4326));

@@ -80,7 +80,7 @@ namespace Orbit
                         // another path or with the other extension is unloaded too.
                         if (pcuiFileNameWithoutExt.Equals(cuiName, StringComparison.InvariantCultureIgnoreCase))
                         {
-                            UnLoadCui(pcuiFileNameWithoutExt);
+                            UnLoadCui(new CustomizationSection(pcuiFile).MenuGroupName ?? pcuiFileNameWithoutExt);
                             if (Logger.isDebugEnabled)
                                 Logger.log.Debug("CUI unloaded: " + pcuiFileNameWithoutExt);
                         }
@@ -289,7 +289,7 @@ namespace Orbit
                 Autodesk.AutoCAD.ApplicationServices.Document doc = Application.DocumentManager.MdiActiveDocument;
 
                 string sys_NoMutt = Application.GetSystemVariable("NOMUTT").ToString();
-                doc.SendStringToExecute("(setvar \"NOMUTT\" " + sys_NoMutt.ToString() + ")(princ) ", false, false, false);
+                doc.SendStringToExecute("(setvar \"NOMUTT\" 1)(princ) ", false, false, false);
 
                 doc.SendStringToExecute("(command \"_.menuunload\" \"" + cuiName + "\") ", false, false, false);
 

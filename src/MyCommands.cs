@@ -36,8 +36,8 @@ namespace Orbit
             {
                 Utils.CustomLayers.ShowPhotoPositions();
 
-                // The layer-to-panorama dialog is built only once, here, and kept in MyPlugin.l2p.
-                // OLayer2Pano reuses that same instance.
+                // The layer-to-panorama dialog is built only once, here or in OLayer2Pano, whichever
+                // runs first, and kept in MyPlugin.l2p. Both reuse that same instance.
                 if (MyPlugin.l2p == null)
                 {
                     AddLayer2PanoUI l2p = new AddLayer2PanoUI();
@@ -160,8 +160,14 @@ namespace Orbit
                 // have no viewer open.
                 if (viewers.Length > 0)
                 {
-		            // MyPlugin.l2p is the instance created by OPanoPos. After the modal dialog
-		            // returns it is hidden rather than disposed, so it can be shown again.
+		            // MyPlugin.l2p is the instance created by OPanoPos, or here when OPanoPos has not
+		            // run yet. After the modal dialog returns it is hidden rather than disposed, so it
+		            // can be shown again.
+		            if (MyPlugin.l2p == null)
+		            {
+		                AddLayer2PanoUI l2p = new AddLayer2PanoUI();
+		                MyPlugin.l2p = l2p;
+		            }
 		            if(MyPlugin.l2p.LoadCombo())
 		            {
                         MyPlugin.l2p.ShowDialog(Common.AcadWindow);

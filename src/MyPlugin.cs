@@ -32,7 +32,7 @@ namespace Orbit
                 // contains ";C:\B;" but not ";C:\;". The match is case-sensitive.
                 if ((";" + path + ";").IndexOf(";" + path2 + ";") < 0)
                 {
-                    Autodesk.AutoCAD.ApplicationServices.Core.Application.SetSystemVariable("TRUSTEDPATHS", path + path2 + ";");
+                    Autodesk.AutoCAD.ApplicationServices.Core.Application.SetSystemVariable("TRUSTEDPATHS", (string.IsNullOrEmpty(path) || path.EndsWith(";") ? path : path + ";") + path2 + ";");
                 }
             }
 

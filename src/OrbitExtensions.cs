@@ -185,10 +185,10 @@ namespace Orbit
                     {
                         Common.OrbitPanoControl.OrbitWebClient.SetCRS("4326");
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
-                        if (Logger.isInfoEnabled)
-                            Logger.log.Info("PanoWindow LoadPublication End");
+                        if (Logger.isErrorEnabled)
+                            Logger.log.Error("PanoWindow LoadPublication SetCRS", ex);
                     }
                 }
 
@@ -200,10 +200,10 @@ namespace Orbit
                     {
                         Common.OrbitPanoControl.OrbitWebClient.SetCRS(publicationCRS);
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
-                        if (Logger.isInfoEnabled)
-                            Logger.log.Info("PanoWindow LoadPublication End");
+                        if (Logger.isErrorEnabled)
+                            Logger.log.Error("PanoWindow LoadPublication SetCRS", ex);
                     }
                 }
 
@@ -253,8 +253,9 @@ namespace Orbit
             Utils.CustomLayers.RemoveFOV(Convert.ToInt32(e.GetViewerId()));
             Utils.CustomLayers.ShowFOVs();
             // Overlays are refreshed after the cone layer changes so the map matches the remaining
-            // viewers.
-            MyPlugin.l2p.UpdateOverlays();
+            // viewers. Before OPanoPos or OLayer2Pano there is no dialog and nothing overlaid.
+            if (MyPlugin.l2p != null)
+                MyPlugin.l2p.UpdateOverlays();
         }
 
         private void ChangePanoramaViewerPhoto(OrbitWebClient owc, ChangePanoramaViewerPhotoEvent e)
@@ -276,7 +277,8 @@ namespace Orbit
             // Re-applies the stored Common.angle heading to that viewer after each photo change.
             Common.OrbitPanoControl.OrbitWebClient.GetPanorama().GetViewer(viewersId[idx]).SetPan(Common.angle);
 
-            MyPlugin.l2p.UpdateOverlays();
+            if (MyPlugin.l2p != null)
+                MyPlugin.l2p.UpdateOverlays();
 
             if (Logger.isInfoEnabled)
                 Logger.log.Info("PanoWindow ChangePanoramaViewerPhoto End");
@@ -326,9 +328,9 @@ namespace Orbit
             // Image.FromStream needs its stream open for as long as the image is used, so the save
             // stays inside this using block.
             using (MemoryStream memoryStream = new MemoryStream(image))
+            using (Image outputImage = Image.FromStream(memoryStream))
+            using (SaveFileDialog saveFileDialog = new SaveFileDialog())
             {
-                Image outputImage = Image.FromStream(memoryStream);
-                SaveFileDialog saveFileDialog = new SaveFileDialog();
                 saveFileDialog.AddExtension = true;
                 saveFileDialog.CheckPathExists = true;
                 saveFileDialog.DefaultExt = ".jpg";

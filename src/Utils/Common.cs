@@ -110,7 +110,7 @@ namespace Orbit.Utils
                         {
                             // Erased records are opened too, so their names can appear in the
                             // list.
-                            layer = (LayerTableRecord)tr.GetObject(id.GetObject(OpenMode.ForWrite).ObjectId, OpenMode.ForWrite, true, true);
+                            layer = (LayerTableRecord)tr.GetObject(id.GetObject(OpenMode.ForWrite, true).ObjectId, OpenMode.ForWrite, true, true);
                             listLayers.Add(layer.Name);
                         }
                     }

@@ -26,9 +26,14 @@ namespace Orbit.Utils
         public static void iniciar()
         {
             // The button-up hook is attached before the prompt, and it detaches itself on the
-            // first left-button release.
+            // first left-button release, or is detached when the pick ends without one.
             Vhmouse();
             result = acApp.DocumentManager.MdiActiveDocument.Editor.GetPoint("\nClick on the map to select a panorama photo");
+            if (result.Status != PromptStatus.OK)
+            {
+                UnVhmouse();
+                return;
+            }
      
             //Get initial point( mouse position)
             Point3d Prueba = result.Value;
@@ -36,6 +41,7 @@ namespace Orbit.Utils
 
             //Launch AutoCAD linejig to adjust the guideline of the panorama photo (center view position in the panorama dialog) and return a new angle
             double angle = LineJigger.Jig(point);
+            UnVhmouse();
             // Only the converted bearing goes into Common.angle. SetNewAngle converts on its own,
             // so it must be passed the raw jig angle.
             Common.angle = changeAngle(angle);

@@ -476,13 +476,12 @@ namespace Standin
 			CadHost.Write("Customization file loaded successfully. Customization Group: " + new CustomizationSection(f).MenuGroupName);
 		}
 
-		/// <summary>Unloads the partial files whose name or menu group is the group.</summary>
+		/// <summary>Unloads the partial files whose menu group is the group, as the host does (not by file name).</summary>
 		private static void MenuUnload()
 		{
 			string group = Arg("Enter the name of the Customization Group to unload:");
 			var main = new CustomizationSection(SysVars.MenuName() + ".cuix");
-			var gone = main.PartialCuiFiles.Where(p => Path.GetFileNameWithoutExtension(Paths.Norm(p)).Equals(group, StringComparison.OrdinalIgnoreCase)
-				|| string.Equals(new CustomizationSection(p).MenuGroupName, group, StringComparison.OrdinalIgnoreCase)).ToList();
+			var gone = main.PartialCuiFiles.Where(p => string.Equals(new CustomizationSection(p).MenuGroupName, group, StringComparison.OrdinalIgnoreCase)).ToList();
 			if (gone.Count == 0) { CadHost.Write("Customization Group " + group + " not found."); return; }
 			foreach (string p in gone) main.PartialCuiFiles.Remove(p);
 			main.Save();

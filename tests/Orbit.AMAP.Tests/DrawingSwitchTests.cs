@@ -155,6 +155,8 @@ namespace Orbit.Tests
 				{
 					Ui.Command("QNEW");
 					Assert.Equal(-1, crs.GetCRS());
+					// With no CRS, AtoO hands back a copy, as OtoA does.
+					Assert.Equal(new double[] { 1, 2, 3 }, crs.TransformPointAtoO(new double[] { 1, 2, 3 }));
 					Ui.Command("MAPCSASSIGN 3857");
 					Assert.Equal(3857, crs.GetCRS());
 					// The client is still in 32631 (no new sign-in), so OtoA converts 32631... as 4326.

@@ -31,6 +31,12 @@ namespace Orbit.Tests
 				string trusted = ";" + Core.GetSystemVariable("TRUSTEDPATHS") + ";";
 				Assert.Single(trusted.Split(';'), p => p == Ui.Bin);
 
+				// A single entry without a trailing separator stays apart from the plug-in's folder.
+				Core.SetSystemVariable("TRUSTEDPATHS", "/opt/other");
+				((IExtensionApplication)new MyPlugin()).Initialize();
+				CadHost.Pump();
+				Assert.Equal("/opt/other;" + Ui.Bin + ";", Core.GetSystemVariable("TRUSTEDPATHS"));
+
 				ToolStripMenuItem menu = OrbitMenu();
 				Assert.NotNull(menu);
 				string[] items = menu.DropDownItems.Cast<ToolStripItem>().Select(i => i.Text).ToArray();
@@ -52,6 +58,14 @@ namespace Orbit.Tests
 				Ui.Command("OCUI");
 				Assert.True(File.Exists(cui));
 				Assert.Equal(7, OrbitMenu().DropDownItems.Count);
+
+				// The file loaded from another folder is unloaded by its group, not its base name.
+				string old = Path.Combine(Ui.DataHome, "old", "Orbit.cuix");
+				Directory.CreateDirectory(Path.GetDirectoryName(old));
+				File.Copy(cui, old, true);
+				Ui.Command("MENUUNLOAD Orbit_Mobile_Mapping\nCUILOAD \"" + old + "\"");
+				Ui.Command("OCUI");
+				Assert.Single(CadHost.MainForm.MainMenuStrip.Items.OfType<ToolStripMenuItem>(), m => m.Text == "Orbit Mobile Mapping");
 			});
 		}
 	}

@@ -1,10 +1,13 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Windows.Forms;
+using Autodesk.AutoCAD.DatabaseServices;
 using Orbit.Utils;
 using Standin;
 using Xunit;
+using Core = Autodesk.AutoCAD.ApplicationServices.Core.Application;
 
 namespace Orbit.Tests
 {
@@ -110,6 +113,36 @@ namespace Orbit.Tests
 				Assert.DoesNotContain("Overlay", Common.orbitLayers);
 				Ui.Modal = Overlay("Roads", false, "button2");
 				Ui.Command("OLAYER2PANO");
+
+				// Before any OPANOPOS there is no dialog yet: a pick needs none, OLAYER2PANO makes it,
+				// and a layer erased earlier leaves the list of layers after it complete.
+				Ui.Command("-LAYER Gone 3\n-LAYER After 4\n-LAYER 0 7");
+				Database db = Core.DocumentManager.MdiActiveDocument.Database;
+				using (Transaction tr = db.TransactionManager.StartTransaction())
+				{
+					tr.GetObject(((LayerTable)tr.GetObject(db.LayerTableId, OpenMode.ForRead))["Gone"], OpenMode.ForWrite).Erase();
+					tr.Commit();
+				}
+				MyPlugin.l2p.Dispose();
+				MyPlugin.l2p = null;
+				StringWriter errors = new StringWriter();
+				TextWriter stderr = Console.Error;
+				Console.SetError(errors);
+				try { Ui.Command("OGETPANO 549030,5655600 549030,5655610"); }
+				finally { Console.SetError(stderr); }
+				Assert.Equal("", errors.ToString());
+				List<string> listed = null;
+				Ui.Modal = form =>
+				{
+					ComboBox box = form.Controls.Find("overlayComboBox", true).OfType<ComboBox>().FirstOrDefault();
+					if (box == null) return false;
+					listed = box.Items.Cast<object>().Select(i => i.ToString()).ToList();
+					form.DialogResult = DialogResult.Cancel;
+					return true;
+				};
+				Ui.Command("OLAYER2PANO");
+				Assert.NotNull(MyPlugin.l2p);
+				Assert.Contains("After", listed);
 			});
 		}
 

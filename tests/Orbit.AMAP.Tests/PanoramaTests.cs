@@ -61,6 +61,11 @@ namespace Orbit.Tests
 				Assert.Equal("cam1/0008", viewer.GetPhoto().PhotoId);
 				Assert.Equal(135, viewer.GetPan(), 6);
 				Assert.Equal(135, Common.angle, 6);
+
+				// Escape at the point prompt leaves the viewer and the bearing as they are.
+				Ui.Command("OGETPANO \x03");
+				Assert.Equal("cam1/0008", viewer.GetPhoto().PhotoId);
+				Assert.Equal(135, Common.angle, 6);
 			});
 		}
 

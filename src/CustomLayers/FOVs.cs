@@ -150,6 +150,9 @@ namespace Orbit.CustomLayers
                             panos[viewerIDint].MapZ = dCoords[2];
                             panos[viewerIDint].angle = pv.GetPan();
                             panos[viewerIDint].fov = pv.GetFOV();
+                            // The shapes built before are disposed, as RemoveFOV does.
+                            if (panos[viewerIDint].p3dCol != null) panos[viewerIDint].p3dCol.Dispose();
+                            if (panos[viewerIDint].pointer != null) panos[viewerIDint].pointer.Dispose();
                             // GetPoints must run first. It sets lngPerPix and latPerPix, which
                             // GetPointer, GetPoint and the label offset below read.
                             panos[viewerIDint].p3dCol = this.GetPoints(new Point2d(dCoords[0], dCoords[1]), pv.GetPan(), pv.GetFOV());

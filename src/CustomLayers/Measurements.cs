@@ -104,8 +104,8 @@ namespace Orbit.CustomLayers
         /// <summary>
         /// Replaces the stored geometry, and the order of checks decides the type. An "areaXYZ"
         /// property with at least three coordinates makes an area. Otherwise a single coordinate
-        /// makes a point, and otherwise two or more coordinates make a line. Fewer than two leaves
-        /// the type UNKNOWN with an empty collection. Ends by calling Draw.
+        /// makes a point, and otherwise two or more coordinates make a line. Fewer than two, or a
+        /// null list, leaves the type UNKNOWN with an empty collection. Ends by calling Draw.
         /// </summary>
         public void SetMeasurement(MeasureProperties properties)
         {
@@ -114,7 +114,7 @@ namespace Orbit.CustomLayers
             GeometryType = GeomType.UNKNOWN;
             var coords = properties.GetCoordinates();
             double[] dCoords = new double[3];
-            if (properties.GetProperties().ContainsKey("areaXYZ") && coords.Count > 2)
+            if (properties.GetProperties().ContainsKey("areaXYZ") && coords != null && coords.Count > 2)
             {
                 if (Logger.isDebugEnabled) Logger.log.Debug("Areal measurement");
                 GeometryType = GeomType.AREA;
@@ -160,7 +160,7 @@ namespace Orbit.CustomLayers
                 if (Logger.isDebugEnabled) Logger.log.Debug("Linear measurement");
                 if (coords == null && Logger.isDebugEnabled) Logger.log.Debug("Coordinates are null!");
                 // A line needs at least two points, and with fewer the type stays UNKNOWN.
-                if (coords.Count < 2)
+                if (coords == null || coords.Count < 2)
                 {
                     if (Logger.isDebugEnabled) Logger.log.Debug("Number of coordinates less than 2!");
                 }

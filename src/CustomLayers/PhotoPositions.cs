@@ -127,6 +127,9 @@ namespace Orbit.CustomLayers
                 if (Logger.isDebugEnabled) Logger.log.Debug("Map extent changed!");
 
                 double currentScale = crs.GetScale();
+                // Coverage tracks stored for an area the view has left are dropped, so that the
+                // coverage band searches the new area.
+                if (xmin < minX || ymin < minY || xmax > maxX || ymax > maxY) savedPaths.Clear();
 
                 // The scale bands are: up to 1500 draws photo positions, above 1500 and below
                 // 50000 draws coverage tracks, and 50000 or more shows nothing. SubSetAttributes
@@ -149,6 +152,7 @@ namespace Orbit.CustomLayers
                     {
                         Utils.Common.OrbitPanoControl.OrbitWebClient.GetPanorama().SearchPhotoPositionsEvents += this.SearchPhotoPositions;
                     }
+                    Utils.Common.OrbitPanoControl.OrbitWebClient.GetPanorama().SearchCoveragesEvents -= this.SearchCoverages;
                     Utils.Common.OrbitPanoControl.OrbitWebClient.GetPanorama().SearchCoveragesEvents += this.SearchCoverages;
 
                     // do transformation if necessary
@@ -204,6 +208,7 @@ namespace Orbit.CustomLayers
                     {
                         Utils.Common.OrbitPanoControl.OrbitWebClient.GetPanorama().SearchPhotoPositionsEvents += this.SearchPhotoPositions;
                     }
+                    Utils.Common.OrbitPanoControl.OrbitWebClient.GetPanorama().SearchCoveragesEvents -= this.SearchCoverages;
                     Utils.Common.OrbitPanoControl.OrbitWebClient.GetPanorama().SearchCoveragesEvents += this.SearchCoverages;
                     
 
@@ -236,10 +241,11 @@ namespace Orbit.CustomLayers
                     DrawPositions();
                     Utils.CustomLayers.RemoveFOVs();
                     Utils.CustomLayers.UpdateEvents();
-                    // No request is sent in this branch. The coverage handler is detached and
-                    // requestID is reset so that the next request branch attaches the photo
-                    // position handler again.
+                    // No request is sent in this branch. Both handlers are detached and requestID
+                    // is reset so that the next request branch attaches the photo position
+                    // handler again.
                     Utils.Common.OrbitPanoControl.OrbitWebClient.GetPanorama().SearchCoveragesEvents -= this.SearchCoverages;
+                    Utils.Common.OrbitPanoControl.OrbitWebClient.GetPanorama().SearchPhotoPositionsEvents -= this.SearchPhotoPositions;
                     requestID = -1;
                 }
                 else
@@ -498,9 +504,8 @@ namespace Orbit.CustomLayers
                                         newLine.Add(transPano);
                                     }
 
-                                    // Nothing shown here clears savedPaths. Once it holds paths,
-                                    // Draw sends no further coverage search and only redraws what
-                                    // was stored.
+                                    // Draw sends no further coverage search and only redraws
+                                    // what was stored until the view leaves the searched area.
                                     savedPaths.Add(newLine);
                                 }
                             }
@@ -546,10 +551,11 @@ namespace Orbit.CustomLayers
         {
             Document doc = Application.DocumentManager.MdiActiveDocument;
             Database db = doc.Database;
-            DocumentLock dm = doc.LockDocument();
-
-            // Set line weights to width
-            db.LineWeightDisplay = true;
+            using (DocumentLock dm = doc.LockDocument())
+            {
+                // Set line weights to width
+                db.LineWeightDisplay = true;
+            }
 
             double currentScale = crs.GetScale();
 

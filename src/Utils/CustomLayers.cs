@@ -51,6 +51,7 @@ namespace Orbit.Utils
             Autodesk.AutoCAD.ApplicationServices.Core.Application.QuitAborted += ehAppQuitAbort;
 
             Autodesk.AutoCAD.ApplicationServices.Document doc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
+            eventsDoc = doc;
 
             ehViewChange = new System.EventHandler(doc_ViewChanged);
             doc.ViewChanged += ehViewChange;
@@ -73,6 +74,10 @@ namespace Orbit.Utils
         private static CommandEventHandler ehDocCmd = null;
         private static CommandEventHandler ehDocCmdEnd = null;
         private static PointMonitorEventHandler ehPointMonitor = null;
+        /// <summary>
+        /// The document the per-document handlers were added to.
+        /// </summary>
+        private static Autodesk.AutoCAD.ApplicationServices.Document eventsDoc = null;
 
         private static DocumentCollectionEventHandler edDocActivate = null;
         /// <summary>
@@ -175,8 +180,8 @@ namespace Orbit.Utils
                 RemoveFOVs();
                 RemovePositionsLayer();
                 RemoveMeasurementsLayer();
-                // l2p must not be null here.
-                MyPlugin.l2p.DeleteOverlays();
+                // l2p is null until OPanoPos first runs, and then there are no overlays.
+                if (MyPlugin.l2p != null) MyPlugin.l2p.DeleteOverlays();
                 Autodesk.AutoCAD.ApplicationServices.Application.ReloadAllMenus();
                 PhotoPositions = null;
                 FOVs = null;
@@ -189,7 +194,7 @@ namespace Orbit.Utils
                 RemoveFOVs();
                 RemovePositionsLayer();
                 RemoveMeasurementsLayer();
-                MyPlugin.l2p.DeleteOverlays();
+                if (MyPlugin.l2p != null) MyPlugin.l2p.DeleteOverlays();
                 Autodesk.AutoCAD.ApplicationServices.Application.ReloadAllMenus();
                 PhotoPositions = null;
                 FOVs = null;
@@ -262,15 +267,16 @@ namespace Orbit.Utils
         }
 
         /// <summary>
-        /// With no active document only QuitAborted is detached, and the other handler fields keep
-        /// their values. Removing a null handler has no effect.
+        /// The per-document handlers are removed from the document they were added to, which after
+        /// a switch is no longer the active one. Before any were added only QuitAborted is
+        /// detached. Removing a null handler has no effect.
         /// </summary>
         private static void RemoveActiveViewEvents()
         {
             Autodesk.AutoCAD.ApplicationServices.Core.Application.QuitAborted -= ehAppQuitAbort;
             ehAppQuitAbort = null;
 
-            Autodesk.AutoCAD.ApplicationServices.Document doc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
+            Autodesk.AutoCAD.ApplicationServices.Document doc = eventsDoc;
 
             if (doc != null)
             {
@@ -318,7 +324,7 @@ namespace Orbit.Utils
                         Logger.log.Debug("FOVs must be created");
                     }
                     FOVs = new Orbit.CustomLayers.FOVs();
-                    SetupActiveViewEvents();
+                    UpdateEvents();
                 }
 
                 FOVs.Draw(false);
@@ -474,7 +480,7 @@ namespace Orbit.Utils
                         }
 
                         PhotoPositions = new Orbit.CustomLayers.PhotoPositions();
-                        SetupActiveViewEvents();
+                        UpdateEvents();
 
                         // The black icon is saved and loaded, then the normal icon is saved
                         // without a reload. The toolbar therefore shows the black icon until the
@@ -570,7 +576,7 @@ namespace Orbit.Utils
                    }
 
                    Measurements = new Orbit.CustomLayers.Measurements();
-                   SetupActiveViewEvents();
+                   UpdateEvents();
                }
 
                Measurements.Draw();
@@ -685,27 +691,28 @@ namespace Orbit.Utils
                 Autodesk.AutoCAD.DatabaseServices.Database db =
                         Autodesk.AutoCAD.DatabaseServices.HostApplicationServices.WorkingDatabase;
 
-                doc.LockDocument();
-
-                Autodesk.AutoCAD.DatabaseServices.Line line = new Autodesk.AutoCAD.DatabaseServices.Line(start, start);
-                // start is taken as a UCS point. The zero-length line is moved into world
-                // coordinates with the UCS matrix.
-                line.TransformBy(Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument.Editor.CurrentUserCoordinateSystem);
-
-                LineJigger jigger = new LineJigger(line);
-
-                Autodesk.AutoCAD.EditorInput.PromptResult res2 = ed.Drag(jigger);
-                if (res2.Status == Autodesk.AutoCAD.EditorInput.PromptStatus.Cancel)
+                using (doc.LockDocument())
                 {
-                    Autodesk.AutoCAD.DatabaseServices.Line l = jigger.Entity as Autodesk.AutoCAD.DatabaseServices.Line;
-                    angle = l.Angle; 
+                    Autodesk.AutoCAD.DatabaseServices.Line line = new Autodesk.AutoCAD.DatabaseServices.Line(start, start);
+                    // start is taken as a UCS point. The zero-length line is moved into world
+                    // coordinates with the UCS matrix.
+                    line.TransformBy(Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument.Editor.CurrentUserCoordinateSystem);
+
+                    LineJigger jigger = new LineJigger(line);
+
+                    Autodesk.AutoCAD.EditorInput.PromptResult res2 = ed.Drag(jigger);
+                    if (res2.Status == Autodesk.AutoCAD.EditorInput.PromptStatus.Cancel)
+                    {
+                        Autodesk.AutoCAD.DatabaseServices.Line l = jigger.Entity as Autodesk.AutoCAD.DatabaseServices.Line;
+                        angle = l.Angle; 
+                    }
+                    else
+                    {
+                        line.Dispose();
+                        return angle; 
+                    }
+                    return angle;
                 }
-                else
-                {
-                    line.Dispose();
-                    return angle; 
-                }
-                return angle;
                 #endregion
             }
             catch

@@ -75,10 +75,15 @@ namespace Autodesk.AutoCAD.ApplicationServices
 	}
 	public delegate void DocumentCollectionEventHandler(object sender, DocumentCollectionEventArgs e);
 
+	/// <summary>A counted lock: the document stays locked until each of its locks is disposed.</summary>
 	public class DocumentLock : IDisposable
 	{
-		public void Dispose() { }
+		private Document doc;
+		internal DocumentLock(Document doc) { this.doc = doc; doc.Locks++; }
+		public void Dispose() { if (doc != null) doc.Locks--; doc = null; }
 	}
+
+	public enum DocumentLockMode { NotLocked, Write }
 
 	public class Document
 	{
@@ -93,7 +98,9 @@ namespace Autodesk.AutoCAD.ApplicationServices
 		public Editor Editor { get; }
 		public DatabaseServices.TransactionManager TransactionManager => Database.TransactionManager;
 		public string CommandInProgress { get; internal set; } = "";
-		public DocumentLock LockDocument() => new DocumentLock();
+		public DocumentLock LockDocument() => new DocumentLock(this);
+		internal int Locks;
+		public DocumentLockMode LockMode() => Locks > 0 ? DocumentLockMode.Write : DocumentLockMode.NotLocked;
 
 		public void SendStringToExecute(string command, bool activate, bool wrapUpInactiveDoc, bool echoCommand) => Input.Append(command);
 

@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Reflection;
+using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.Geometry;
@@ -45,23 +48,40 @@ namespace Orbit.Tests
 				return polyline.Cast<ObjectId>().Select(id => ((PolylineVertex3d)tr.GetObject(id, OpenMode.ForRead)).Position).ToList();
 		}
 
+		/// <summary>How many of the plug-in's view-change handlers the drawing holds.</summary>
+		internal static int Hooks(Document doc) =>
+			((Delegate)typeof(Document).GetField("ViewChanged", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(doc))
+				?.GetInvocationList().Count(d => d.Method.DeclaringType == typeof(Utils.CustomLayers)) ?? 0;
+
 		[Fact]
 		public void PhotoPositionsShowByScaleBandAndToggle()
 		{
 			Ui.Run(() =>
 			{
 				Ui.SignIn();
+				// The sample publication with a second track, 10 km north of the street.
+				string server = Path.Combine(Ui.DataHome, "server");
+				Directory.CreateDirectory(server);
+				File.WriteAllText(Path.Combine(server, "street.pub"), File.ReadAllText(Path.Combine(Ui.Bin, "sample", "street.pub"))
+					+ "coverage|Street 2026|549000 5665600 10;549100 5665600 10\n");
+				Ui.Client.SignIn(server, "user", "secret", "street");
+				Ui.Settle();
 				ZoomToScale(1000);
 				Ui.Command("OPANOPOS");
 				var circles = Ui.Drawn<PhotoPositions>().Where(p => p.Kind == "Circle").ToList();
 				Assert.Equal(Enumerable.Range(0, 11).Select(i => 549000.0 + 10 * i), circles.Select(c => c.Points[0].X).OrderBy(x => x));
 				Assert.All(circles, c => Assert.Equal(5655600, c.Points[0].Y, 6));
+				// Drawing the positions leaves the drawing unlocked.
+				Assert.Equal(DocumentLockMode.NotLocked, Core.DocumentManager.MdiActiveDocument.LockMode());
 
 				// Coverage band: the coverage path instead of the positions.
 				ZoomToScale(10000);
 				var path = Ui.Drawn<PhotoPositions>().Single();
 				Assert.Equal("Polyline", path.Kind);
 				Assert.Equal(11, path.Points.Length);
+				// Panned to the other track, still in the coverage band: that track is searched and drawn.
+				ZoomToScale(10000, "549050,5665600");
+				Assert.Equal(5665600, Ui.Drawn<PhotoPositions>().Single().Points[0].Y, 6);
 
 				// 1:50000 and beyond: nothing, with a message, and the layer is gone.
 				ZoomToScale(60000);
@@ -87,6 +107,8 @@ namespace Orbit.Tests
 					Assert.Equal("Polyline", Ui.Drawn<PhotoPositions>().Single().Kind);
 					ZoomToScale(1000);
 					Assert.Equal(11, Ui.Drawn<PhotoPositions>().Count(p => p.Kind == "Circle"));
+					// The cones shown with the positions leave one set of handlers on the drawing.
+					Assert.Equal(1, Hooks(Core.DocumentManager.MdiActiveDocument));
 				}
 				finally
 				{
@@ -111,10 +133,20 @@ namespace Orbit.Tests
 				Assert.Equal("Polyline", line.Kind);
 				Assert.Equal(new Point3d(549040, 5655612, 11), line.Points[1]);
 
+				MeasureProperties props = null;
+				OrbitEventHandler<MeasureCompleteEvent> keep = (o, e) => props = e.GetProperties();
+				Ui.Client.GetPanorama().MeasureCompleteEvents += keep;
 				Ui.Measure("area", "549020 5655610 10", "549040 5655610 10", "549040 5655630 10");
+				Ui.Client.GetPanorama().MeasureCompleteEvents -= keep;
 				var area = Ui.Drawn<Measurements>();
 				Assert.Equal(new[] { "Polygon", "Polyline" }, area.Select(p => p.Kind).OrderBy(k => k));
 				Assert.All(area, p => Assert.Equal(p.Points[0], p.Points[3]));
+
+				// Properties with no coordinate and a null coordinate list leave nothing to draw.
+				props.GetProperties()["coordinates"] = null;
+				Utils.CustomLayers.Measurements.SetMeasurement(props);
+				Assert.Equal(Measurements.GeomType.UNKNOWN, Utils.CustomLayers.Measurements.GeometryType);
+				Assert.Empty(Ui.Drawn<Measurements>().SelectMany(p => p.Points));
 
 				Ui.Click(Ui.ViewerPanel("1"), "clearButton");
 				Assert.Null(Utils.CustomLayers.Measurements);

@@ -54,6 +54,9 @@ namespace Orbit.Tests
 				PanoramaViewer viewer = Ui.Client.GetPanorama().GetViewer("1");
 				Assert.Equal("cam1/0004", viewer.GetPhoto().PhotoId);
 				Assert.Equal(0, viewer.GetPan(), 6);
+				// The drag leaves the drawing unlocked.
+				Assert.Equal(Autodesk.AutoCAD.ApplicationServices.DocumentLockMode.NotLocked,
+					Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument.LockMode());
 
 				// Dragging south-east: 135 degrees clockwise from north.
 				Pick("549071,5655599", "549081,5655589");

@@ -1805,7 +1805,7 @@ namespace Orbit
                             foreach (ObjectId layerId in layerTable)
                             {
                                 layerTableRecord = (LayerTableRecord)tr.GetObject(
-                                    layerId.GetObject(OpenMode.ForWrite).ObjectId,
+                                    layerId.GetObject(OpenMode.ForWrite, true).ObjectId,
                                     OpenMode.ForWrite,
                                     true,
                                     true);

@@ -2,6 +2,8 @@ using System;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using Autodesk.AutoCAD.DatabaseServices;
 using Orbit.CustomLayers;
 using Orbit.Utils;
 using ProjNet.CoordinateSystems;
@@ -93,6 +95,11 @@ namespace Orbit.Tests
 			Assert.True(Ui.Find<System.Windows.Forms.Control>(Ui.Client, "loginPanel").Visible);
 		}
 
+		/// <summary>How many overlay dialog handlers the drawing's appends reach.</summary>
+		private static int Handlers(Database db) =>
+			((Delegate)typeof(Database).GetField("ObjectAppended", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(db))
+				.GetInvocationList().Count(d => d.Target is AddLayer2PanoUI);
+
 		[Fact]
 		public void NewOpenCloseAndSwitchingDrawingsTakeTheMapLayersDown()
 		{
@@ -120,6 +127,7 @@ namespace Orbit.Tests
 
 				// Switching drawings: the overlay dialog is made anew for the activated drawing.
 				ShowEverything();
+				int handlers = Handlers(drawing1.Database);
 				AddLayer2PanoUI before = MyPlugin.l2p;
 				Ui.Command("QNEW");
 				var spare = Core.DocumentManager.MdiActiveDocument;
@@ -130,6 +138,8 @@ namespace Orbit.Tests
 				Core.DocumentManager.MdiActiveDocument = spare;
 				Ui.Command("CLOSE");
 				Assert.Same(drawing1, Core.DocumentManager.MdiActiveDocument);
+				// The former dialogs let the drawing go: switching there and back adds no handler.
+				Assert.Equal(handlers, Handlers(drawing1.Database));
 			});
 		}
 

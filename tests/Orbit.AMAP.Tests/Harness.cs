@@ -97,6 +97,7 @@ namespace Orbit.Tests
 				else if (form.Modal && Modal != null && Modal(form))
 				{
 					Modal = null;
+					unanswered = 0;
 				}
 				else if (form.Modal && unanswered++ > 20)
 				{

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using System.Windows.Forms;
 using Autodesk.AutoCAD.DatabaseServices;
 using Orbit.Utils;
@@ -169,15 +168,7 @@ namespace Orbit.Tests
 				Ui.Command("OLAYER2PANO");
 				Assert.Equal(4, Layers["Overlay_Line"].FeatureCount);
 				Assert.Equal(2, Layers["Overlay_Area"].FeatureCount);
-			});
-		}
 
-		[Fact]
-		public void OldStylePolylinesAndHatchesOfPolylineLoopsAreSent()
-		{
-			Ui.Run(() =>
-			{
-				Prepare();
 				// A hatch of polyline loops, as from polyline boundaries, then an old-style 2D polyline.
 				Ui.Command(string.Join("\n", "-LAYER Older 3",
 					"HATCH P 549070,5655570 549090,5655570 549090,5655590 549070,5655590 L P 549075,5655575 549085,5655575 549085,5655585",
@@ -190,25 +181,6 @@ namespace Orbit.Tests
 					+ "((549010 5655560 4,549050 5655560 4,549050 5655565 4,549010 5655560 4)))", Layers["Older_Area"].Wkt[0]);
 				Ui.Modal = Overlay("Older", true, "button2");
 				Ui.Command("OLAYER2PANO");
-			});
-		}
-
-		[MethodImpl(MethodImplOptions.NoInlining)]
-		private static WeakReference Dialog() => new WeakReference(MyPlugin.l2p);
-
-		[Fact]
-		public void TheDialogMadeAnewOnADrawingSwitchLetsTheFormerOneGo()
-		{
-			Ui.Run(() =>
-			{
-				Prepare();
-				WeakReference former = Dialog();
-				Ui.Command("QNEW");
-				Ui.Command("CLOSE");
-				GC.Collect();
-				GC.WaitForPendingFinalizers();
-				GC.Collect();
-				Assert.False(former.IsAlive);
 			});
 		}
 	}

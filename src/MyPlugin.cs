@@ -70,11 +70,12 @@ namespace Orbit
         }
 
         /// <summary>
-        /// Assumes l2p was created; it is not null-checked.
+        /// l2p is null when neither OPanoPos nor OLayer2Pano has run.
         /// </summary>
         void IExtensionApplication.Terminate()
         {
-            l2p.Dispose();
+            if (l2p != null)
+                l2p.Dispose();
             l2p = null;
         }
     }

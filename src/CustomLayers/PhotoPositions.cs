@@ -532,8 +532,10 @@ namespace Orbit.CustomLayers
                 finally
                 {
                     // Resetting requestID here also affects SearchPhotoPositions, since both share
-                    // the field. A photo position response arriving after this no longer matches.
+                    // the field. A photo position response arriving after this no longer matches,
+                    // and its handler is detached too, as the next request branch attaches it again.
                     Utils.Common.OrbitPanoControl.OrbitWebClient.GetPanorama().SearchCoveragesEvents -= this.SearchCoverages;
+                    Utils.Common.OrbitPanoControl.OrbitWebClient.GetPanorama().SearchPhotoPositionsEvents -= this.SearchPhotoPositions;
                     requestID = -1;
                 }
             }

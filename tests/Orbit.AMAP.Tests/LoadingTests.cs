@@ -37,6 +37,12 @@ namespace Orbit.Tests
 				CadHost.Pump();
 				Assert.Equal("/opt/other;" + Ui.Bin + ";", Core.GetSystemVariable("TRUSTEDPATHS"));
 
+				// Unloading before any overlay dialog was made.
+				AddLayer2PanoUI dialog = MyPlugin.l2p;
+				MyPlugin.l2p = null;
+				try { ((IExtensionApplication)new MyPlugin()).Terminate(); }
+				finally { MyPlugin.l2p = dialog; }
+
 				ToolStripMenuItem menu = OrbitMenu();
 				Assert.NotNull(menu);
 				string[] items = menu.DropDownItems.Cast<ToolStripItem>().Select(i => i.Text).ToArray();

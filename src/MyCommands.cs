@@ -310,7 +310,7 @@ namespace Orbit
                 if (Logger.isDebugEnabled)
                     Logger.log.Debug("Help URL was empty");
 
-                MessageBox.Show(Common.AcadWindow, "ERROR " + 14 + ": Could not open Orbit Mobile Mapping help", "Orbit Mobile Mapping", MessageBoxButtons.OK, MessageBoxIcon.Stop);
+                MessageBox.Show(Common.AcadWindow, "ERROR " + ErrorCodes.HELP_NO_HELPURL_ERROR + ": Could not open Orbit Mobile Mapping help", "Orbit Mobile Mapping", MessageBoxButtons.OK, MessageBoxIcon.Stop);
             }
 
             if (Logger.isInfoEnabled)

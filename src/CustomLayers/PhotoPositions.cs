@@ -416,7 +416,7 @@ namespace Orbit.CustomLayers
                 {
                     if (Logger.isErrorEnabled) Logger.log.Error("SearchPhotoPositions", ex);
                     // Both search handlers report their errors with the same code 12.
-                    System.Windows.Forms.MessageBox.Show(Utils.Common.AcadWindow, "ERROR " + 12 + ": " + ex.Message,
+                    System.Windows.Forms.MessageBox.Show(Utils.Common.AcadWindow, "ERROR " + ErrorCodes.PHOTOPOSITIONS_POSITIONS_GENERATION_ERROR + ": " + ex.Message,
                         "Orbit Mobile Mapping", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
                 }
                 finally
@@ -526,7 +526,7 @@ namespace Orbit.CustomLayers
                 catch (Exception ex)
                 {
                     if (Logger.isErrorEnabled) Logger.log.Error("SearchPhotoPositions", ex);
-                    System.Windows.Forms.MessageBox.Show(Utils.Common.AcadWindow, "ERROR " + 12 + ": " + ex.Message,
+                    System.Windows.Forms.MessageBox.Show(Utils.Common.AcadWindow, "ERROR " + ErrorCodes.PHOTOPOSITIONS_POSITIONS_GENERATION_ERROR + ": " + ex.Message,
                         "Orbit Mobile Mapping", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
                 }
                 finally

@@ -163,7 +163,7 @@ namespace Orbit.Utils
                 if (Logger.isErrorEnabled)
                     Logger.log.Error("Could not load configuration: " + finalappPath, ex);
 
-                MessageBox.Show(Common.AcadWindow, "ERROR " + 1 + ": Could not load configuration", Config.AppName, MessageBoxButtons.OK, MessageBoxIcon.Stop);
+                MessageBox.Show(Common.AcadWindow, "ERROR " + ErrorCodes.CONFIG_LOAD_ERROR + ": Could not load configuration", Config.AppName, MessageBoxButtons.OK, MessageBoxIcon.Stop);
             }
         }
 

@@ -65,8 +65,8 @@ namespace Orbit.CustomLayers
 
                 panos = new Dictionary<int, pTransientFOV>();
 
-                Transient.CapturedDrawable = (Drawable)this;
-                tm.AddTransient((Drawable)this, TransientDrawingMode.Main, 128, new IntegerCollection());
+                Transient.CapturedDrawable = this;
+                tm.AddTransient(this, TransientDrawingMode.Main, 128, new IntegerCollection());
             }
             catch (Exception ex)
             {
@@ -84,8 +84,8 @@ namespace Orbit.CustomLayers
         {
             try
             {
-                TransientManager.CurrentTransientManager.EraseTransient((Drawable)this, new IntegerCollection());
-                TransientManager.CurrentTransientManager.AddTransient((Drawable)this, TransientDrawingMode.Main, 128, new IntegerCollection());
+                TransientManager.CurrentTransientManager.EraseTransient(this, new IntegerCollection());
+                TransientManager.CurrentTransientManager.AddTransient(this, TransientDrawingMode.Main, 128, new IntegerCollection());
                 Draw(true);
             }
             catch { }
@@ -176,7 +176,7 @@ namespace Orbit.CustomLayers
                 }
                 // The transient is refreshed only when some shape changed, but the screen update
                 // runs on every pass.
-                if (changes) TransientManager.CurrentTransientManager.UpdateTransient((Drawable)this, new IntegerCollection());
+                if (changes) TransientManager.CurrentTransientManager.UpdateTransient(this, new IntegerCollection());
                 Application.DocumentManager.MdiActiveDocument.Editor.UpdateScreen();
             }
             catch (Exception ex)
@@ -198,7 +198,7 @@ namespace Orbit.CustomLayers
                 panos[windowNumber].p3dCol.Dispose();
                 panos[windowNumber].p3dCol = null;
                 panos.Remove(windowNumber);
-                if (redraw) TransientManager.CurrentTransientManager.UpdateTransient((Drawable)this, new IntegerCollection());
+                if (redraw) TransientManager.CurrentTransientManager.UpdateTransient(this, new IntegerCollection());
             }
             if (Logger.isInfoEnabled) Logger.log.Info("FOV - RemoveFOV End");
         }
@@ -220,7 +220,7 @@ namespace Orbit.CustomLayers
                 RemoveFOV(4);
                 redraw = true;
             }
-            try { TransientManager.CurrentTransientManager.EraseTransient((Drawable)this, new IntegerCollection()); }
+            try { TransientManager.CurrentTransientManager.EraseTransient(this, new IntegerCollection()); }
             catch { }
             if (Logger.isInfoEnabled) Logger.log.Info("FOVs - ClearFOVs End");
         }

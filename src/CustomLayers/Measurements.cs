@@ -37,9 +37,9 @@ namespace Orbit.CustomLayers
             {
                 TransientManager tm = TransientManager.CurrentTransientManager;
                 Measurement = new Autodesk.AutoCAD.Geometry.Point3dCollection();
-                Transient.CapturedDrawable = (Drawable)this;
+                Transient.CapturedDrawable = this;
                 tm.AddTransient(
-                    (Drawable)this, TransientDrawingMode.Main,
+                    this, TransientDrawingMode.Main,
                     128, new IntegerCollection()
                 );
             }
@@ -58,8 +58,8 @@ namespace Orbit.CustomLayers
         {
             try
             {
-                TransientManager.CurrentTransientManager.EraseTransient((Drawable)this, new IntegerCollection());
-                TransientManager.CurrentTransientManager.AddTransient((Drawable)this, TransientDrawingMode.Main, 128, new IntegerCollection());
+                TransientManager.CurrentTransientManager.EraseTransient(this, new IntegerCollection());
+                TransientManager.CurrentTransientManager.AddTransient(this, TransientDrawingMode.Main, 128, new IntegerCollection());
             }
             catch { }
         }
@@ -81,7 +81,7 @@ namespace Orbit.CustomLayers
             }
             else
             {
-                TransientManager.CurrentTransientManager.UpdateTransient((Drawable)this, new IntegerCollection());
+                TransientManager.CurrentTransientManager.UpdateTransient(this, new IntegerCollection());
             }
             Application.DocumentManager.MdiActiveDocument.Editor.UpdateScreen();
             if (Logger.isInfoEnabled) Logger.log.Info("Measurements - Draw End");
@@ -94,7 +94,7 @@ namespace Orbit.CustomLayers
         public void ClearMeasurements()
         {
             if (Logger.isInfoEnabled) Logger.log.Info("Measurements - ClearMeasurements Begin");
-            TransientManager.CurrentTransientManager.EraseTransient((Drawable)this, new IntegerCollection());
+            TransientManager.CurrentTransientManager.EraseTransient(this, new IntegerCollection());
             Measurement.Dispose();
             Measurement = null;
             Application.DocumentManager.MdiActiveDocument.Editor.UpdateScreen();

@@ -80,7 +80,6 @@ namespace Orbit
             tim.Tick += new EventHandler(tim_Tick);
 
 			Document acDoc = Application.DocumentManager.MdiActiveDocument;
-			Editor acCurEd = acDoc.Editor;
 			Database acCurDb = acDoc.Database;
 
 			if (Orbit.Logger.isInfoEnabled)
@@ -365,8 +364,7 @@ namespace Orbit
 					    string layer;
 					    using (Transaction tr = acTransMgr.StartTransaction())
 					    {
-						    Entity obj = null;
-						    obj = acSSObjIds[i].GetObject(OpenMode.ForWrite) as Entity;
+						    Entity obj = acSSObjIds[i].GetObject(OpenMode.ForWrite) as Entity;
 						    if (obj == null)
 						    {
 							    continue;
@@ -686,10 +684,7 @@ namespace Orbit
 		/// </summary>
 		public void UpdateOverlays()
 		{
-            // This local hides the static layers field, so the list of pending edits is left
-            // untouched.
-            List<String> layers = Common.orbitLayers;
-			UpdateOverlayPanorama(layers);
+			UpdateOverlayPanorama(Common.orbitLayers);
 		}
 
         /// <summary>
@@ -697,11 +692,9 @@ namespace Orbit
         /// </summary>
         public void DeleteOverlays()
         {
-            var overlayLayers = Common.orbitLayers;
-
             // ToList takes a copy, because DeleteOverlay removes items from Common.orbitLayers and
             // changing a list during a foreach over it throws.
-            foreach (var layer in overlayLayers.ToList())
+            foreach (var layer in Common.orbitLayers.ToList())
             {
                 this.DeleteOverlay(layer);
             }

@@ -40,8 +40,7 @@ namespace Orbit
                 // runs first, and kept in MyPlugin.l2p. Both reuse that same instance.
                 if (MyPlugin.l2p == null)
                 {
-                    AddLayer2PanoUI l2p = new AddLayer2PanoUI();
-                    MyPlugin.l2p = l2p;
+                    MyPlugin.l2p = new AddLayer2PanoUI();
                 }
             }
             else
@@ -165,8 +164,7 @@ namespace Orbit
 		            // can be shown again.
 		            if (MyPlugin.l2p == null)
 		            {
-		                AddLayer2PanoUI l2p = new AddLayer2PanoUI();
-		                MyPlugin.l2p = l2p;
+		                MyPlugin.l2p = new AddLayer2PanoUI();
 		            }
 		            if(MyPlugin.l2p.LoadCombo())
 		            {

@@ -233,8 +233,7 @@ namespace Orbit.CustomLayers
         private static void GetActualViewExtent(ref double XMin, ref double YMin,
      ref double XMax, ref double YMax, ref int largura, ref int altura)
         {
-            double tam = 0;
-            tam = Convert.ToDouble(Application.GetSystemVariable("VIEWSIZE"));
+            double tam = Convert.ToDouble(Application.GetSystemVariable("VIEWSIZE"));
 
             Point3d ptoCent = (Point3d)Application.GetSystemVariable("VIEWCTR");
             Point2d scrSize = (Point2d)Application.GetSystemVariable("SCREENSIZE");

@@ -126,8 +126,7 @@ namespace Orbit.CustomLayers
                     // Reproject only when the panorama and map CRS codes differ and the map code
                     // is not negative. The codes are read again for each point.
                     string wCRS = Orbit.Utils.Common.OrbitPanoControl.OrbitWebClient.GetCRS();
-                    int tempCol = crs.GetCRS();
-                    string oCRS = tempCol.ToString();
+                    string oCRS = crs.GetCRS().ToString();
                     if (wCRS != oCRS && Convert.ToInt32(oCRS) > -1)
                     {
                         dCoords = crs.TransformPointOtoA(dCoords);
@@ -147,8 +146,7 @@ namespace Orbit.CustomLayers
                 dCoords[1] = properties.GetCoordinate().y;
                 dCoords[2] = properties.GetCoordinate().z;
                 string wCRS = Orbit.Utils.Common.OrbitPanoControl.OrbitWebClient.GetCRS();
-                int tempCol = crs.GetCRS();
-                string oCRS = tempCol.ToString();
+                string oCRS = crs.GetCRS().ToString();
                 if (wCRS != oCRS && Convert.ToInt32(oCRS) > -1)
                 {
                     dCoords = crs.TransformPointOtoA(dCoords);

@@ -352,7 +352,6 @@ namespace Orbit.CustomLayers
                             Logger.log.Debug("Number of positions to draw: " + posList.Count);
 
                         var doc = Application.DocumentManager.MdiActiveDocument;
-                        var db = doc.TransactionManager;
                         var currDatabase = doc.Database;
 
                         using (DocumentLock docLock = doc.LockDocument())
@@ -455,7 +454,6 @@ namespace Orbit.CustomLayers
                             Logger.log.Debug("Number of positions to draw: " + posList.Count);
 
                         var doc = Application.DocumentManager.MdiActiveDocument;
-                        var db = doc.TransactionManager;
                         var currDatabase = doc.Database;
 
                         using (DocumentLock docLock = doc.LockDocument())

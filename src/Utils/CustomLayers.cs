@@ -453,8 +453,6 @@ namespace Orbit.Utils
                 // MENUNAME holds the main customization file name without its extension.
                 menuName = menuName + ".cuix";
 
-                string path = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Orbit\\Orbit for Autodesk\\cui\\Orbit.cuix");
-                DirectoryInfo di = new DirectoryInfo(System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Orbit\\Orbit for Autodesk\\cui"));
 
                 CustomizationSection cs = new CustomizationSection(menuName);
                 CustomizationSection csFOrbit = null;
@@ -687,9 +685,6 @@ namespace Orbit.Utils
                 #region Task(Jig)
                 Autodesk.AutoCAD.EditorInput.Editor ed = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument.Editor;
                 Autodesk.AutoCAD.ApplicationServices.Document doc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
-
-                Autodesk.AutoCAD.DatabaseServices.Database db =
-                        Autodesk.AutoCAD.DatabaseServices.HostApplicationServices.WorkingDatabase;
 
                 using (doc.LockDocument())
                 {

@@ -36,8 +36,7 @@ namespace Orbit.Utils
             }
      
             //Get initial point( mouse position)
-            Point3d Prueba = result.Value;
-            Point3d point = new Point3d(Prueba.X, result.Value.Y, 0);
+            Point3d point = new Point3d(result.Value.X, result.Value.Y, 0);
 
             //Launch AutoCAD linejig to adjust the guideline of the panorama photo (center view position in the panorama dialog) and return a new angle
             double angle = LineJigger.Jig(point);
@@ -65,8 +64,7 @@ namespace Orbit.Utils
                 }
                 else 
                 {
-                    int epsgcode = crs.GetCRS();
-                    EPSG = epsgcode.ToString();
+                    EPSG = crs.GetCRS().ToString();
                 }
                 //Check if it is a change in the viewer
                 if (Common.NewPanoWindow)
@@ -200,7 +198,6 @@ namespace Orbit.Utils
 
         public static void SetNewAngle( PromptPointResult result, double angulo,string EPSG)
         {
-            var editor = acApp.DocumentManager.MdiActiveDocument.Editor;
             var document = acApp.DocumentManager.MdiActiveDocument;
             var database = document.Database;
 

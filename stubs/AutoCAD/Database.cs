@@ -77,11 +77,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
 		public object Value { get; }
 	}
 
-	public class HostApplicationServices
-	{
-		public static Database WorkingDatabase => Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument?.Database;
-	}
-
 	public class Database : IDisposable
 	{
 		private static long nextHandle = 0x1F0;

@@ -27,11 +27,11 @@ namespace Orbit.Utils
         {
             // The button-up hook is attached before the prompt, and it detaches itself on the
             // first left-button release, or is detached when the pick ends without one.
-            Vhmouse();
+            HookMouseUp();
             result = acApp.DocumentManager.MdiActiveDocument.Editor.GetPoint("\nClick on the map to select a panorama photo");
             if (result.Status != PromptStatus.OK)
             {
-                UnVhmouse();
+                UnhookMouseUp();
                 return;
             }
      
@@ -40,7 +40,7 @@ namespace Orbit.Utils
 
             //Launch AutoCAD linejig to adjust the guideline of the panorama photo (center view position in the panorama dialog) and return a new angle
             double angle = LineJigger.Jig(point);
-            UnVhmouse();
+            UnhookMouseUp();
             // Only the converted bearing goes into Common.angle. SetNewAngle converts on its own,
             // so it must be passed the raw jig angle.
             Common.angle = changeAngle(angle);
@@ -145,31 +145,31 @@ namespace Orbit.Utils
         /// </summary>
         static PreTranslateMessageEventHandler handler = null;
 
-        public static void Vhmouse()
+        public static void HookMouseUp()
         {
 
             if (handler == null)
             {
-                handler = new PreTranslateMessageEventHandler(VhmouseHandler);
+                handler = new PreTranslateMessageEventHandler(MouseUpHandler);
             }
 
             acApp.PreTranslateMessage += handler;
 
         }
 
-        public static void UnVhmouse()
+        public static void UnhookMouseUp()
         {
             acApp.PreTranslateMessage -= handler;
         }
-        private static void VhmouseHandler(object sender, PreTranslateMessageEventArgs e)
+        private static void MouseUpHandler(object sender, PreTranslateMessageEventArgs e)
         {
 
-            // Unhooking first means the handler acts once per Vhmouse call. The two Ctrl+C
+            // Unhooking first means the handler acts once per HookMouseUp call. The two Ctrl+C
             // characters queued to the command line cancel whatever prompt is active when they
             // run.
             if (e.Message.message == WM_LBUTTONUP)
             {
-                UnVhmouse();
+                UnhookMouseUp();
                 Document doc = acApp.DocumentManager.MdiActiveDocument;
                 doc.SendStringToExecute("\x03\x03", false, true, false);
 
@@ -211,7 +211,7 @@ namespace Orbit.Utils
 
                 string webclientCRS = Common.OrbitPanoControl.OrbitWebClient.GetCRS();
                 string epsg = crs.GetCRS().ToString();
-                int epsgCornerIndex = 0;
+                int viewerIndex = 0;
                 string[] viewerIds = Common.OrbitPanoControl.OrbitWebClient.GetPanorama().GetViewerIds();
                 // Picks the viewer whose id is "1", the last one if the id repeats. With no such
                 // id, index 0 is used, which is the first viewer. Callers get here only after
@@ -221,7 +221,7 @@ namespace Orbit.Utils
                 {
                     if (viewerId == "1")
                     {
-                        epsgCornerIndex = i;
+                        viewerIndex = i;
                     }
                     i++;
                 }
@@ -232,14 +232,14 @@ namespace Orbit.Utils
                 {
                     transform = crs.TransformPointAtoO(transform);
                     //Transform the point in the CRS of the publication
-                    Common.OrbitPanoControl.OrbitWebClient.GetPanorama().GetViewer(viewerIds[epsgCornerIndex]).LoadPhotoAtXY(transform[0], transform[1], "4326");
+                    Common.OrbitPanoControl.OrbitWebClient.GetPanorama().GetViewer(viewerIds[viewerIndex]).LoadPhotoAtXY(transform[0], transform[1], "4326");
                 }
                 else
                 {
-                     Common.OrbitPanoControl.OrbitWebClient.GetPanorama().GetViewer(viewerIds[epsgCornerIndex]).LoadPhotoAtXY(result.Value.X, result.Value.Y, EPSG);
+                     Common.OrbitPanoControl.OrbitWebClient.GetPanorama().GetViewer(viewerIds[viewerIndex]).LoadPhotoAtXY(result.Value.X, result.Value.Y, EPSG);
                 }
                 //Rotate view depending on the angle .O
-                Common.OrbitPanoControl.OrbitWebClient.GetPanorama().GetViewer(viewerIds[epsgCornerIndex]).SetPan(new_angle);
+                Common.OrbitPanoControl.OrbitWebClient.GetPanorama().GetViewer(viewerIds[viewerIndex]).SetPan(new_angle);
             }
         }
     }

@@ -26,9 +26,9 @@ namespace Orbit
 	{
 		private System.ComponentModel.IContainer components;
 		private System.Windows.Forms.Button cancelButton;
-		private System.Windows.Forms.Button button1;
+		private System.Windows.Forms.Button overlayButton;
 		private System.Windows.Forms.ComboBox overlayComboBox;
-		private System.Windows.Forms.Label label2;
+		private System.Windows.Forms.Label layerLabel;
 
 		/// <summary>
 		/// These statics are shared by every instance of the dialog and outlive it. layers holds
@@ -52,7 +52,7 @@ namespace Orbit
         /// </summary>
         private static double distance = 0;
         private static Timer tim = new System.Windows.Forms.Timer();
-        private System.Windows.Forms.Button button2;
+        private System.Windows.Forms.Button removeButton;
 
 		/// <summary>
 		/// Constructor
@@ -452,11 +452,11 @@ namespace Orbit
 		/// </summary>
 		/// <param name="sender">Object instance upon send the event</param>
 		/// <param name="e">Event arguments. Provided by the system</param>
-		private void Button1Click(object sender, EventArgs e)
+		private void OverlayButtonClick(object sender, EventArgs e)
 		{
 			if (Orbit.Logger.isInfoEnabled)
 			{
-				Orbit.Logger.log.Info("AddLayer2PanoUI Button1Click Begin");
+				Orbit.Logger.log.Info("AddLayer2PanoUI OverlayButtonClick Begin");
 			}
 
 			// The combo uses DropDownList style, so Text is always one of the listed layer names.
@@ -475,7 +475,7 @@ namespace Orbit
 
 			if (Orbit.Logger.isInfoEnabled)
 			{
-				Orbit.Logger.log.Info("AddLayer2PanoUI Button1Click End");
+				Orbit.Logger.log.Info("AddLayer2PanoUI OverlayButtonClick End");
 			}
 		}
 
@@ -484,11 +484,11 @@ namespace Orbit
 		/// </summary>
 		/// <param name="sender">Object instance upon send the event</param>
 		/// <param name="e">Event arguments. Provided by the system</param>
-		private void button2_Click(object sender, EventArgs e)
+		private void RemoveButtonClick(object sender, EventArgs e)
 		{
 			if (Orbit.Logger.isInfoEnabled)
 			{
-				Orbit.Logger.log.Info("AddLayer2PanoUI Button2Click Begin");
+				Orbit.Logger.log.Info("AddLayer2PanoUI RemoveButtonClick Begin");
 			}
 
 			if (this.overlayComboBox.SelectedIndex > -1)
@@ -506,7 +506,7 @@ namespace Orbit
 
 			if (Orbit.Logger.isInfoEnabled)
 			{
-				Orbit.Logger.log.Info("AddLayer2PanoUI Button2Click End");
+				Orbit.Logger.log.Info("AddLayer2PanoUI RemoveButtonClick End");
 			}
 		}
 
@@ -1892,11 +1892,11 @@ namespace Orbit
 		{
 			System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(AddLayer2PanoUI));
 			this.cancelButton = new System.Windows.Forms.Button();
-			this.button1 = new System.Windows.Forms.Button();
+			this.overlayButton = new System.Windows.Forms.Button();
 			this.overlayComboBox = new System.Windows.Forms.ComboBox();
-			this.label2 = new System.Windows.Forms.Label();
+			this.layerLabel = new System.Windows.Forms.Label();
 			this.cbClosedsAsPolygons = new System.Windows.Forms.CheckBox();
-			this.button2 = new System.Windows.Forms.Button();
+			this.removeButton = new System.Windows.Forms.Button();
 			this.SuspendLayout();
 			// 
 			// cancelButton
@@ -1914,19 +1914,19 @@ namespace Orbit
 			this.cancelButton.UseVisualStyleBackColor = true;
 			this.cancelButton.Click += new System.EventHandler(this.CancelButtonClick);
 			// 
-			// button1
+			// overlayButton
 			// 
-			this.button1.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right)));
-			this.button1.FlatStyle = System.Windows.Forms.FlatStyle.System;
-			this.button1.Font = new System.Drawing.Font("Tahoma", 8.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
-			this.button1.Location = new System.Drawing.Point(344, 46);
-			this.button1.Margin = new System.Windows.Forms.Padding(2, 1, 2, 1);
-			this.button1.Name = "button1";
-			this.button1.Size = new System.Drawing.Size(78, 27);
-			this.button1.TabIndex = 8;
-			this.button1.Text = "Overlay";
-			this.button1.UseVisualStyleBackColor = true;
-			this.button1.Click += new System.EventHandler(this.Button1Click);
+			this.overlayButton.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right)));
+			this.overlayButton.FlatStyle = System.Windows.Forms.FlatStyle.System;
+			this.overlayButton.Font = new System.Drawing.Font("Tahoma", 8.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
+			this.overlayButton.Location = new System.Drawing.Point(344, 46);
+			this.overlayButton.Margin = new System.Windows.Forms.Padding(2, 1, 2, 1);
+			this.overlayButton.Name = "overlayButton";
+			this.overlayButton.Size = new System.Drawing.Size(78, 27);
+			this.overlayButton.TabIndex = 8;
+			this.overlayButton.Text = "Overlay";
+			this.overlayButton.UseVisualStyleBackColor = true;
+			this.overlayButton.Click += new System.EventHandler(this.OverlayButtonClick);
 			// 
 			// overlayComboBox
 			// 
@@ -1938,16 +1938,16 @@ namespace Orbit
 			this.overlayComboBox.Size = new System.Drawing.Size(272, 21);
 			this.overlayComboBox.TabIndex = 7;
 			// 
-			// label2
+			// layerLabel
 			// 
-			this.label2.AutoSize = true;
-			this.label2.Font = new System.Drawing.Font("Tahoma", 8.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
-			this.label2.Location = new System.Drawing.Point(5, 14);
-			this.label2.Margin = new System.Windows.Forms.Padding(2, 0, 2, 0);
-			this.label2.Name = "label2";
-			this.label2.Size = new System.Drawing.Size(158, 13);
-			this.label2.TabIndex = 6;
-			this.label2.Text = "Choose feature layer from TOC";
+			this.layerLabel.AutoSize = true;
+			this.layerLabel.Font = new System.Drawing.Font("Tahoma", 8.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
+			this.layerLabel.Location = new System.Drawing.Point(5, 14);
+			this.layerLabel.Margin = new System.Windows.Forms.Padding(2, 0, 2, 0);
+			this.layerLabel.Name = "layerLabel";
+			this.layerLabel.Size = new System.Drawing.Size(158, 13);
+			this.layerLabel.TabIndex = 6;
+			this.layerLabel.Text = "Choose feature layer from TOC";
 			// 
 			// cbClosedsAsPolygons
 			// 
@@ -1959,32 +1959,32 @@ namespace Orbit
 			this.cbClosedsAsPolygons.Text = "Treat closed polylines as polygons";
 			this.cbClosedsAsPolygons.UseVisualStyleBackColor = true;
 			// 
-			// button2
+			// removeButton
 			// 
-			this.button2.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right)));
-			this.button2.FlatStyle = System.Windows.Forms.FlatStyle.System;
-			this.button2.Font = new System.Drawing.Font("Tahoma", 8.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
-			this.button2.Location = new System.Drawing.Point(261, 46);
-			this.button2.Margin = new System.Windows.Forms.Padding(2, 1, 2, 1);
-			this.button2.Name = "button2";
-			this.button2.Size = new System.Drawing.Size(78, 27);
-			this.button2.TabIndex = 11;
-			this.button2.Text = "Remove";
-			this.button2.UseVisualStyleBackColor = true;
-			this.button2.Click += new System.EventHandler(this.button2_Click);
+			this.removeButton.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right)));
+			this.removeButton.FlatStyle = System.Windows.Forms.FlatStyle.System;
+			this.removeButton.Font = new System.Drawing.Font("Tahoma", 8.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
+			this.removeButton.Location = new System.Drawing.Point(261, 46);
+			this.removeButton.Margin = new System.Windows.Forms.Padding(2, 1, 2, 1);
+			this.removeButton.Name = "removeButton";
+			this.removeButton.Size = new System.Drawing.Size(78, 27);
+			this.removeButton.TabIndex = 11;
+			this.removeButton.Text = "Remove";
+			this.removeButton.UseVisualStyleBackColor = true;
+			this.removeButton.Click += new System.EventHandler(this.RemoveButtonClick);
 			// 
 			// AddLayer2PanoUI
 			// 
-			this.AcceptButton = this.button1;
+			this.AcceptButton = this.overlayButton;
 			this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
 			this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
 			this.CancelButton = this.cancelButton;
 			this.ClientSize = new System.Drawing.Size(501, 84);
-			this.Controls.Add(this.button2);
+			this.Controls.Add(this.removeButton);
 			this.Controls.Add(this.cancelButton);
-			this.Controls.Add(this.button1);
+			this.Controls.Add(this.overlayButton);
 			this.Controls.Add(this.overlayComboBox);
-			this.Controls.Add(this.label2);
+			this.Controls.Add(this.layerLabel);
 			this.Controls.Add(this.cbClosedsAsPolygons);
 			this.Font = new System.Drawing.Font("Tahoma", 8.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
 			this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedDialog;

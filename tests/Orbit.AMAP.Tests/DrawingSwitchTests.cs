@@ -51,7 +51,7 @@ namespace Orbit.Tests
 					Assert.Contains(circles, c => Math.Abs(c.Points[0].X - photo4[0]) < 0.01 && Math.Abs(c.Points[0].Y - photo4[1]) < 0.01);
 
 					Ui.Command("-LAYER Far 1\nPOINT " + Text(north) + "\n-LAYER 0 7");
-					Ui.Modal = Ui.Choose("overlayComboBox", "Far", "button1");
+					Ui.Modal = Ui.Choose("overlayComboBox", "Far", "overlayButton");
 					Ui.Command("OLAYER2PANO");
 					StandinLayer layer = Ui.Client.GetStandinLayers()["Far_Point"];
 					Assert.Equal("EPSG:4326", layer.Srs[0]);
@@ -77,7 +77,7 @@ namespace Orbit.Tests
 			if (Ui.Drawn<PhotoPositions>().Count == 0)
 				Ui.Command("OPANOPOS");
 			Ui.Measure("point", "549020 5655610 10");
-			Ui.Modal = Ui.Choose("overlayComboBox", layer, "button1");
+			Ui.Modal = Ui.Choose("overlayComboBox", layer, "overlayButton");
 			Ui.Command("OLAYER2PANO");
 			Assert.NotEmpty(Ui.Drawn<FOVs>());
 			Assert.NotNull(Utils.CustomLayers.Measurements);

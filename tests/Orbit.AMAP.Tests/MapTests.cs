@@ -166,12 +166,12 @@ namespace Orbit.Tests
 
 				Ui.Measure("line", "549021 5655611 10", "549041 5655613 11");
 				Ui.Messages.Clear();
-				Ui.Modal = Ui.Choose("featuresComboBox", "No such layer", "button1");
+				Ui.Modal = Ui.Choose("featuresComboBox", "No such layer", "saveButton");
 				Ui.Command("OMEAS2LAYER");
 				Assert.Contains("No layer selected, please select a layer from the list.", Ui.Messages);
 
 				int before = Entities<Polyline3d>("POLYLINE", "Trees").Count;
-				Ui.Modal = Ui.Choose("featuresComboBox", "Trees", "button1");
+				Ui.Modal = Ui.Choose("featuresComboBox", "Trees", "saveButton");
 				Ui.Command("OMEAS2LAYER");
 				var lines = Entities<Polyline3d>("POLYLINE", "Trees");
 				Assert.Equal(before + 1, lines.Count);
@@ -179,14 +179,14 @@ namespace Orbit.Tests
 				Assert.False(lines.Last().Closed);
 
 				Ui.Measure("area", "549020 5655610 10", "549040 5655610 10", "549040 5655630 10");
-				Ui.Modal = Ui.Choose("featuresComboBox", "Buildings", "button1");
+				Ui.Modal = Ui.Choose("featuresComboBox", "Buildings", "saveButton");
 				Ui.Command("OMEAS2LAYER");
 				Polyline3d ring = Entities<Polyline3d>("POLYLINE", "Buildings").Last();
 				Assert.True(ring.Closed);
 				Assert.Equal(3, Vertices(ring).Count);
 
 				Ui.Measure("point", "549033 5655609 10");
-				Ui.Modal = Ui.Choose("featuresComboBox", "Poles", "button1");
+				Ui.Modal = Ui.Choose("featuresComboBox", "Poles", "saveButton");
 				Ui.Command("OMEAS2LAYER");
 				Assert.Contains(Entities<DBPoint>("POINT", "Poles"), p => p.Position == new Point3d(549033, 5655609, 10));
 			});

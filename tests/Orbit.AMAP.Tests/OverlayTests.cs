@@ -72,7 +72,7 @@ namespace Orbit.Tests
 			Ui.Run(() =>
 			{
 				Prepare();
-				Ui.Modal = Overlay("Overlay", true, "button1");
+				Ui.Modal = Overlay("Overlay", true, "overlayButton");
 				Ui.Command("OLAYER2PANO");
 				Assert.Equal(2, Layers["Overlay_Point"].FeatureCount);
 				Assert.Equal(1, Layers["Overlay_Line"].FeatureCount);
@@ -83,7 +83,7 @@ namespace Orbit.Tests
 
 				// A second layer, kept as it is by the photo change that refreshes every overlay
 				// and by the edits on the first layer.
-				Ui.Modal = Overlay("Roads", false, "button1");
+				Ui.Modal = Overlay("Roads", false, "overlayButton");
 				Ui.Command("OLAYER2PANO");
 				int roads = Layers["Roads_Line"].FeatureCount;
 				Ui.Command("OGETPANO 549030,5655600 549030,5655610");
@@ -102,16 +102,16 @@ namespace Orbit.Tests
 
 				// A measurement saved on it is not: OMEAS2LAYER's appends are skipped.
 				Ui.Measure("point", "549036 5655606 10");
-				Ui.Modal = Ui.Choose("featuresComboBox", "Overlay", "button1");
+				Ui.Modal = Ui.Choose("featuresComboBox", "Overlay", "saveButton");
 				Ui.Command("OMEAS2LAYER");
 				WaitForRefresh();
 				Assert.Equal(2, Layers["Overlay_Point"].FeatureCount);
 
-				Ui.Modal = Overlay("Overlay", true, "button2");
+				Ui.Modal = Overlay("Overlay", true, "removeButton");
 				Ui.Command("OLAYER2PANO");
 				Assert.DoesNotContain(Layers.Keys, k => k.StartsWith("Overlay_"));
 				Assert.DoesNotContain("Overlay", Common.orbitLayers);
-				Ui.Modal = Overlay("Roads", false, "button2");
+				Ui.Modal = Overlay("Roads", false, "removeButton");
 				Ui.Command("OLAYER2PANO");
 
 				// Before any OPANOPOS there is no dialog yet: a pick needs none, OLAYER2PANO makes it,
@@ -152,7 +152,7 @@ namespace Orbit.Tests
 			Ui.Run(() =>
 			{
 				Prepare();
-				Ui.Modal = Overlay("Overlay", true, "button1");
+				Ui.Modal = Overlay("Overlay", true, "overlayButton");
 				Ui.Command("OLAYER2PANO");
 				string points = Layers["Overlay_Point"].Wkt[0];
 				Assert.StartsWith("MULTIPOINT Z((549040 5655610 10), (549020 5655590 0)", points);
@@ -164,7 +164,7 @@ namespace Orbit.Tests
 				Assert.Contains("((549000 5655640 0,549020 5655640 0,549020 5655645 0,549000 5655640 0))", areas);
 
 				// Without the polygon option, closed polylines and circles are lines.
-				Ui.Modal = Overlay("Overlay", false, "button1");
+				Ui.Modal = Overlay("Overlay", false, "overlayButton");
 				Ui.Command("OLAYER2PANO");
 				Assert.Equal(4, Layers["Overlay_Line"].FeatureCount);
 				Assert.Equal(2, Layers["Overlay_Area"].FeatureCount);
@@ -174,12 +174,12 @@ namespace Orbit.Tests
 					"HATCH P 549070,5655570 549090,5655570 549090,5655590 549070,5655590 L P 549075,5655575 549085,5655575 549085,5655585",
 					"(setvar \"PLINETYPE\" 0)", "PLINE 549010,5655560,4 549050,5655560,4 549050,5655565,4 C", "(setvar \"PLINETYPE\" 2)",
 					"-LAYER 0 7"));
-				Ui.Modal = Overlay("Older", true, "button1");
+				Ui.Modal = Overlay("Older", true, "overlayButton");
 				Ui.Command("OLAYER2PANO");
 				Assert.Equal("MULTIPOLYGON Z(((549070 5655570 0,549090 5655570 0,549090 5655590 0,549070 5655590 0,549070 5655570 0),"
 					+ "(549075 5655575 0,549085 5655575 0,549085 5655585 0,549075 5655575 0)), "
 					+ "((549010 5655560 4,549050 5655560 4,549050 5655565 4,549010 5655560 4)))", Layers["Older_Area"].Wkt[0]);
-				Ui.Modal = Overlay("Older", true, "button2");
+				Ui.Modal = Overlay("Older", true, "removeButton");
 				Ui.Command("OLAYER2PANO");
 			});
 		}

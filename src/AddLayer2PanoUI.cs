@@ -546,7 +546,7 @@ namespace Orbit
 		/// <param name="selectedLayer">The name of the layer</param>
 		private void OverlayPanorama(String selectedLayer)
 		{
-		    String CRSs = null;
+		    String locationCRS = null;
 
 			if (Orbit.Logger.isInfoEnabled)
 			{
@@ -571,9 +571,9 @@ namespace Orbit
 				{
 					// A drawing without a CRS (-1) borrows the location CRS of the first viewer's
 					// photo. When that text is not a plain integer, the part before "+" is used,
-					// so "1234+5678" gives 1234. CRSs then also replaces the client's CRS in the
-					// EPSG code sent. Text without "+" keeps acadCRS at -1 and leads to the error
-					// message below.
+					// so "1234+5678" gives 1234. locationCRS then also replaces the client's CRS in
+					// the EPSG code sent. Text without "+" keeps acadCRS at -1 and leads to the
+					// error message below.
 					acadCRS = Convert.ToInt32(Common.OrbitPanoControl.OrbitWebClient.GetPanorama().
 						GetViewer(Common.OrbitPanoControl.OrbitWebClient.GetPanorama().GetViewerIds()[0]).GetPhoto().LocationCRS);
 				}
@@ -584,8 +584,8 @@ namespace Orbit
 					if (myWKTLocCRS.Contains("+"))
 					{
 						int pos = myWKTLocCRS.IndexOf("+");
-						CRSs = myWKTLocCRS.Substring(0, pos);
-						acadCRS = Convert.ToInt32(CRSs);
+						locationCRS = myWKTLocCRS.Substring(0, pos);
+						acadCRS = Convert.ToInt32(locationCRS);
 					}
 				}
 			}
@@ -611,9 +611,9 @@ namespace Orbit
 
                     String myCRS = crs.GetCRS().ToString();
                     String orbitCRS = Common.OrbitPanoControl.OrbitWebClient.GetCRS();
-					if (CRSs != null)
+					if (locationCRS != null)
 					{
-						orbitCRS = CRSs;
+						orbitCRS = locationCRS;
 					}
 
 					// Convert CRS to AutoCAD coordinate space
@@ -723,7 +723,7 @@ namespace Orbit
 				Orbit.Logger.log.Info("AddLayer2PanoUI OverlayPanorama Begin");
 			}
 
-            String CRSs = null;
+            String locationCRS = null;
             int acadCRS = crs.GetCRS();
 
 			if (acadCRS == -1)
@@ -742,8 +742,8 @@ namespace Orbit
 					if (myWKTLocCRS.Contains("+"))
 					{
 						int pos = myWKTLocCRS.IndexOf("+");
-						CRSs = myWKTLocCRS.Substring(0, pos);
-						acadCRS = Convert.ToInt32(CRSs);
+						locationCRS = myWKTLocCRS.Substring(0, pos);
+						acadCRS = Convert.ToInt32(locationCRS);
 					}
 				}
 			}
@@ -794,9 +794,9 @@ namespace Orbit
 
                     String myCRS = crs.GetCRS().ToString();
                     String orbitCRS = Common.OrbitPanoControl.OrbitWebClient.GetCRS();
-					if (CRSs != null)
+					if (locationCRS != null)
 					{
-						orbitCRS = CRSs;
+						orbitCRS = locationCRS;
 					}
 
 					// Convert CRS to AutoCAD coordinate space
@@ -889,7 +889,7 @@ namespace Orbit
 				Orbit.Logger.log.Info("SelectFeaturesByBuffer Begin");
 			}
 
-            Point3d originSeletion = new Point3d(origin.X, origin.Y, 0);
+            Point3d originSelection = new Point3d(origin.X, origin.Y, 0);
             Editor ed = Application.DocumentManager.MdiActiveDocument.Editor;
 			// DXF group code 8 matches the layer name, and 0 the DXF type names.
 			TypedValue[] filterlist = new TypedValue[2] { new TypedValue(8, layerName),
@@ -951,7 +951,7 @@ namespace Orbit
 								// have Z set to 0. With distance 50 and a photo at (0, 0, 10), an
 								// insert at (30, 40, 5) is exactly 50 away and is left out, since
 								// the test is strict.
-								if (currentPointScaled.DistanceTo(originSeletion) < distance)
+								if (currentPointScaled.DistanceTo(originSelection) < distance)
 								{
 									if (nPoint == 1)
 									{
@@ -974,7 +974,7 @@ namespace Orbit
 								Point3d currentPoint = point.Position;
 								Point3d currentPointScaled = new Point3d(currentPoint.X, point.Position.Y, 0);
 
-								if (currentPointScaled.DistanceTo(originSeletion) < distance)
+								if (currentPointScaled.DistanceTo(originSelection) < distance)
 								{
 									if (nPoint == 1)
 									{
@@ -995,10 +995,10 @@ namespace Orbit
 
 								// For lines and polylines the distance is taken to the nearest
 								// point on the entity, not to its vertices.
-								Point3d currentPoint = line.GetClosestPointTo(originSeletion, false);
-								Point3d currentPointScaled = new Point3d(currentPoint.X, line.GetClosestPointTo(originSeletion, false).Y, 0);
+								Point3d currentPoint = line.GetClosestPointTo(originSelection, false);
+								Point3d currentPointScaled = new Point3d(currentPoint.X, line.GetClosestPointTo(originSelection, false).Y, 0);
 
-								if (currentPointScaled.DistanceTo(originSeletion) < distance)
+								if (currentPointScaled.DistanceTo(originSelection) < distance)
 								{
 									if (nLine == 1)
 									{
@@ -1017,10 +1017,10 @@ namespace Orbit
 							{
 								Polyline pol = ent as Polyline;
 
-								Point3d currentPoint = pol.GetClosestPointTo(originSeletion, false);
-								Point3d currentPointScaled = new Point3d(currentPoint.X, pol.GetClosestPointTo(originSeletion, false).Y, 0);
+								Point3d currentPoint = pol.GetClosestPointTo(originSelection, false);
+								Point3d currentPointScaled = new Point3d(currentPoint.X, pol.GetClosestPointTo(originSelection, false).Y, 0);
 
-								if (currentPointScaled.DistanceTo(originSeletion) < distance)
+								if (currentPointScaled.DistanceTo(originSelection) < distance)
 								{
 									bool ret = false;
 									asPolygonChecked.TryGetValue(layerName, out ret);
@@ -1064,10 +1064,10 @@ namespace Orbit
 								// A 3D polyline, or an old-style 2D one, which has the same DXF name.
 								Curve pol = ent as Curve;
 
-								Point3d currentPoint = pol.GetClosestPointTo(originSeletion, false);
-								Point3d currentPointScaled = new Point3d(currentPoint.X, pol.GetClosestPointTo(originSeletion, false).Y, 0);
+								Point3d currentPoint = pol.GetClosestPointTo(originSelection, false);
+								Point3d currentPointScaled = new Point3d(currentPoint.X, pol.GetClosestPointTo(originSelection, false).Y, 0);
 
-								if (currentPointScaled.DistanceTo(originSeletion) < distance)
+								if (currentPointScaled.DistanceTo(originSelection) < distance)
 								{
 									bool ret = false;
 									asPolygonChecked.TryGetValue(layerName, out ret);
@@ -1104,7 +1104,7 @@ namespace Orbit
 							}
 							else if (ent.GetRXClass().DxfName == "HATCH")
 							{
-								Point2d currentPoint = new Point2d(originSeletion.X, originSeletion.Y);
+								Point2d currentPoint = new Point2d(originSelection.X, originSelection.Y);
 								Hatch poly = ent as Hatch;
 
 								// Only the first loop is tested, by the distance to each of its
@@ -1152,7 +1152,7 @@ namespace Orbit
 								Point3d currentPoint = ccl.Center;
 								Point3d currentPointScaled = new Point3d(currentPoint.X, ccl.Center.Y, 0);
 
-								if (currentPointScaled.DistanceTo(originSeletion) < distance)
+								if (currentPointScaled.DistanceTo(originSelection) < distance)
 								{
 									bool ret = false;
 									asPolygonChecked.TryGetValue(layerName, out ret);
@@ -1199,7 +1199,7 @@ namespace Orbit
 									var p = loop[i].Vertex;
 									var currentPoint = new Point2d(p.X, loop[i].Vertex.Y);
 
-									if (currentPoint.GetDistanceTo(new Point2d(originSeletion.X, originSeletion.Y)) < distance)
+									if (currentPoint.GetDistanceTo(new Point2d(originSelection.X, originSelection.Y)) < distance)
 									{
 										if (nArea == 1)
 										{

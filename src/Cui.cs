@@ -203,10 +203,10 @@ namespace Orbit
                                 mmacro.macro.SmallImage = strSmallIconPath;
 
                                 string friendlyName = mi.Name;
-                                var cuiAtrr = mi.GetCustomAttributes(typeof(CUIInfo), true);
-                                if (cuiAtrr != null && cuiAtrr.Length > 0)
+                                var cuiAttr = mi.GetCustomAttributes(typeof(CUIInfo), true);
+                                if (cuiAttr != null && cuiAttr.Length > 0)
                                 {
-                                    friendlyName = ((CUIInfo)cuiAtrr[0]).GetFriendlyName();                                   
+                                    friendlyName = ((CUIInfo)cuiAttr[0]).GetFriendlyName();                                   
                                 }
 
 

@@ -29,7 +29,7 @@ namespace Orbit
         /// <summary>
         /// Fails to open a jpeg panorama because it cannot retrieve information about it from AMAP
         /// </summary>
-        public const int OPENE_PANORAMA_NOINFO_ERROR = 5;
+        public const int OPEN_PANORAMA_NOINFO_ERROR = 5;
 
         /// <summary>
         /// Fails to verify if the Legend Entry exists or not

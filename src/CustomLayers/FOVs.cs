@@ -27,8 +27,8 @@ namespace Orbit.CustomLayers
         /// latPerPix at the zoom current when the shape is built, so zooming without a forced Draw
         /// keeps the old size.
         /// </summary>
-        private const double radius1 = 7.0;
-        private const double radius2 = 31.0;
+        private const double innerRadius = 7.0;
+        private const double outerRadius = 31.0;
         private static CRS crs = new CRS();
         private bool redraw = true;
 
@@ -289,8 +289,8 @@ namespace Orbit.CustomLayers
             // Circle edge 1
             for (double ang = (start + poly * 2.5); ang >= start; ang = ang - 2.5)
             {
-                x = ptoRef.X + latPerPix * radius1 * Math.Cos((startAngle + ang) * 0.017453292519943295);
-                y = ptoRef.Y + latPerPix * radius1 * Math.Sin((startAngle + ang) * 0.017453292519943295);
+                x = ptoRef.X + latPerPix * innerRadius * Math.Cos((startAngle + ang) * 0.017453292519943295);
+                y = ptoRef.Y + latPerPix * innerRadius * Math.Sin((startAngle + ang) * 0.017453292519943295);
 
                 Point3d pto = new Point3d(x, y, 0);
                 pts.Add(pto);
@@ -299,8 +299,8 @@ namespace Orbit.CustomLayers
             // Arc edge 2
             for (double i = start; i <= end; i = i + 2.5)
             {
-                x = ptoRef.X + latPerPix * radius2 * Math.Cos((startAngle + i) * 0.017453292519943295);
-                y = ptoRef.Y + latPerPix * radius2 * Math.Sin((startAngle + i) * 0.017453292519943295);
+                x = ptoRef.X + latPerPix * outerRadius * Math.Cos((startAngle + i) * 0.017453292519943295);
+                y = ptoRef.Y + latPerPix * outerRadius * Math.Sin((startAngle + i) * 0.017453292519943295);
 
                 Point3d pto = new Point3d(x, y, 0);
                 pts.Add(pto);

@@ -205,7 +205,7 @@ namespace Orbit.CustomLayers
 
             // Save Current Graphics State
             Autodesk.AutoCAD.Colors.EntityColor existingColor = wd.SubEntityTraits.TrueColor;
-            LineWeight existingLneWeight = wd.SubEntityTraits.LineWeight;
+            LineWeight existingLineWeight = wd.SubEntityTraits.LineWeight;
             Autodesk.AutoCAD.Colors.Transparency existingTransparency = wd.SubEntityTraits.Transparency;
             FillType fType = wd.SubEntityTraits.FillType;
 
@@ -219,11 +219,11 @@ namespace Orbit.CustomLayers
                     // 500 pixels high gives 0.2 units per pixel and a radius of 0.8.
                     Point2d scrSize = (Point2d)Application.GetSystemVariable("SCREENSIZE");
                     Double tam = (Double)Application.GetSystemVariable("VIEWSIZE");
-                    double YLATITUDE = tam / scrSize.Y;
+                    double pixelSize = tam / scrSize.Y;
                     wd.SubEntityTraits.FillType = FillType.FillAlways;
                     wd.SubEntityTraits.Transparency = new Autodesk.AutoCAD.Colors.Transparency(75);
                     // SetMeasurement always stores exactly one point for POINT.
-                    wd.Geometry.Circle(Measurement[0], YLATITUDE * 4, Autodesk.AutoCAD.Geometry.Vector3d.ZAxis);
+                    wd.Geometry.Circle(Measurement[0], pixelSize * 4, Autodesk.AutoCAD.Geometry.Vector3d.ZAxis);
                     break;
                 // Fill at 75 transparency, then an opaque outline over the same closed ring.
                 case GeomType.AREA:
@@ -245,7 +245,7 @@ namespace Orbit.CustomLayers
 
             // Restore Original Graphics State
             wd.SubEntityTraits.TrueColor = existingColor;
-            wd.SubEntityTraits.LineWeight = existingLneWeight;
+            wd.SubEntityTraits.LineWeight = existingLineWeight;
             wd.SubEntityTraits.Transparency = existingTransparency;
             wd.SubEntityTraits.FillType = fType;
 

@@ -38,11 +38,11 @@ namespace Orbit.Utils
         {
             // The document-manager handler is added once for the plug-in's lifetime.
             // RemoveActiveViewEvents never detaches it.
-            if (edDocActivate == null)
+            if (ehDocActivate == null)
             {
                 var docManager = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager;
-                edDocActivate = new DocumentCollectionEventHandler(docManager_DocumentActivated);
-                docManager.DocumentActivated += edDocActivate; 
+                ehDocActivate = new DocumentCollectionEventHandler(docManager_DocumentActivated);
+                docManager.DocumentActivated += ehDocActivate; 
             }
 
             // QuitAborted is application-wide but is detached and reattached together with the
@@ -79,7 +79,7 @@ namespace Orbit.Utils
         /// </summary>
         private static Autodesk.AutoCAD.ApplicationServices.Document eventsDoc = null;
 
-        private static DocumentCollectionEventHandler edDocActivate = null;
+        private static DocumentCollectionEventHandler ehDocActivate = null;
         /// <summary>
         /// Starts at the origin, so the first cursor move over any other view centre triggers a
         /// redraw.
@@ -446,8 +446,8 @@ namespace Orbit.Utils
             else
             {
                 string applicationPathImages = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + @"\icons\";
-                string iconPath1 = (applicationPathImages + "OPanoPos.bmp").Replace(@"file:\", "");
-                string iconPath2 = (applicationPathImages + "OPanoPos_black.bmp").Replace(@"file:\", "");
+                string iconPath = (applicationPathImages + "OPanoPos.bmp").Replace(@"file:\", "");
+                string blackIconPath = (applicationPathImages + "OPanoPos_black.bmp").Replace(@"file:\", "");
 
                 string menuName = (string)(Autodesk.AutoCAD.ApplicationServices.Application.GetSystemVariable("MENUNAME"));
                 // MENUNAME holds the main customization file name without its extension.
@@ -484,11 +484,11 @@ namespace Orbit.Utils
                         // without a reload. The toolbar therefore shows the black icon until the
                         // next menu reload, while the files already hold the normal one.
                         PhotoPositions.Draw();
-                        mm.macro.SmallImage = iconPath2;
+                        mm.macro.SmallImage = blackIconPath;
                         csFOrbit.Save();
                         cs.Save();
                         Autodesk.AutoCAD.ApplicationServices.Application.ReloadAllMenus();
-                        mm.macro.SmallImage = iconPath1;
+                        mm.macro.SmallImage = iconPath;
                         csFOrbit.Save();
                         cs.Save(); 
                     }
@@ -500,7 +500,7 @@ namespace Orbit.Utils
                         }
                         // Removing the layer puts the normal icon back and reloads the menus.
                         RemovePositionsLayer();
-                        mm.macro.SmallImage = iconPath1;
+                        mm.macro.SmallImage = iconPath;
                         csFOrbit.Save();
                         cs.Save();
                         Autodesk.AutoCAD.ApplicationServices.Application.ReloadAllMenus();

@@ -1,7 +1,6 @@
 #pragma warning disable 1591
 using System;
 using System.Reflection;
-using System.IO;
 using System.Windows.Forms;
 using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.Customization;
